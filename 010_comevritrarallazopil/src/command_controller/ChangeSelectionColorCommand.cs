@@ -1,0 +1,77 @@
+using com.evritra.rallazo.pil.model;
+using com.evritra.rallazo.pil.nodes;
+using com.evritra.rallazo.pil.controller_engine;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+
+namespace com.evritra.rallazo.pil.command_controller
+{
+    class ChangeSelectionColorCommand : IUndoableCommand
+    {
+        private int m_color;
+        private List<Node> m_nodes;
+        private List<Stroke> m_strokes;
+        private List<Pen> m_pens;
+        private bool m_initialized;
+        private MsgToViewThread m_pageUpdateObserver;
+
+        public ChangeSelectionColorCommand(int color)
+        {
+            m_color = color;
+            m_strokes = new List<Stroke>();
+            m_pens = new List<Pen>();
+        }
+
+        public MsgToViewThread pageUpdateObserver
+        {
+            set { m_pageUpdateObserver = value; }
+        }
+
+        public override async Task Execute(PageAccess page)
+        {
+            // The selection is captured on the first run only, so a redo recolours the same nodes
+            // even if the selection has changed since.
+            if (!m_initialized)
+            {
+                m_nodes = page.GetSelectedNodes();
+                m_initialized = true;
+            }
+
+            // The lists are rebuilt on every Execute; stroke i and pen i stay paired by index,
+            // which Undo relies on.
+            m_strokes.Clear();
+            m_pens.Clear();
+            foreach (Node node in m_nodes)
+            {
+                foreach (Stroke stroke in node.GetStrokes())
+                {
+                    Pen originPen = stroke.pen;
+                    m_pens.Add(originPen);
+                    // Only the colour changes; width and custom properties come from the stroke's
+                    // current pen.
+                    Pen newPen = Settings.GetInstance().GetPen(
+                        m_color, originPen.LineWidth, stroke.pen.CustomizedProperty);
+                    stroke.pen = newPen;
+                    m_strokes.Add(stroke);
+                }
+            }
+            if (m_pageUpdateObserver != null)
+            {
+                m_pageUpdateObserver.NodeUpdated(m_nodes);
+            }
+        }
+
+        public override async Task Undo(PageAccess page)
+        {
+            // Undo puts back the pens recorded by the last Execute, in the same order.
+            for (int i = 0; i < m_strokes.Count; i++)
+            {
+                m_strokes[i].pen = m_pens[i];
+            }
+            if (m_pageUpdateObserver != null)
+            {
+                m_pageUpdateObserver.NodeUpdated(m_nodes);
+            }
+        }
+    }
+}

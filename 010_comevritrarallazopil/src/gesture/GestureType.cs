@@ -1,0 +1,38 @@
+namespace com.evritra.rallazo.pil.gesture
+{
+    public enum GestureType
+    {
+        /** No defined gesture */
+        Unknown,
+
+        /** Lasso/Circle gesture for selection. */
+        Lasso,
+
+        /** Line to the left gesture for backspace/delete. */
+        LineToLeft,
+
+        /** Line to the right gesture for space. */
+        LineToRight,
+
+        /** Big X gesture for deletion (same as scratch?). */
+        BigX,
+
+        /** Vertical Line gesture for enter. */
+        VerticalLine,
+
+        /** Return gesture */
+        Return,
+
+        /** Like the letter V all rotated anticlockwise */
+        ChevronDown,
+
+        /** Like the letter A*/
+        ChevronUp,
+
+        /** long l like shape with a hook at the end */
+        Tab,
+
+        /** Go Back, Uses symbol at the bottom left corner of rect*/
+        Backspace,
+    }
+}

@@ -1,0 +1,13 @@
+namespace com.evritra.rallazo.pil.model
+{
+    /// <summary>
+    /// The handwriting recognition engines that can be chosen.
+    /// </summary>
+    public enum RecoEngine
+    {
+        Microsoft_Win_8,
+        Microsoft_XP_Tablet,
+        GardeTix,
+        Hanvon
+    }
+}
