@@ -4,6 +4,7 @@ using com.evritra.rallazo.pil.nodes;
 using com.evritra.rallazo.pil.recognition_controller;
 using com.evritra.utilities;
 using com.evritra.utilities.Hunspell;
+using SpellCheck = com.evritra.utilities.Hunspell.SpellCheck;
 using com.evritra.utilities.Resources.Strings;
 using com.evritra.utilities.writeit.metrics;
 using com.evritra.utilities.writeit.metrics.ConstantsAndEnumerations;
@@ -377,7 +378,7 @@ namespace com.evritra.OCRPreviewControl
             bool isAProperWord = item.IsProperWord;
             string trimNonAlpha = SpellCheck.TrimNonAlphabetic(word);
 
-            isAProperWord = SpellCheckManager.Instance.IsAWord(trimNonAlpha);
+            isAProperWord = SpellCheckManager.Instance().IsAWord(trimNonAlpha);
 
             item.IsProperWord = isAProperWord;
         }
@@ -1779,7 +1780,7 @@ namespace com.evritra.OCRPreviewControl
                         if (comboBox.SelectedValue.ToString() == ADDTODICTIONARY_COMMAND)
                         {
                             String inputWord = SpellCheck.TrimNonAlphabetic(e.RemovedItems[0].ToString());
-                            SpellCheckManager.Instance.AddWordToDictionary(inputWord);
+                            SpellCheckManager.Instance().AddWordToDictionary(inputWord);
                             comboBox.SelectedItem = e.RemovedItems[0].ToString();
 
                             // since I added this word into dictionary it's by definition a good word.

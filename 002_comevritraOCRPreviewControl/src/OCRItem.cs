@@ -136,7 +136,7 @@ namespace com.evritra.OCRPreviewControl
                             {
                                 // Spelling is checked on the text after non-alphabetic characters
                                 // are trimmed.
-                                IsProperWord = SpellCheckManager.Instance.IsAWord(SpellCheck.TrimNonAlphabetic(value));
+                                IsProperWord = SpellCheckManager.Instance().IsAWord(SpellCheck.TrimNonAlphabetic(value));
                                 _inkWord.SetText(value);
                                 _inkWord.Marked = true;
                             }
