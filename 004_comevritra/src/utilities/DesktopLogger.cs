@@ -5,15 +5,14 @@ using System.ComponentModel;
 using System.Configuration;
 using System.IO;
 using System.Linq;
-using System.Windows.Controls;
 using com.evritra.writeanywhere;
 using System.Threading;
+#if METRICS // set once the usage statistics (issue 4) are in the build; remove the #if then
 using com.evritra.utilities.writeit.metrics;
+#endif
 using System.Text;
 using com.evritra.writeanywhere.Settings;
 using com.evritra.writeanywhere.Settings.Enumerations;
-using com.evritra.writeanywhere.Utilities.Metrics;
-using System.Windows.Documents;
 
 namespace com.evritra.utilities
 {
@@ -41,7 +40,11 @@ namespace com.evritra.utilities
             VERBOSE = 2,
             MODERATE = 3,
             TERSE = 4,
-            EXCEPTIONS = 5
+            EXCEPTIONS = 5,
+            // Other names callers use.
+            High = TERSE,
+            SEVERE = EXCEPTIONS,
+            HANDWRITING_INPUT_TOOL = EXCEPTIONS
         }
 
         private static bool sendingExceptionMetrics = false;
@@ -770,7 +773,9 @@ namespace com.evritra.utilities
                     internalLog = additionalExceptionInformation.Replace("; \r\n","");
                     internalLog = additionalExceptionInformation.Replace("'", "''");
                     internalLog = additionalExceptionInformation.Replace("com.evritra.writeanywhere.", "WI.");
+#if METRICS
                     WRITEitMetricsManager.Instance.LogException(internalLog);
+#endif
                 }
                 else
                 {

@@ -432,7 +432,7 @@ namespace com.evritra.utilities.Hunspell
                                 _spellChecker.Add(line);
                             }
                         }
-                        _isCustomDictionaryLoaded = true;
+                        success = _isCustomDictionaryLoaded = true;
                     }
                 }
             }

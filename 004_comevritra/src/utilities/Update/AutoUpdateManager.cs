@@ -49,7 +49,7 @@ namespace com.evritra.utilities.Update
         private Thread _updateThread;
         private BackgroundWorker _downloadWorker;
         private BackgroundWorker _upgradeCheckWorker;
-        private AutoUpdateDetail _autoUpdateDetails;
+        private UpdateDetail _autoUpdateDetails;
         /// <summary>
         /// Defaults used when the config lacks the keys. The last check defaults to construction
         /// time.
@@ -142,11 +142,10 @@ namespace com.evritra.utilities.Update
         {
             try
             {
-                // Only one update thread at a time. An earlier one is aborted before the new one
-                // starts.
+                // Only one update thread at a time. An earlier one has only queued its check, so
+                // it is dropped before the new one starts.
                 if (_updateThread != null)
                 {
-                    _updateThread.Abort();
                     _updateThread = null;
                 }
                 _source = source;
@@ -180,7 +179,6 @@ namespace com.evritra.utilities.Update
                 }
                 if (_updateThread != null)
                 {
-                    _updateThread.Abort();
                     _updateThread = null;
                 }
             }
@@ -299,6 +297,7 @@ namespace com.evritra.utilities.Update
                         {
                             string updateInfo = fromvers+ " to " + tovers;
                             string result = autoUpgradeReturn.AutoUpdateResult.ToString();
+                            utilities.writeit.metrics.WRITEitMetricsManager.Instance.LogSelfUpdate(updateInfo, result);
                         }
 
                     }

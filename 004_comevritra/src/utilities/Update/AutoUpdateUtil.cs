@@ -182,7 +182,7 @@ namespace com.evritra.utilities.Update
         /// <param name="xmlFileName">auto upgrade xml file name</param>
         /// <param name="autoUpdateXmlDetails">details of the available update</param>
         /// <returns>return code denoting if application update available or not</returns>
-        public static ReturnType CheckForUpdate(string baseUriString, string xmlFileName, ref AutoUpdateDetail autoUpdateXmlDetails)
+        public static ReturnType CheckForUpdate(string baseUriString, string xmlFileName, ref UpdateDetail autoUpdateXmlDetails)
         {
             DesktopLogger.WriteLine("AutoUpdateUtil.CheckForUpdate : Check for application updates started.");
 
@@ -257,7 +257,7 @@ namespace com.evritra.utilities.Update
         /// <param name="tempSetupPath">path of the downloaded setup file</param>
         /// <param name="updatedSetupExePath">path of the verified setup file</param>
         /// <returns></returns>
-        public static ReturnType CheckValidSetup(AutoUpdateDetail autoUpdateDetails, string tempSetupPath, out string updatedSetupExePath)
+        public static ReturnType CheckValidSetup(UpdateDetail autoUpdateDetails, string tempSetupPath, out string updatedSetupExePath)
         {
             ReturnType ret = ReturnType.Unknown;
             updatedSetupExePath = null;
@@ -390,7 +390,7 @@ namespace com.evritra.utilities.Update
             string baseUri = System.Configuration.ConfigurationSettings.AppSettings.Get("AutoUpdateBaseURL");
             if (string.IsNullOrEmpty(baseUri))
             {
-                baseUri = "https://downloads.example/metroapps/WRITEit/Install/";
+                baseUri = "https://downloads.example/apps/WRITEit/Install/";
             }
             string xmlFileName = System.Configuration.ConfigurationSettings.AppSettings.Get("AutoUpdateXmlFile");
             if (string.IsNullOrEmpty(xmlFileName))
@@ -447,7 +447,7 @@ namespace com.evritra.utilities.Update
         /// <param name="upgradeFileChecksum">setup checksum from the auto upgrade xml</param>
         /// <param name="autoUpdateXmlDetails">out parameter with the details of the available update</param>
         /// <returns>return code denoting if application update available or not</returns>
-        private static ReturnType VerifyUpdateDetails(string baseUriString, string upgradeFilename, string upgradeVersion, string upgradeFileChecksum, out AutoUpdateDetail autoUpdateXmlDetails)
+        private static ReturnType VerifyUpdateDetails(string baseUriString, string upgradeFilename, string upgradeVersion, string upgradeFileChecksum, out UpdateDetail autoUpdateXmlDetails)
         {
             ReturnType ret = ReturnType.Unknown;
             autoUpdateXmlDetails = null;
@@ -471,7 +471,7 @@ namespace com.evritra.utilities.Update
                         {
                             // The details keep the manifest strings as given. CheckValidSetup
                             // later compares Checksum against the downloaded file.
-                            autoUpdateXmlDetails = new AutoUpdateDetail(upgradeFilename, upgradeVersion, upgradeFileChecksum);
+                            autoUpdateXmlDetails = new UpdateDetail(upgradeFilename, upgradeVersion, upgradeFileChecksum);
                             ret = ReturnType.INFO_UPGRADE_AVAILABLE;
                             DesktopLogger.WriteLine("AutoUpdateUtil.VerifyUpdateDetails : Application Update is available with version : " + autoUpdateXmlDetails.Version);
                         }

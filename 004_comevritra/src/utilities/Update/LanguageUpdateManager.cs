@@ -7,8 +7,6 @@ using System.Threading;
 using System.ComponentModel;
 using System.Net;
 using System.Configuration;
-using com.evritra.writeanywhere.Constants;
-using System.Management;
 using Microsoft.Win32;
 
 namespace com.evritra.utilities.Update
@@ -20,13 +18,13 @@ namespace com.evritra.utilities.Update
     /// </summary>
     public class LanguageUpdateManager : UpdateManagerBase
     {
-        private static LanguageUpdateManager _instance = new LanguageUpdateManager();
         /// <summary>
         /// Both paths end in a backslash because later code appends names by plain concatenation.
         /// Path.Combine with a single argument adds nothing.
         /// </summary>
         public static readonly string ProgramDataResourcePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + "\\Evritra\\WRITEit\\MyScripts\\resources\\");
         public static readonly string ProgramFilesResourcePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86) + "\\Evritra\\WRITEit\\MyScripts\\resources\\");        
+        private static LanguageUpdateManager _instance = new LanguageUpdateManager();
 
         private string _currentOSLanguage = "";
         private string _bestFitLanguage = "";
@@ -172,10 +170,12 @@ namespace com.evritra.utilities.Update
 
         private LanguageUpdateManager()
         {
+            LoadSettings();
+            LoadLanguageUpdates();
         }
 
         /// <summary>
-        /// A previous run is aborted before a new one starts. This thread only starts the
+        /// A previous thread is dropped before a new one starts. This thread only starts the
         /// BackgroundWorker and then ends; the check itself runs in DoWork on a thread-pool thread.
         /// </summary>
         public void Start(object source)
@@ -184,7 +184,6 @@ namespace com.evritra.utilities.Update
             {
                 if (_updateThread != null)
                 {
-                    _updateThread.Abort();
                     _updateThread = null;
                 }
                 _source = source;
@@ -221,7 +220,6 @@ namespace com.evritra.utilities.Update
 
                 if (_updateThread != null)
                 {
-                    _updateThread.Abort();
                     _updateThread = null;
                 }
                 Cleanup();

@@ -52,7 +52,7 @@ namespace com.evritra.utilities.Update
             #region PATHCACHED
             /**Path for cached folder **/
 
-            string cachedFolder = Path.Combine(Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData) + @"\Evritra\WRITEit\GardeTixs\cached\");
+            string cachedFolder = Path.Combine(Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData) + @"\Evritra\WRITEit\MyScripts\cached\");
 
             #endregion
             try
@@ -117,7 +117,7 @@ namespace com.evritra.utilities.Update
             string downloadURI =  System.Configuration.ConfigurationSettings.AppSettings.Get("LanguageUpdateBaseURL");
             if(string.IsNullOrEmpty(downloadURI))
             {	
-                downloadURI =  "https://filedownload.example/pccbbs/apps/WRITEit/Install/";
+                downloadURI =  "https://downloads.example/WRITEit/Install/";
             }
             Uri uri = new Uri(downloadURI);
             Uri completeResourceUri;
@@ -143,7 +143,7 @@ namespace com.evritra.utilities.Update
             string downloadURI =  System.Configuration.ConfigurationSettings.AppSettings.Get("LanguageUpdateBaseURL");
             if(string.IsNullOrEmpty(downloadURI))
             {	
-                downloadURI =  "https://filedownload.example/pccbbs/apps/WRITEit/Install/";
+                downloadURI =  "https://downloads.example/WRITEit/Install/";
             }
             string xmlFileName = System.Configuration.ConfigurationSettings.AppSettings.Get("LanguageUpdateXmlFile");
             if(string.IsNullOrEmpty(xmlFileName))

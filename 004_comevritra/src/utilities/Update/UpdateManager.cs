@@ -142,7 +142,6 @@ namespace com.evritra.utilities.Update
                 _isAsync = true;
                 if (_updateThread != null)
                 {
-                    _updateThread.Abort();
                     _updateThread = null;
                 }
 
@@ -190,7 +189,6 @@ namespace com.evritra.utilities.Update
 
                 if (_updateThread != null)
                 {
-                    _updateThread.Abort();
                     _updateThread = null;
                 }
             }
@@ -464,7 +462,7 @@ namespace com.evritra.utilities.Update
             if (CheckCompleted != null)
             {
                 DesktopLogger.WriteLine("UpdateManager.CheckForUpdate : Application Update check status : " + result.AutoUpdateResult.ToString());
-                DesktopLogger.WriteLine("UpdateManager.CheckForUpdate : Language Update check status : " + result.AutoUpdateResult.ToString());
+                DesktopLogger.WriteLine("UpdateManager.CheckForUpdate : Language Update check status : " + result.LanguageUpdateResult.ToString());
 
                 // Raised on the thread that ran the check: the worker thread for StartAsync, the
                 // caller's thread for Start.

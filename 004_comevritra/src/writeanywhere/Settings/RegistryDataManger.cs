@@ -49,6 +49,13 @@ namespace com.evritra.writeanywhere.Settings
             return false;
         }
 
+        /// <summary>
+        /// Read-only store: there is no file to write.
+        /// </summary>
+        public void Save(string filePath)
+        {
+        }
+
         public void Dispose()
         {
             // Nothing to do

@@ -4,7 +4,6 @@ using com.evritra.writeanywhere.Settings.Enumerations;
 using System.Threading.Tasks;
 using com.evritra.utilities;
 using System.Collections.Generic;
-using com.evritra.writeanywhere.Metrics;
 
 namespace com.evritra.writeanywhere.Settings
 {

@@ -27,6 +27,11 @@ namespace com.evritra.utilities.writeit.metrics
                 Closed,
                 Installed,
                 Installed_PPI,
+                Uninstall,
+                // Other names callers use for the same states.
+                Install = Installed,
+                STARTED = Open,
+                Quit = Closed,
             };
 
             /// <summary>
@@ -60,17 +65,27 @@ namespace com.evritra.utilities.writeit.metrics
                 Word_Replace,       // Show the dropdown and replace this word
                 Word_Ignore,        // Show the dropdown and ignore this word
                 Word_Dictionary,    // Show the dropdown and force this word into the dictionary
+                // Other names callers use: a dictionary pick, a suggestion pick, a dropdown closed
+                // without a pick.
+                Dictionary = Word_Dictionary,
+                Suggestion = Word_Replace,
+                Scratch = Dropdown_Only,
             };
 
             public enum BubbleStatus
             {
                 Hidden,
                 Active,
+                DeleteOnly,
+                OCROFF,
+                Shown = Active,
             };
 
             public enum CanvasActionType
             {
-                Open, New, Save, Copy, Clip, View
+                Open, New, Save, Copy, Clip, View,
+                BeginOnionSkin, Clear, LAUNCHED, PenMenuButton, Entered, Exited, Cut, Clicked,
+                Saved = Save,
             }
 
             public enum DebugValue
@@ -165,6 +180,14 @@ namespace com.evritra.utilities.writeit.metrics
                 Insert_space,
                 Insert_text,
                 Failure,
+                LeftClick,
+                BackspaceFromGesture,
+                Drag,
+                // Other names callers use for the same gestures.
+                Selection = Select,
+                Space = Insert_space,
+                BigX = Erase_all,
+                Enter = Return,
             };
 
             public enum HighlighterThickness
@@ -172,6 +195,8 @@ namespace com.evritra.utilities.writeit.metrics
                 Thin,
                 Medium,
                 Thick,
+                Small = Thin,
+                Large = Thick,
             };
 
             /// <summary>
@@ -184,7 +209,25 @@ namespace com.evritra.utilities.writeit.metrics
                 InsertTab,
                 InsertEnt,
                 Gesture_Return,
-                Gesture_Tab
+                Gesture_Tab,
+                // Other names callers use. The text output sends Enter after the text for
+                // CONVERT_BUTTON and OVERWRITE_RESULT and Tab for TAB_BUTTON and TIMEOUT, so each
+                // name takes the value of the insert it asks for.
+                TextOnly = Insert,
+                Text = Insert,
+                Manual = Insert,
+                Mouse = Insert,
+                HOVER = Insert,
+                InsertTextButton = Insert,
+                TextAndTab = InsertTab,
+                TAB_BUTTON = InsertTab,
+                TextAndReturn = InsertEnt,
+                CONVERT_BUTTON = InsertEnt,
+                Return = Gesture_Return,
+                Return_Word = Gesture_Return,
+                OVERWRITE_RESULT = Gesture_Return,
+                Tab_Word = Gesture_Tab,
+                TIMEOUT = Gesture_Tab,
             };
 
             public enum InsertType
@@ -199,6 +242,13 @@ namespace com.evritra.utilities.writeit.metrics
                 Insert_Return,
                 Insert_Tab,
                 Autoconvert_Tab_Gesture,
+                TIMEOUT,
+                Auto,
+                ScrolledOutOfBuffer,
+                ScrolledOutOfBufferNotFirstLine,
+                // An image insert puts the ink on the clipboard and pastes it.
+                PASTE = Image,
+                AutostrokeToTextConversion = Image,
             }
 
             public enum ObjectName
@@ -230,6 +280,26 @@ namespace com.evritra.utilities.writeit.metrics
                 NewCanvas_ToolbarDeskband,
                 Undo,
                 // DO NOT ADD MORE
+                // Names callers use that have no counterpart above, then other names of the ones above.
+                OptionsMenu,
+                PenMenuSysTray,
+                TrayWRITEitNote,
+                WriteHub_PenMenu,
+                GestureCheatSheet,
+                GesturesHelpLink,
+                OnionSkinNewNoteImageButton,
+                OnionSkinNotesImageButton,
+                InkingTool = PenSetting,
+                Trash = EraseAllInk,
+                Highlighter = HighlighterSetting,
+                APPLICATION = AppLaunch,
+                PENMENU = OpenPenMenu,
+                Enabled = EnableWriteIt,
+                Disabled = DisableWriteIt,
+                SettingsButton = Settings,
+                FeedbackButton = Feedback,
+                TrayQuit = Exit,
+                TrayNewCanvas = NewCanvas_Systray,
             }
 
             public enum PenThickness
@@ -237,6 +307,9 @@ namespace com.evritra.utilities.writeit.metrics
                 Thin,
                 Medium,
                 Thick,
+                THIN = Thin,
+                MEDIUM = Medium,
+                THICK = Thick,
             };
 
             public enum PenType
@@ -244,6 +317,7 @@ namespace com.evritra.utilities.writeit.metrics
                 EMR,
                 Active,
                 Passive,
+                NoPen,
             };
 
             public enum SelfUpdateResult

@@ -558,8 +558,9 @@ namespace com.evritra.utilities.writeit.metrics
                 // when the flag already holds the target value.
                 if (forceMetric || metricsEnabled)
                 {
-                    IsEnabled = false;
+                    // Logged while still enabled, so the Disable event itself is recorded.
                     _Singleton.LogMetricsStatusChange(ConstantsAndEnumerations.Metrics.EnableValue.Disable.ToString());
+                    IsEnabled = false;
                     UpdateSettings();
                     
                 }
