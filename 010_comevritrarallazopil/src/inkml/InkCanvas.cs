@@ -92,7 +92,7 @@ namespace com.evritra.rallazo.pil.inkml
                 if(secondNode.NodeType == XmlNodeType.Element) {
                     XElement child = (XElement) secondNode;
 
-                    if (child.Name.LocalName == InkTraceFormat.getInkmlName()) {
+                    if (child.Name.LocalName == InkTraceFormat.GetInkmlName()) {
                         InkTraceFormat inkmlTraceFormat = new InkTraceFormat(GetInk());
 
                         inkmlTraceFormat.BuildFromXMLNode(child);

@@ -161,7 +161,7 @@ namespace com.evritra.rallazo.pil.inkml
                         InkCanvasTransform canvasTransform = new InkCanvasTransform(GetInk());
                         canvasTransform.BuildFromXMLNode(childNode);
                         m_canvasTransformRef = canvasTransform.GetId();
-                    } else if (childName.Equals(InkTraceFormat.getInkmlName()))
+                    } else if (childName.Equals(InkTraceFormat.GetInkmlName()))
                     {
                         InkTraceFormat traceFormat = new InkTraceFormat(GetInk());
                         traceFormat.BuildFromXMLNode(childNode);

@@ -54,7 +54,7 @@ namespace com.evritra.rallazo.pil.inkml
             // An explicit brushRef wins over any inherited brush.
             if (m_brushRef != null)
             {
-                return (InkBrush)GetInk().GetDefinitions().Get(m_brushRef);
+                return (InkBrush)GetInk().GetDefinitions().get(m_brushRef);
             }
             else if (HasLocalContext() && GetLocalContext().GetBrush() != null)
             {
@@ -103,7 +103,7 @@ namespace com.evritra.rallazo.pil.inkml
         internal override void BuildFromXMLNode(XElement node)
         {
             base.BuildFromXMLNode(node);
-            m_brushRef = LoadAttribute(node, INKML_ATTR_BRUSHREF);
+            m_brushRef = LoadAttribute(node, INKML_ATTR_BRUSHREF, null);
             m_timeOffset = Double.Parse(LoadAttribute(node, INKML_ATTR_TIMEOFFSET, "0"),
                 System.Globalization.CultureInfo.InvariantCulture);
             List<Formatter> list = new List<Formatter>();
@@ -172,8 +172,8 @@ namespace com.evritra.rallazo.pil.inkml
             parent.Add(element);
             base.ExportToInkML(element);
 
-            WriteAttribute(element, INKML_ATTR_BRUSHREF, m_brushRef);
-            WriteAttribute(element, INKML_ATTR_TIMEOFFSET, m_timeOffset+"");
+            WriteAttribute(element, INKML_ATTR_BRUSHREF, m_brushRef, null);
+            WriteAttribute(element, INKML_ATTR_TIMEOFFSET, m_timeOffset+"", "0");
             StringBuilder strBuilder = new StringBuilder();
             List<Formatter> list = new List<Formatter>();
 

@@ -26,6 +26,9 @@ namespace com.evritra.rallazo.pil.inkml
         /// </summary>
         internal override string GetNext(double next)
         {
+            // Values are taken as printed (three decimals), so the differences add up on load to
+            // the printed values without drift.
+            next = Math.Round(next, 3);
             if (m_state == State.EXPLICIT && !m_explicitSet)
             {
                 m_explicit = next;
@@ -151,9 +154,9 @@ namespace com.evritra.rallazo.pil.inkml
                 return "?";
             }
 
-            int integralPart = Math.Abs((int)d);
+            long integralPart = Math.Abs((long)d);
             bool negative = d < 0;
-            int fracturePart = (int)Math.Round(Math.Abs(d - integralPart) * 1000);
+            int fracturePart = (int)Math.Round((Math.Abs(d) - integralPart) * 1000);
 
             // Rounding can reach 1000 thousandths, which carries into the integral part.
             if(fracturePart == 1000)

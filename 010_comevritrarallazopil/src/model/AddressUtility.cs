@@ -532,8 +532,9 @@ namespace com.evritra.rallazo.pil.model
 
                 if (targetIndices.Count > 0)
                 {
-                    // Only rebinds the local parameter; the caller's list is not changed.
-                    doubleSinglesList = new List<int>(targetIndices);
+                    // The caller's list takes the indexes in the regrouped list.
+                    doubleSinglesList.Clear();
+                    doubleSinglesList.AddRange(targetIndices);
                 }
             }
             catch (Exception e)

@@ -5,7 +5,6 @@ using System.Text;
 
 using com.evritra.rallazo.pil;
 using com.evritra.rallazo.pil.controller_engine;
-using com.evritra.rallazo.pil.file_utils;
 using com.evritra.rallazo.pil.gesture;
 using com.evritra.rallazo.pil.nodes;
 using com.evritra.rallazo.pil.results;
@@ -215,7 +214,10 @@ namespace com.evritra.rallazo.pil.model
                 {
                     var nAge = s_node.GetStroke().getAge();
                     if (nAge < nullAge)
+                    {
                         lastStrokeNode = s_node;
+                        nullAge = nAge;
+                    }
                 }
             }
             // RemoveNode drops the node from the root list and tells the view to remove its
@@ -1119,7 +1121,7 @@ namespace com.evritra.rallazo.pil.model
             BoundingRegion presentBound, nextNodeBound;
             List<Node> linechildList;
             int index;
-            BoundingRegion lastNodeBound, firstNodeBound;
+            RectF lastNodeBound, firstNodeBound;
             RectF lineBound;
             bool nextWord;
             List<Node> delnodeList;
@@ -2421,8 +2423,8 @@ namespace com.evritra.rallazo.pil.model
                             averageMoveValue = PageConstants.PARACHECK_Y_MIN;
                         }
 
-                        BoundingRegion beforebound = null;
-                        BoundingRegion afterbound = null;
+                        RectF beforebound = null;
+                        RectF afterbound = null;
                         if (rebottomParagraphs.Count > 0)
                         {
                             Node node2 = rebottomParagraphs[0];
@@ -2725,9 +2727,10 @@ namespace com.evritra.rallazo.pil.model
         private void inkWordDelete(Dictionary<Node, List<InkWord>> inkWordDeleteDic, ref List<Node> removeNodeList, ref List<Node> updateNodeList)
         {
             bool auto_Reflow = Settings.GetInstance().DeleteAutoReflow;
-            Sort(inkWordDeleteDic.Keys.ToList<Node>());
+            List<Node> sortedParents = inkWordDeleteDic.Keys.ToList<Node>();
+            Sort(sortedParents);
             //remove the strokenode, the inkword,if it is the inkline or paragraph is empty,remove it  ,then reflow
-            foreach (NodeLayout parent2 in inkWordDeleteDic.Keys)
+            foreach (NodeLayout parent2 in sortedParents)
             {
                 List<InkWord> currentInkWordList;
                 inkWordDeleteDic.TryGetValue(parent2, out currentInkWordList);
@@ -3538,8 +3541,9 @@ namespace com.evritra.rallazo.pil.model
                     }
                     afterWordMove.offsetTo(loc.X, loc.Y);
                     // A word that does not fit closes the current line. It is not removed, and it
-                    // starts the next line.
-                    if (afterWordMove.getRight() > currentRightWall)
+                    // starts the next line; the first word of a line is placed even when it is
+                    // wider than the line.
+                    if (afterWordMove.getRight() > currentRightWall && reflowWordSameLines.Count > 0)
                     {
                         isLocFind = true;   //break
                         continue;
@@ -3567,8 +3571,7 @@ namespace com.evritra.rallazo.pil.model
                 }
                 if (reflowWordSameLines.Count > 0)
                 {
-                    // A line is made only from words that fit. A word wider than the whole space
-                    // fits no line: reflowWords never shrinks and the loop does not end.
+                    // A line is made from the words that fit, or from one word wider than the line.
                     TextLine newInKLine = new TextLine(reflowWordSameLines);
                     NewNodeList.Add(newInKLine);
                     loc.X = curRectInser_par.getLeft();
@@ -3610,7 +3613,7 @@ namespace com.evritra.rallazo.pil.model
 
                     foreach (Node childTemp in findChild)
                     {
-                        BoundingRegion rinkRect = new RectF((RectF)childTemp.GetBoundingRegion());
+                        RectF rinkRect = new RectF((RectF)childTemp.GetBoundingRegion());
 
                         if (rinkRect.intersect(boundOfnewNode))
                         {

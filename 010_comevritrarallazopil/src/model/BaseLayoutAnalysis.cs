@@ -5,7 +5,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
-using com.evritra.rallazo.pil.language.general;
 
 namespace com.evritra.rallazo.pil.model
 {

@@ -5,13 +5,7 @@ using System.Collections.Generic;
 
 namespace com.evritra.rallazo.pil.model
 {
-	enum Filter {
-		NONE,
-		GAUSSIAN_5,
-		GAUSSIAN_11,
-        SAVITZKY_GOLAY_5,
-        SAVITZKY_GOLAY_11,
-	}
+	// enum Filter is declared once, in Filter.cs.
 
 	/// <summary>
 	/// Symmetric smoothing kernel: weight[0] is the centre and weight[k] applies to both samples k

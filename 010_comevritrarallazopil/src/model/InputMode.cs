@@ -13,6 +13,10 @@ namespace com.evritra.rallazo.pil.model
         /// <summary>
         /// Ink that was turned into a command after it was drawn.
         /// </summary>
-        InkConvertedToCommand
+        InkConvertedToCommand,
+        INK = Ink,
+        isInkInput = Ink,
+        isGestureInput = Command,
+        isEraserInput = StrokeEraser
     }
 }

@@ -46,7 +46,15 @@ namespace com.evritra.rallazo.pil.model
             Up,
             HoverEnter,
             Hover,
-            HoverLeave
+            HoverLeave,
+            OutOfRange,
+            Leave,
+            InRange,
+            Update,
+            ACTION_DOWN = Down,
+            ACTION_MOVE = Move,
+            ACTION_UP = Up,
+            HoverExit = HoverLeave
         };
 
         public enum SourceType
@@ -56,7 +64,14 @@ namespace com.evritra.rallazo.pil.model
             /// </summary>
             Pen = 0,
             Finger,
-            Mouse
+            Mouse,
+            PEN = Pen,
+            pen = Pen,
+            TYPE_Pen = Pen,
+            FINGER = Finger,
+            TYPE_Finger = Finger,
+            Touch = Finger,
+            mouse = Mouse
         };
 
         public UInt32 PointerID

@@ -522,8 +522,8 @@ namespace com.evritra.rallazo.pil.model
                 }
             }
 
-            //forcing to True
-            if(falseCount >= 0)
+            // One line judged a drawing makes the whole a drawing.
+            if(falseCount > 0)
             {
                 return true;
             }
@@ -551,7 +551,10 @@ namespace com.evritra.rallazo.pil.model
             }
             string strWordlist = ConcatenateAsString(wordlist);
             bool addysHere = AddressUtility.ContainsAddressIndicator(strWordlist);
-            bool isItJustAnEmail = AddressUtility.ThisEntireStringIsAnEmailAddress(strWordlist);
+            // Words glued into an email count as one address unless one of several words already
+            // is a whole email address by itself (then the others are words of their own).
+            bool isItJustAnEmail = AddressUtility.ThisEntireStringIsAnEmailAddress(strWordlist)
+                && (wordlist.Count == 1 || !wordlist.Exists(w => w.GetText() != null && AddressUtility.ThisEntireStringIsAnEmailAddress(w.GetText())));
             if (addysHere)
             {
                 // The following, because if they're using the IPAddr bar, 3 periods means an IP not an ellipses
@@ -715,7 +718,18 @@ namespace com.evritra.rallazo.pil.model
                 isObjectString = false;
                 newWordText = "";
 
-                // Double-single indexes are checked before the entry's type is read.
+                if (wordlist[i].GetType().Equals(typeof(InkWord)))
+                {
+                    word = (InkWord)wordlist[i];
+                    newWordText = word.GetText();
+                }
+                else if (wordlist[i].GetType().Equals(typeof(string)))
+                {
+                    isObjectString = true;
+                    newWordText = (String)wordlist[i];
+                }
+
+                // Double-single indexes rewrite the entry's own text, read above.
                 if (doubleSinglesList.FindIndex(item => item == i) >= 0)
                 {
                     string newWordSansCount = "";
@@ -726,16 +740,6 @@ namespace com.evritra.rallazo.pil.model
                     }
 
                     newWordText = newWordSansCount + "\"";
-                }
-                else if (wordlist[i].GetType().Equals(typeof(InkWord)))
-                {
-                    word = (InkWord)wordlist[i];
-                    newWordText = word.GetText();
-                }
-                else if (wordlist[i].GetType().Equals(typeof(string)))
-                {
-                    isObjectString = true;
-                    newWordText = (String)wordlist[i];
                 }
 
                 if (i == 0 && newWordText != null)
@@ -1027,7 +1031,12 @@ namespace com.evritra.rallazo.pil.model
             Time,
             Movement,
             StillTouching,
-            FirstTime
+            FirstTime,
+            INVALID_NUMBER_OF_FINGERS,
+            SUCCESS = Success,
+            DELAY_TOO_LONG = Time,
+            MOVEMENT_LENGTH_TOO_LONG = Movement,
+            FIRST_TAP = FirstTime
         }
     }
 

@@ -3,13 +3,11 @@ using System.Collections.Generic;
 using System.Linq;
 using com.evritra.rallazo.pil.nodes;
 using com.evritra.rallazo.pil.results;
-using com.evritra.rallazo.pil.util;
 using Windows.Foundation;
 using Windows.UI.Xaml.Controls;
 using Windows.UI.Xaml.Media;
 using Windows.UI.Xaml.Media.Imaging;
 using com.evritra.rallazo.pil.controller_engine;
-using com.evritra.rallazo.pil.geo_module.core;
 using com.evritra.rallazo.pil.gesture;
 
 
@@ -90,6 +88,22 @@ namespace com.evritra.rallazo.pil.model
         public List<InkWord> GetAllWords()
         {
             return m_Layout.GetAllWords();
+        }
+
+        /// <summary>
+        /// Removes every node from the page's layout.
+        /// </summary>
+        public void ClearAndReset()
+        {
+            m_Layout.Clear();
+        }
+
+        /// <summary>
+        /// The text lines of all paragraphs on the page.
+        /// </summary>
+        public List<TextLine> GetTextLineNodes()
+        {
+            return m_Layout.GetAllLines();
         }
 
         /// <summary>

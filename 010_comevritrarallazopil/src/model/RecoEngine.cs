@@ -8,6 +8,8 @@ namespace com.evritra.rallazo.pil.model
         Microsoft_Win_8,
         Microsoft_XP_Tablet,
         GardeTix,
-        Hanvon
+        Hanvon,
+        SvrV3,
+        Microsoft = Microsoft_Win_8
     }
 }

@@ -6,7 +6,6 @@ using System.Runtime.CompilerServices;
 using Windows.Foundation;
 using Windows.UI;
 using com.evritra.rallazo.pil.gesture;
-using com.evritra.rallazo.pil.util;
 
 
 namespace com.evritra.rallazo.pil.model
@@ -383,14 +382,13 @@ namespace com.evritra.rallazo.pil.model
 
         public Boolean DoesNotHaveLeadingQuote
         {
-            get { return m_LeadingQuoteCancelNodeRemoved; }
+            get { return !m_LeadingQuoteCancelNodeRemoved; }
             set
             {
-                this.m_LeadingQuoteCancelNodeRemoved = value;
+                this.m_LeadingQuoteCancelNodeRemoved = !value;
             }
         }
 
-        public delegate void OnSettingChangedDelegate(String param);
         /// <summary>
         /// Initialised with an empty handler, so the event is never null unless every handler is
         /// removed; the setters below without a null check rely on this.

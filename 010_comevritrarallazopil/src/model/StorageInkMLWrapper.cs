@@ -76,6 +76,18 @@ namespace com.evritra.rallazo.pil.model
                     this.buildInkTraceGroup(node, traceGroup);
                     ink.AddTrace(traceGroup);
                 }
+                else if (node is BulletedList)
+                {
+                    // A list is saved as its items' paragraphs, which load back as paragraphs.
+                    foreach (Node item in node.GetChildren())
+                    {
+                        InkTraceGroup traceGroup = new InkTraceGroup(ink, null);
+                        traceGroup.Annotate(NODE_TYPE, typeof(Paragraph).Name);
+                        traceGroup.Annotate(RECOGNIZED, ((Paragraph)item).GetText());
+                        this.buildInkTraceGroup(item, traceGroup);
+                        ink.AddTrace(traceGroup);
+                    }
+                }
                 else if (node is Rectangle || node is Triangle)
                 {
                     //ignore the 2 types for inkml saving
@@ -135,8 +147,8 @@ namespace com.evritra.rallazo.pil.model
             if (!file.Exists) { return null; }
             string name = file.Name;
 
-            // The page name is the file name including its extension.
-            Page page = new Page(name, layout==null? new BaseLayout() : layout);
+            // The page's creation time is the file's, in the form a new Page stamps.
+            Page page = new Page(file.CreationTime.ToString("yyyy-MM-dd HH：mm：ss：ffff"), layout==null? new BaseLayout() : layout);
 
 
 
@@ -200,6 +212,11 @@ namespace com.evritra.rallazo.pil.model
                                     string recognized = inkTrace.GetAnnotation(RECOGNIZED);
                                     InkWord word = new InkWord();
                                     word.SetText(recognized);
+                                    RecoLanguage language;
+                                    if (Enum.TryParse(inkTrace.GetAnnotation(LANGUAGE), out language))
+                                    {
+                                        word.SetLanguage(language);
+                                    }
 
                                     // Passing a null page makes the leaves attach to the word.
                                     // processInkTraceLeaf casts any non-null parent to InkNode.

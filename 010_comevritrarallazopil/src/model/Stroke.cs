@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Windows.Foundation;
 using com.evritra.rallazo.pil.nodes;
-using com.evritra.rallazo.pil.interfaces;
 
 namespace com.evritra.rallazo.pil.model
 {
@@ -82,8 +81,7 @@ namespace com.evritra.rallazo.pil.model
         /// </summary>
         MotionEvent.SourceType m_strokeInputSource;
         /// <summary>
-        /// Guards applyFilter so a stroke is smoothed at most once. The separate mSmoothApplied
-        /// flag set by setSmoothApplied does not affect it.
+        /// Guards applyFilter so a stroke is smoothed at most once; setSmoothApplied sets it too.
         /// </summary>
         private bool m_smoothApplied = false;
 
@@ -383,8 +381,7 @@ namespace com.evritra.rallazo.pil.model
 
         public long getPointEventTime(int i)
         {
-            // Builders that only call AddStrokePoint never fill mEventTime, so points without a
-            // time read as 0 instead of throwing.
+            // An index past the stored times reads as 0 instead of throwing.
             if (mEventTime != null && mEventTime.Count > i)
             {
                 return mEventTime[i];
@@ -462,6 +459,8 @@ namespace com.evritra.rallazo.pil.model
             mX.Add(sp.X);
             mY.Add(sp.Y);
             mPressure.Add(sp.Pressure);
+            // A point without a time of its own is stamped now, on the clock of m_timeStamp.
+            mEventTime.Add(sp.TimeStamp != 0 ? (long)sp.TimeStamp : decimal.ToInt64(decimal.Divide(DateTime.Now.Ticks - new DateTime(1970, 1, 1, 8, 0, 0).Ticks, 10000)));
             // The count is raised before the arc-length step so that m_PointCount-2 indexes the
             // previous point.
             m_PointCount++;
@@ -536,7 +535,7 @@ namespace com.evritra.rallazo.pil.model
 
         internal void setSmoothApplied(bool mSmoothApplied)
         {
-            this.mSmoothApplied = mSmoothApplied;
+            this.m_smoothApplied = mSmoothApplied;
         }
 
         internal void setTimeStamp(long timeStamp)

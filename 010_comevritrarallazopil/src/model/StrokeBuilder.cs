@@ -3,11 +3,8 @@ using System.Collections.Generic;
 
 using com.evritra.rallazo.pil.model;
 using com.evritra.rallazo.pil.nodes;
-using com.evritra.rallazo.pil.utilities;
-using com.evritra.rallazo.pil.interfaces;
 using com.evritra.rallazo.pil.controller_engine;
 using System.Timers;
-using com.evritra.rallazo.pil.gardetix;
 
 namespace com.evritra.rallazo.pil.model
 {

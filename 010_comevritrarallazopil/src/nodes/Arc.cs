@@ -4,7 +4,6 @@ using com.evritra.rallazo.pil.results;
 
 namespace com.evritra.rallazo.pil.nodes
 {
-    using Log = com.evritra.utilities.Log;
 
 	/// <summary>
 	/// Arc shape; centre, axes, angles and both ends are copied from the recognizer result and stay

@@ -4,7 +4,6 @@ using com.evritra.rallazo.pil.results;
 
 namespace com.evritra.rallazo.pil.nodes
 {
-    using Log = com.evritra.utilities.Log;
 
     /// <summary>
     /// Arrow shape; tip is the result's To point and tail its From point.

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 
 namespace com.evritra.rallazo.pil.nodes
 {
-    using Log = com.evritra.utilities.Log;
 
     /// <summary>
     /// Rectangle that can be rebuilt from a list of stroke node regions.
@@ -76,14 +75,6 @@ namespace com.evritra.rallazo.pil.nodes
 			{
 				getLeft(),
 				getTop()
-			};
-        }
-        public double[] getDimensions()
-        {
-            return new double[]
-			{
-				getWidth(),
-				getHeight()
 			};
         }
         public override string ToString()

@@ -4,7 +4,6 @@ using com.evritra.rallazo.pil.results;
 
 namespace com.evritra.rallazo.pil.nodes
 {
-    using Log = com.evritra.utilities.Log;
 
 	/// <summary>
 	/// Bracket pair; the opening corners lie on the left edge of the open bracket's bounds and the

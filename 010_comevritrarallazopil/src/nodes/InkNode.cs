@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using com.evritra.rallazo.pil.model;
 
 namespace com.evritra.rallazo.pil.nodes
 {

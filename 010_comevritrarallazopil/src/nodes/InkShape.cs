@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using com.evritra.rallazo.pil.model;
 
 using Windows.Foundation;
 
@@ -9,7 +10,6 @@ namespace com.evritra.rallazo.pil.nodes
 {
     using ArtificialPolygon = com.evritra.rallazo.pil.gesture.ArtificialPolygon;
     using Builder = com.evritra.rallazo.pil.gesture.ArtificialPolygon.Builder;
-    using Log = com.evritra.utilities.Log;
     
     /// <summary>
     /// Recognized shape built from a recognizer result; label and score are copied at construction

@@ -352,8 +352,16 @@ namespace com.evritra.rallazo.pil.nodes
             return ret;
         }
 
+        /// <summary>
+        /// Detaches from the parent, as InkNode.onDelete does.
+        /// </summary>
         internal void OnDelete()
         {
+            if (this.m_parent != null)
+            {
+                this.m_parent.RemoveChild(this);
+                this.m_parent = null;
+            }
         }
 
         protected virtual void registerElements()

@@ -4,7 +4,6 @@ using Windows.Foundation;
 
 namespace com.evritra.rallazo.pil.nodes
 {
-    using Log = com.evritra.utilities.Log;
 
     /// <summary>
     /// Text layout node that puts words into lines and reflows them around a set of wrap

@@ -393,9 +393,8 @@ namespace com.evritra.rallazo.pil.nodes
                         TextLine tl = (TextLine)m_children[i]; 
                         if (tl.GetChildren().Contains(w))
                         {
-                            // Removes straight from the child list, unlike removeWord which goes
-                            // through RemoveChild.
-                            tl.GetChildren().Remove(w);
+                            // Removed through RemoveChild, as removeWord does.
+                            tl.RemoveChild(w);
                             if (tl.HasNoChildren())
                             {
                                 m_children.RemoveAt(i);

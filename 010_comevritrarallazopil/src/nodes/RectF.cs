@@ -136,12 +136,11 @@ namespace com.evritra.rallazo.pil.nodes
 
         public void inset(double dx, double dy)
         {
-            // Each side moves by half of dx, so the total shrink is dx, e.g. inset(4,0) on width
-            // 10 gives width 6 shifted right by 2.
-            rect.X += dx / 2;
-            rect.Y += dy / 2;
-            rect.Width -= dx;
-            rect.Height -= dy;
+            // Each side moves by dx, e.g. inset(2,0) on width 10 gives width 6 shifted right by 2.
+            rect.X += dx;
+            rect.Y += dy;
+            rect.Width -= 2 * dx;
+            rect.Height -= 2 * dy;
             set(rect);
         }
 
@@ -393,6 +392,15 @@ namespace com.evritra.rallazo.pil.nodes
         public double getHeight()
 		{
 			return bottom - top;
+        }
+
+        public double[] getDimensions()
+        {
+            return new double[]
+			{
+				getWidth(),
+				getHeight()
+			};
         }
 
         public double getCenterX()

@@ -14,11 +14,6 @@ namespace com.evritra.rallazo.pil.results
 	{
 		private Point m_to;
 		private Point m_from;
-		/// <summary>
-		/// This field shadows the base score, and the override below returns it instead of the
-		/// score passed to the constructor.
-		/// </summary>
-		private double m_resemblanceScore;
 
 		public RArrow()
 		{
@@ -43,7 +38,7 @@ namespace com.evritra.rallazo.pil.results
 
 		public override double GetResemblanceScore()
 		{
-			return m_resemblanceScore;
+			return base.GetResemblanceScore();
 		}
 
 		public override string GetLabel()
