@@ -7,9 +7,7 @@ using System.IO;
 using System.Linq;
 using com.evritra.writeanywhere;
 using System.Threading;
-#if METRICS // set once the usage statistics (issue 4) are in the build; remove the #if then
 using com.evritra.utilities.writeit.metrics;
-#endif
 using System.Text;
 using com.evritra.writeanywhere.Settings;
 using com.evritra.writeanywhere.Settings.Enumerations;
@@ -771,11 +769,9 @@ namespace com.evritra.utilities
                 {
                     sendingExceptionMetrics = true;
                     internalLog = additionalExceptionInformation.Replace("; \r\n","");
-                    internalLog = additionalExceptionInformation.Replace("'", "''");
-                    internalLog = additionalExceptionInformation.Replace("com.evritra.writeanywhere.", "WI.");
-#if METRICS
+                    internalLog = internalLog.Replace("'", "''");
+                    internalLog = internalLog.Replace("com.evritra.writeanywhere.", "WI.");
                     WRITEitMetricsManager.Instance.LogException(internalLog);
-#endif
                 }
                 else
                 {
