@@ -5,9 +5,7 @@ using System.Runtime.InteropServices.WindowsRuntime;
 using Windows.Foundation.Collections;
 using uv = com.evritra.rallazo.pil.results;
 
-using com.evritra.rallazo.pil.messages;
 using com.evritra.rallazo.pil.model;
-using com.evritra.rallazo.pil.resources;
 using com.evritra.rallazo.pil.nodes;
 using com.evritra.rallazo.pil.results;
 using com.evritra.rallazo.pil.recognition_controller;
@@ -140,11 +138,8 @@ namespace com.evritra.rallazo.pil.command_controller
                     if (m_remainderNodes.Count > 0)
                     {
                         _pageAccess.AddNodes(m_remainderNodes);
-                
-                        if (m_isRecognized)
-                        {
-                            await RunRecognition(_pageAccess);
-                        }
+
+                        await RunRecognition(_pageAccess);
                     }
                 }
             }

@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 
 using com.evritra.rallazo.pil.nodes;
 using com.evritra.rallazo.pil.model;
-using com.evritra.rallazo.pil.debug;
 using com.evritra.rallazo.pil.controller_engine;
 
 namespace com.evritra.rallazo.pil.command_controller

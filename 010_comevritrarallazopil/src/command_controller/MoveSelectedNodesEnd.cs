@@ -32,12 +32,22 @@ namespace com.evritra.rallazo.pil.command_controller
 
         public async override System.Threading.Tasks.Task Execute(PageAccess _pageAccess)
         {
+            if (m_movedNodeList != null)
+            {
+                // Redo: the nodes move again by the offset Undo took back.
+                _pageAccess.RemoveNodes(m_movedNodeList);
+                foreach (Node item in m_movedNodeList)
+                {
+                    item.Offset(m_offset.X, m_offset.Y);
+                }
+                _pageAccess.AddNodes(m_movedNodeList);
+                await RunRecognition(_pageAccess);
+                return;
+            }
+
             // update the geometry
             BaseLayout layout = _pageAccess.GetPage().GetLayout();
             layout.isMoving = true;
-            // lastMoveLocation is set to the current point before the difference below is taken,
-            // so that difference is always zero and this step adds no offset of its own.
-            layout.lastMoveLocation = new Point(m_movedLocation.X, m_movedLocation.Y);
 
             List<Node> movedNodeList = layout.movedNodeList;
 

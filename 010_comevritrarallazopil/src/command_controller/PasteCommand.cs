@@ -3,8 +3,6 @@ using System.Collections.Generic;
 
 using com.evritra.rallazo.pil.nodes;
 using Windows.UI.Input.Inking;
-using png = Windows.UI.Xaml.Media.Imaging;
-using Windows.UI.Xaml.Media.Imaging;
 using Windows.UI.Xaml.Data;
 using Windows.Foundation;
 using Windows.UI.Xaml;
@@ -12,21 +10,14 @@ using Windows.UI;
 using Windows.UI.Core;
 
 using com.evritra.rallazo.pil.gesture;
-using com.evritra.rallazo.pil.render;
-using com.evritra.rallazo.pil.controls;
 using com.evritra.rallazo.pil.controller_engine;
-using com.evritra.rallazo.pil.nodes.helper;
-using com.evritra.rallazo.pil.datautility;
 using com.evritra.rallazo.pil.results;
-using com.evritra.rallazo.pil.emulog;
-using com.evritra.rallazo.pil.controls_w8;
 using System.Threading.Tasks;
 using com.evritra.rallazo.pil.model;
 using com.evritra.rallazo.pil.recognition_controller;
 
 namespace com.evritra.rallazo.pil.command_controller
 {
-	using LayoutRoot = com.evritra.rallazo.pil.nodes.Layout;
 	internal class PasteCommand : IUndoableCommand
 	{
 		Point m_pastePoint;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using com.evritra.rallazo.pil.nodes;
-using com.evritra.rallazo.pil.mathlib;
 using com.evritra.rallazo.pil.model;
 
 namespace com.evritra.rallazo.pil.command_controller

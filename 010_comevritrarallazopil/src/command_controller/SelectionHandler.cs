@@ -4,7 +4,6 @@ using com.evritra.rallazo.pil.gesture;
 using com.evritra.rallazo.pil.nodes;
 using com.evritra.rallazo.pil.model;
 using System.Threading.Tasks;
-using com.evritra.rallazo.pil.session;
 
 namespace com.evritra.rallazo.pil.command_controller
 {

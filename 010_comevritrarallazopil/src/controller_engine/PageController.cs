@@ -195,8 +195,7 @@ namespace com.evritra.rallazo.pil.controller_engine
             m_savedMsg.what = -1;
             this.m_pageAccess = new PageAccess();
 
-            // If RecoEngine matches none of these three values, m_recongnitionController stays
-            // null and the event subscription below throws.
+            // An engine with no controller of its own (Hanvon, SvrV3) gets the default one.
             if (Settings.GetInstance().RecoEngine == RecoEngine.Microsoft)
             {
                 this.m_recongnitionController = new MSTextRecognitionController();
@@ -208,6 +207,10 @@ namespace com.evritra.rallazo.pil.controller_engine
             else if (Settings.GetInstance().RecoEngine == RecoEngine.Microsoft_XP_Tablet)
             {
                 this.m_recongnitionController = new VistaTextRecognitionController();
+            }
+            else
+            {
+                this.m_recongnitionController = new MSTextRecognitionController();
             }
 
             this.m_commandInvoker = new CommandInvoker(this.m_pageAccess);
@@ -640,8 +643,7 @@ namespace com.evritra.rallazo.pil.controller_engine
         /// </summary>
         public void UnLockPage()
         {
-            // Only ends a lock that is currently waiting. See the LOCK_PAGE case for what happens
-            // on later locks.
+            // Ends the lock that is waiting, or the next one if none waits yet.
             m_cts.Cancel(); 
         }
 
@@ -823,6 +825,22 @@ namespace com.evritra.rallazo.pil.controller_engine
             return this.m_pageAccess.IsEmpty();
         }
 
+        /// <summary>
+        /// Indicates if the page holds more words than the word buffer of the preview
+        /// (TextRecognition/MaxWordsViewedInPreview, 100 when unset)
+        /// </summary>
+        /// <returns>true if the page is past its buffer size</returns>
+        public bool IsWAReachOutOfBufferSize()
+        {
+            int bufferSize;
+            if (!com.evritra.writeanywhere.Settings.SettingsManager.Instance.TryGet<int>(
+                    com.evritra.writeanywhere.Settings.Enumerations.SettingsKey.OCRPreviewInRange, out bufferSize))
+            {
+                bufferSize = 100;
+            }
+            return this.m_pageAccess.GetAllWords().Count > bufferSize;
+        }
+
         private bool m_strikingThrough = false;
         /// <summary>
         /// This accessor sets to true when we need to know that we are striking
@@ -830,9 +848,7 @@ namespace com.evritra.rallazo.pil.controller_engine
         /// </summary>
         public bool IsStrikingThrough
         {
-            // The setter ignores value and always stores true. Only ProcessGestureImpl clears the
-            // flag.
-            set { this.m_strikingThrough = true; }
+            set { this.m_strikingThrough = value; }
             get { return this.m_strikingThrough; }
         }
 
@@ -873,6 +889,11 @@ namespace com.evritra.rallazo.pil.controller_engine
                     this.m_recongnitionController = new VistaTextRecognitionController();
                     this.m_recongnitionController.NewTextRecognized += new TextRecognizedDelegate(RecoController_NewTextRecognized);
                 }
+                else
+                {
+                    this.m_recongnitionController = new MSTextRecognitionController();
+                    this.m_recongnitionController.NewTextRecognized += new TextRecognizedDelegate(RecoController_NewTextRecognized);
+                }
             }
 
         }
@@ -908,9 +929,10 @@ namespace com.evritra.rallazo.pil.controller_engine
                             msg = m_savedMsg;
                             m_savedMsg.what = -1;
                         }
-                        else
+                        else if (!source.TryReceive(out msg))
                         {
-                            source.TryReceive(out msg);
+                            // ClearPage drained the buffer meanwhile.
+                            continue;
                         }
 
                         // ADD_STROKE peeks at the next message. isRecognized stays false only
@@ -997,13 +1019,12 @@ namespace com.evritra.rallazo.pil.controller_engine
                                         this.m_msgToView.PageLocked();
                                         try
                                         {
-                                            // m_cts is never replaced after Cancel. A later
-                                            // LOCK_PAGE sees a token that is already cancelled,
-                                            // throws at once and goes straight to PageUnLocked.
                                             await Task.Delay(-1, m_cts.Token);
                                         }
                                         catch
                                         {
+                                            // A new token for the next lock.
+                                            m_cts = new CancellationTokenSource();
                                             this.m_msgToView.PageUnLocked();
                                         }
                                     }
@@ -1103,7 +1124,7 @@ namespace com.evritra.rallazo.pil.controller_engine
             {
                 DesktopLogger.WriteLine("Exception in ConsumeAsync loop", e);
             }
-            DesktopLogger.WriteLine("PIL = Exiting ConsumeAsync loop", DesktopLogger.DEBUG_LEVEL.High);
+            DesktopLogger.WriteLine("PIL = Exiting ConsumeAsync loop", DesktopLogger.DEBUG_LEVEL.TERSE);
         }
 
         class DeselectAllNodesPageCommand : PageCommand

@@ -604,10 +604,6 @@ namespace com.evritra.rallazo.pil.gesture
     class VOtextRecognition: IDisposable
     {
     
-        static readonly string MSB_DIR = System.AppDomain.CurrentDomain.BaseDirectory + "/Gardetixs";
-
-        static readonly string RESOURCE_DIR = MSB_DIR + "/resources/";
-
         static readonly string AK_CUR_FLAG = "ak-cur";
         static readonly string LK_TEXT_FLAG = "lk-text";
 
@@ -624,7 +620,8 @@ namespace com.evritra.rallazo.pil.gesture
             m_recognizer = StructuredInputRecognizer.Create(m_engine);
             m_recognizer.WordCandidateListSize = 5;
 
-            String verticalResource = RESOURCE_DIR + "en_US";
+            // The same resource folders as the text recognizer's (VOTextRecognitionController).
+            String verticalResource = VOTextRecognitionController.GetResourcePath("en_US");
 
             //add resource
             var files = Directory.EnumerateFiles(verticalResource, "*.res*", SearchOption.AllDirectories);

@@ -34,5 +34,25 @@ namespace com.evritra.rallazo.pil.gesture
 
         /** Go Back, Uses symbol at the bottom left corner of rect*/
         Backspace,
+
+        // The names 002, 007 and 011 use, each the gesture the detector reports for it.
+        None = Unknown,
+        SELECTOR = Unknown,
+        Circle = Lasso,
+        SelectionStroke = Lasso,
+        CorrectAWord = Lasso,
+        RECT = Lasso,
+        Line = LineToLeft,
+        Strikethrough = LineToLeft,
+        ZigZag = LineToRight,
+        DoubleStrikethrough = LineToRight,
+        Clear = BigX,
+        Space = VerticalLine,
+        Caret = ChevronUp,
+        CorrectAnInkStroke = ChevronUp,
+        CaretBackwards = ChevronDown,
+        ScribbleInWriteAnywhereArea = ChevronDown,
+        Delete = Backspace,
+        NODE_NEW = Backspace,
     }
 }

@@ -9,7 +9,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
-using Windows.UI.Xaml.Controls;
 
 namespace com.evritra.rallazo.pil.gesture
 {
@@ -53,7 +52,11 @@ namespace com.evritra.rallazo.pil.gesture
             Tap         = 1 << 0, 
             Hold        = 1 << 1,
             StrokeHold  = 1 << 2,
-            All         = Tap | Hold | StrokeHold 
+            All         = Tap | Hold | StrokeHold,
+            // Names 011 uses: a single or double tap is one onTap with its TapCount.
+            SingleTap   = Tap,
+            DoubleTap   = Tap,
+            TAP_GESTURE = Tap
         };
 
         /// <summary>
@@ -386,7 +389,7 @@ namespace com.evritra.rallazo.pil.gesture
             Dictionary<uint, Timestamped<MotionEvent>> m_upMotionEventRelevant = new Dictionary<uint, Timestamped<MotionEvent>>();
             foreach (uint key in m_upMotionEvent.Keys)
             {
-                if (timestampUpMotionEvent >= timestampDownMotionEvent)
+                if (m_upMotionEvent[key].Timestamp >= m_downMotionEvent[key].Timestamp)
                     m_upMotionEventRelevant[key] = m_upMotionEvent[key];
             }
 
@@ -436,6 +439,8 @@ namespace com.evritra.rallazo.pil.gesture
             tapData.SourceType = MotionEvent.SourceType.Pen;
             // Any finger among the pointers makes the tap a finger tap. Otherwise the source comes
             // from the non-finger pointers.
+            // The pen button counts as pressed when it was pressed on every pointer.
+            tapData.PenButtonPressed = true;
             foreach (uint pid in m_downMotionEventRelevant.Keys)
             {
                 tapData.PenButtonPressed = tapData.PenButtonPressed && m_downMotionEventRelevant[pid].Value.PenButtonPressed; 

@@ -34,9 +34,16 @@ namespace com.evritra.rallazo.pil.recognition_controller
         /// </summary>
         static MSTextRecognitionController()
         {
-            InkManager temp =new InkManager();
-            IReadOnlyList<InkRecognizer> tempInkRecognizers = temp.GetRecognizers();
-            if (tempInkRecognizers.Count > 0) s_inkRecognizers = tempInkRecognizers.ToList();
+            try
+            {
+                InkManager temp =new InkManager();
+                IReadOnlyList<InkRecognizer> tempInkRecognizers = temp.GetRecognizers();
+                if (tempInkRecognizers.Count > 0) s_inkRecognizers = tempInkRecognizers.ToList();
+            }
+            catch (Exception)
+            {
+                // Windows handwriting recognition is absent or disabled: no recognizers.
+            }
         }
 
         public MSTextRecognitionController()
@@ -91,7 +98,7 @@ namespace com.evritra.rallazo.pil.recognition_controller
         public static bool iSupportedLanguage(RecoLanguage lang)
         {
             string name = null;
-            if (MSRecognizerHelper.RecoLang_InkRecognizer_Dict.TryGetValue(lang, out name))
+            if (s_inkRecognizers != null && MSRecognizerHelper.RecoLang_InkRecognizer_Dict.TryGetValue(lang, out name))
             {
                 foreach (var item in s_inkRecognizers)
                 {
@@ -151,6 +158,7 @@ namespace com.evritra.rallazo.pil.recognition_controller
             if (strokenodelist == null || strokenodelist.Count == 0) return new List<RResult>();
 
             m_isBusy = true;
+            m_isCanceled = false;
 
             // A fresh manager per call keeps strokes from earlier calls out of this recognition,
             // so the language has to be applied again next.
@@ -166,6 +174,13 @@ namespace com.evritra.rallazo.pil.recognition_controller
             try
             {
                 IReadOnlyList<InkRecognitionResult> recognitionResults = await m_InkManager.RecognizeAsync(target);
+                if (m_isCanceled)
+                {
+                    // Cancel (ClearPage) drops the results of the strokes being cleared.
+                    m_isCanceled = false;
+                    m_isBusy = false;
+                    return sr;
+                }
                 // Removing each matched stroke from the map leaves exactly the unclaimed strokes.
                 m_InkManager.UpdateRecognitionResults(recognitionResults);
                 foreach (var recognitionResult in recognitionResults)
@@ -215,6 +230,11 @@ namespace com.evritra.rallazo.pil.recognition_controller
             
             m_isBusy = false;
             return sr;
+        }
+
+        public override void Cancel()
+        {
+            m_isCanceled = true;
         }
 
         /// <summary>

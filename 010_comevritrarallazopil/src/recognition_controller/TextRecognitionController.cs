@@ -6,15 +6,11 @@ using com.evritra.rallazo.pil.nodes;
 
 namespace com.evritra.rallazo.pil.recognition_controller
 {
-    public delegate void TextRecognizedDelegate();
-
-   
-
     /// <summary>
     /// Base controller that holds busy state, idle release and language. It also forwards settings
     /// changes to the virtual SetLanuage and SetWritingAdaptation hooks.
     /// </summary>
-    class TextRecognitionController : AbstractRecognitionController
+    abstract class TextRecognitionController : AbstractRecognitionController
     {
         public event TextRecognizedDelegate NewTextRecognized;
         
@@ -29,8 +25,7 @@ namespace com.evritra.rallazo.pil.recognition_controller
 
         public TextRecognitionController()
         {
-            // Subscribes to the Settings singleton, which keeps a reference to this controller for
-            // as long as that subscription lasts.
+            // Subscribes to the Settings singleton until Dispose.
             Settings.GetInstance().OnSettingChanged += TextRecognitionController_OnSettingChanged;
         }
 
@@ -102,7 +97,7 @@ namespace com.evritra.rallazo.pil.recognition_controller
 
         public virtual void Dispose()
         {
-
+            Settings.GetInstance().OnSettingChanged -= TextRecognitionController_OnSettingChanged;
         }
 
         public virtual void SetLanuage(RecoLanguage l)

@@ -11,8 +11,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
-using System.Windows.Threading;
-using System.Xml.Serialization;
 
 namespace com.evritra.rallazo.pil.recognition_controller
 {
@@ -72,6 +70,16 @@ namespace com.evritra.rallazo.pil.recognition_controller
         //Call dispose after finished using this object
         #region
         public override void Dispose()
+        {
+            ReleaseEngine();
+            base.Dispose();
+        }
+
+        /// <summary>
+        /// Frees the engine and its objects; the idle timer does this too, and Recognize builds
+        /// them again on its next call.
+        /// </summary>
+        private void ReleaseEngine()
         {
             // Dependents are disposed before the engine that created them, so m_engine goes last.
             if (m_trainer != null)
@@ -170,8 +178,9 @@ namespace com.evritra.rallazo.pil.recognition_controller
 
         public override void SetWritingAdaptation(Boolean enabled)
         {
-            // support latin languages in current version
-            if (enabled && PILUtil.IsLatin(Settings.GetInstance().RecoLanguage))
+            // support latin languages in current version. A released engine gets the setting
+            // when Recognize builds it again (initEngine -> SetLanuage).
+            if (enabled && m_engine != null && PILUtil.IsLatin(Settings.GetInstance().RecoLanguage))
             {
                 SetupAdaptionModel();
             }
@@ -201,7 +210,7 @@ namespace com.evritra.rallazo.pil.recognition_controller
             lock (this)
             {
                 idleTimer.Stop();
-                this.Dispose();
+                this.ReleaseEngine();
                 VOEngineInitFlag = false;
             }
         }
@@ -248,7 +257,7 @@ namespace com.evritra.rallazo.pil.recognition_controller
         /// The shared data folder takes precedence over the install folder. If neither exists, an
         /// empty string is returned, which callers treat as unsupported.
         /// </summary>
-        private static string GetResourcePath(string language)
+        internal static string GetResourcePath(string language)
         {
             string lang_dir = string.Empty;
             if (!Directory.Exists(lang_dir = Path.Combine(PROGDATARES_DIR, language)))
@@ -368,6 +377,7 @@ namespace com.evritra.rallazo.pil.recognition_controller
                 this.Train();
             }
 
+            RaiseNewTextRecognizedEvent();
             m_isBusy = false;
             if (IsAutoRelease) { idleTimer.Start(); }
             return result;
@@ -485,7 +495,7 @@ namespace com.evritra.rallazo.pil.recognition_controller
                                 // A bracket at the end of the input becomes a word on its own.
                                 if (wordIter.AtEnd)
                                 {
-                                    wordList.Add(new RWord(labelList, arr, Settings.GetInstance().RecoLanguage, normalizedRecoScore, resScore));
+                                    wordList.Add(new RWord(labelList, arr, Settings.GetInstance().RecoLanguage, resScore, normalizedRecoScore));
                                     preResScoreList = scoreList;
                                     return wordList;
                                 }
@@ -509,6 +519,7 @@ namespace com.evritra.rallazo.pil.recognition_controller
                                 SortCandidates(tList, tscoreList);
                                 labelList.Clear();
                                 labelList = tList;
+                                scoreList = tscoreList;
                                 resScore = tscoreList.First();
                                 strokeNum = wordIter.InputRange.Count;
                                 tempsl.Clear();
@@ -551,14 +562,15 @@ namespace com.evritra.rallazo.pil.recognition_controller
                                 SortCandidates(tt, tscoreList);
                                 labelList.Clear();
                                 labelList = tt;
+                                scoreList = tscoreList;
                                 resScore = tscoreList.First();
                                 wordList.RemoveAt(wordList.Count - 1);
                             }
                         }
-                        RWord cword = new RWord(labelList, arr, Settings.GetInstance().RecoLanguage, normalizedRecoScore, resScore);
+                        RWord cword = new RWord(labelList, arr, Settings.GetInstance().RecoLanguage, resScore, normalizedRecoScore);
                         wordList.Add(cword);
-                        // These scores are kept so that later punctuation can be combined with
-                        // this word's candidates.
+                        // These scores (paired with labelList, merged ones included) are kept so
+                        // that later punctuation can be combined with this word's candidates.
                         preResScoreList = scoreList;
                     }
                 }
@@ -621,7 +633,7 @@ namespace com.evritra.rallazo.pil.recognition_controller
                                 m_Dict.Remove(vs);
                             }
                         }
-                        RWord word = new RWord(labelList, arr, RecoLanguage.zh_CN, candidatesIt.NormalizedRecognitionScore, candidatesIt.ResemblanceScore);
+                        RWord word = new RWord(labelList, arr, RecoLanguage.zh_CN, candidatesIt.ResemblanceScore, candidatesIt.NormalizedRecognitionScore);
                         wordList.Add(word);
                     }
                 }

@@ -189,6 +189,7 @@ namespace com.evritra.rallazo.pil.recognition_controller
             lock (mInkAnalyzerLock)
             {
                 this.m_isBusy = true;
+                this.m_isCanceled = false;
                 mInkWords.Clear();
                 // m_Dict must be cleared before the strokes are rebuilt, because its leftover
                 // entries are later returned as unrecognised strokes.
@@ -205,6 +206,13 @@ namespace com.evritra.rallazo.pil.recognition_controller
                 mInkAnalyzer.AddStrokes(inkStrokes, mRecognizerID);
                 mInkAnalyzer.SetStrokesType(inkStrokes, StrokeType.Writing);
                 mInkAnalyzer.Analyze();
+                if (this.m_isCanceled)
+                {
+                    // Cancel (ClearPage) drops the results of the strokes being cleared.
+                    this.m_isCanceled = false;
+                    this.m_isBusy = false;
+                    return retval;
+                }
                 var rg = mInkAnalyzer.FindNodesOfType(ContextNodeType.InkWord);
 
                 foreach (var item in rg)
@@ -270,6 +278,11 @@ namespace com.evritra.rallazo.pil.recognition_controller
             }
 
             return retval;
+        }
+
+        public override void Cancel()
+        {
+            this.m_isCanceled = true;
         }
 
         private void ClearAnalyzer()
