@@ -35,7 +35,7 @@ namespace com.evritra.writeanywhere
             public const string LogPath = "Log/LogPath";
             public const string LoggingLevel = "Log/LoggingLevel";
             public const string LogFileLineLength = "Log/LogFileLineLength";
-            public const string ClientSettingsProvider_ServiceUri = "Log/ClientSettingsProvider_ServiceUri";
+            public const string ClientSettingsProvider_ServiceUri = "Log/ClientSettingsProvider.ServiceUri";
 
             //Related To Overlay
             public const string ExcludeOverlay = "WindowClassConfiguration/ExcludeOverlays";
@@ -82,13 +82,13 @@ namespace com.evritra.writeanywhere
             public const string SpellCheckLanguagePolish = "Polish";
 
             //Related To OSK
-            public const string OSK = "OSK/Enabled";
+            public const string OSK = "OSK/IsEnabled";
 
             //Form Error Settings
             public const string TutorialDoNotShowAgain = "Tutorial/TutorialDoNotShowAgain";
 
             // Telemetry Settings
-            public const string IsMetricsEnabled = "Metrics/IsMetricsEnabled";
+            public const string IsMetricsEnabled = "Metrics/IsEnabled";
 
             //Auto Update Settings
             public const string AutomaticAutoUpdateChecked = "AutoUpgrade/AutomaticAutoUpdateChecked";

@@ -272,7 +272,7 @@ namespace com.evritra.writeanywhere.Settings
             }
             catch (Exception ex)
             {
-                DesktopLogger.WriteLine(string.Format("Failed to load Web subscription cached file.", ex));
+                DesktopLogger.WriteLine("Failed to load Web subscription cached file.", ex);
             }
         }
 
@@ -293,7 +293,7 @@ namespace com.evritra.writeanywhere.Settings
             }
             catch (Exception ex)
             {
-                DesktopLogger.WriteLine(string.Format("Failed to cache Web subscription file dowloaded from web.", ex));
+                DesktopLogger.WriteLine("Failed to cache Web subscription file dowloaded from web.", ex);
             }
         }
 
@@ -315,7 +315,7 @@ namespace com.evritra.writeanywhere.Settings
             }
             catch (Exception ex)
             {
-                DesktopLogger.WriteLine(string.Format("Failed to cache Web subscription file dowloaded from web.", ex));
+                DesktopLogger.WriteLine("Failed to delete the cached Web subscription file.", ex);
             }
 
             return false;

@@ -79,9 +79,9 @@ namespace com.evritra.writeanywhere.Settings
                     using (XmlReader reader = element.CreateReader())
                     {
                         reader.MoveToContent();
-                        // This reads inner markup, not the text value, so escaped characters and
-                        // child elements come back as markup.
-                        xmlvalue = reader.ReadInnerXml();
+                        // An element with child elements (e.g. the window conditions) comes back
+                        // as markup; a plain value comes back as the text SetData stored.
+                        xmlvalue = element.HasElements ? reader.ReadInnerXml() : element.Value;
                     }
 
                     Type t = Nullable.GetUnderlyingType(typeof(T));
