@@ -12,8 +12,8 @@ namespace com.evritra.writeanywhere.Core
         }
 
         /// <summary>
-        /// Null equals an info whose class name and name are both null or empty; a non-AEInfo
-        /// object throws on the cast. GetHashCode is not overridden to match.
+        /// Null equals an info whose class name and name are both null or empty; an object of
+        /// another type is not equal. GetHashCode is not overridden to match.
         /// </summary>
         public override bool Equals(object obj)
         {
@@ -22,9 +22,8 @@ namespace com.evritra.writeanywhere.Core
             {
                 isEqual = string.IsNullOrEmpty(ClassName) && string.IsNullOrEmpty(Name);
             }
-            else
+            else if (obj is AEInfo aeinfo)
             {
-                AEInfo aeinfo = (AEInfo)obj;
                 isEqual = aeinfo.Name == Name && aeinfo.ClassName == ClassName;
             }
             return isEqual;

@@ -186,7 +186,7 @@ namespace com.evritra.writeanywhere.Core
 
             // Same fallback as the reverse conversion: anything the utility check rejects becomes
             // (0, 0, 0, 0).
-            if (Utility.RectangleUtility.IsAValidRect(rect))
+            if (com.evritra.utilities.Utility.RectangleUtility.IsAValidRect(rect))
             {
                 result = new UIA.Rect(rect.Left, rect.Top, rect.Width, rect.Height);
             }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading.Tasks;
-using System.Windows;
 using System.Windows.Automation;
 using System.Windows.Interop;
 using UIA;
@@ -270,7 +269,8 @@ namespace com.evritra.writeanywhere.Core
                     {
                         Parallel.ForEach(dependencyProperties, dependency =>
                         {
-                            isdependent = element.ResolveDependency(dependency, _currentRootWindowAutomationElement);
+                            bool? verdict = element.ResolveDependency(dependency, _currentRootWindowAutomationElement);
+                            lock (dependencyProperties) { if (verdict != null && isdependent != false) isdependent = verdict; }
                         });
                     }
 
@@ -1527,12 +1527,11 @@ namespace com.evritra.writeanywhere.Core
                 if (null != specialConditions && specialConditions.Count > 0)
                 {
                     var specialProps = specialConditions.Where(sc => element.Current.ControlType.ProgrammaticName.Contains(sc.ControlType));
-                    bool isCorrect = false;
                     Parallel.ForEach(specialProps, item =>
                     {
                         if (element.Current.ControlType.ProgrammaticName.Contains(item.ControlType))
                         {
-                            isCorrect = element.HasPatternPropertyWithValue(item.Name, item.Value);
+                            bool isCorrect = element.HasPatternPropertyWithValue(item.Name, item.Value);
                             if (!isCorrect)
                             {
                                 lock (allFields)

@@ -8,6 +8,7 @@ using System.Reflection;
 using System.Windows;
 using com.evritra.utilities;
 using System.Configuration;
+using static com.evritra.writeanywhere.Core.Native;
 
 
 namespace com.evritra.writeanywhere.Core
@@ -150,7 +151,7 @@ namespace com.evritra.writeanywhere.Core
                     Type devicesType = devices.GetType();
 
                     //  Loop until there are no more devices to remove.
-                    int tabletDeviceCollectionCount = devices.Count + 1;
+                    int tabletDeviceCollectionCount = devices.Count;
                     // Always removes index 0; each call must shrink the collection by exactly one,
                     // otherwise the loop would never end.
                     while (devices.Count > 0)
@@ -337,6 +338,25 @@ namespace com.evritra.writeanywhere.Core
                 isinstalled = false;
             }
             return isinstalled;
+        }
+
+        /// <summary>
+        /// Whether the language pack of the recognition language (TextRecognition/OCRLanguage) is
+        /// installed, checked off the calling thread; a missing pack is logged.
+        /// </summary>
+        public static System.Threading.Tasks.Task<bool> CheckLanguagePresentForWRITEitOnionMode()
+        {
+            return System.Threading.Tasks.Task.Run(() =>
+            {
+                string language = Settings.SettingsManager.Instance.Get<string>(
+                    Settings.Enumerations.SettingsKey.OCRLanguage, Settings.Enumerations.SettingsLocation.Any);
+                bool isPresent = com.evritra.utilities.Update.LanguageUpdateManager.Instance.CheckLanguagePackInstalled(language);
+                if (!isPresent)
+                {
+                    DesktopLogger.WriteLine("Notes mode: no language pack installed for the recognition language " + language);
+                }
+                return isPresent;
+            });
         }
 
         public static Uri GetReleaseNotesUrl()

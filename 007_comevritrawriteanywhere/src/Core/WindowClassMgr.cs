@@ -309,7 +309,6 @@ namespace com.evritra.writeanywhere.Core
         /// </summary>
         private void LoadExcludedWindows()
         {
-            string key = "";
             try
             {
                 string excludedWindowList = Settings.SettingsManager.Instance.Get<string>(SettingsKey.EXCLUDED_WINDOWS, SettingsLocation.DEFAULT);
@@ -326,7 +325,7 @@ namespace com.evritra.writeanywhere.Core
                     {
                         Parallel.ForEach(nodes, e =>
                         {
-                            key = "";
+                            string key = "";
                             if (e.HasAttributes)
                             {
                                 // An entry's key is its ClassName, its Name, or both joined with
@@ -363,7 +362,7 @@ namespace com.evritra.writeanywhere.Core
             }
             catch(Exception ex)
             {
-                DesktopLogger.WriteLine("LoadExcludedWindows threw an Exception.  Key: " + key, ex);
+                DesktopLogger.WriteLine("LoadExcludedWindows threw an Exception.", ex);
             }
         }
 

@@ -18,14 +18,36 @@ namespace com.evritra.writeanywhere.Core {
 	public enum TouchMode
 	{
 		Pen,
-		Finger
+		Finger,
+
+		// Names callers use: pen-only writing (the finger does not write) ...
+		PenOnly = Pen,
+		PenOn = Pen,
+		Stylus = Pen,
+		Mouse = Pen,
+		PenOrDisabled = Pen,
+		FINGER_OFF = Pen,
+		// ... and finger writing on.
+		FINGER = Finger,
+		Touch = Finger,
+		Single = Finger,
+		FingersOnly = Finger,
+		Finger_Enabled = Finger,
+		TouchMode_Finger = Finger,
+		FINGER_ON = Finger
 	}
     
     public enum StrokeRenderingMethod
     {
         EvritraPressure,
         EvritraSpeed,
-        WindowsBezier
+        WindowsBezier,
+
+        // Names callers use.
+        EVRITRA_PRESSURE = EvritraPressure,
+        EVRITRA_SPEED = EvritraSpeed,
+        EVRITRA_BEZIER = WindowsBezier,
+        Standard = WindowsBezier
     }
 
     public enum WriteableIndicatorCondition
@@ -33,13 +55,25 @@ namespace com.evritra.writeanywhere.Core {
         Never,
         StylusHover,
         TapToShow,
-        Always
+        Always,
+
+        // Names callers use.
+        HIDDEN = Never,
+        OnlyWhenGloballyHovering = StylusHover,
+        AllInactiveSomeVisible = TapToShow,
+        WriteablesAlwaysVisible = Always,
+        VISIBLE_ALLTEXTBOXES_ACTIVATEONLY = Always
     }
 
     public enum CommandGestureDisambiguationMode
     {
         CommandButtonOnly,
-        HoldAfter
+        HoldAfter,
+
+        // Names callers use for the two halves of the hold-after mode: the gesture waits for the
+        // hold (TimerDelayed) and the held stroke becomes the gesture (Lazy).
+        TimerDelayed = HoldAfter,
+        Lazy = HoldAfter
     }
 
     public enum WindowClass

@@ -1,5 +1,4 @@
 using System;
-using com.evritra.rallazo.pil.service.WASettings;
 using com.evritra.rallazo.pil.model;
 using System.ComponentModel;
 using Windows.UI;
@@ -9,8 +8,9 @@ using com.evritra.utilities;
 
 namespace com.evritra.writeanywhere.Settings {
     /// <summary>
-    /// Process-wide settings object. Each getter reloads its value from the Local store into a
-    /// cached field. Each setter compares against that field, writes the Roaming store and raises
+    /// Process-wide settings object. Each getter reloads its value through the whole settings
+    /// chain (so it reads back what a setter wrote) into a cached field. Each setter compares
+    /// against that field, writes the Roaming (user) store and raises
     /// PropertyChanged. A setter given a value equal to the cached one does nothing: no write and
     /// no event.
     /// </summary>
@@ -35,8 +35,8 @@ namespace com.evritra.writeanywhere.Settings {
         /// the stored value.
         /// </summary>
         private double m_strokewidth = Core.ScalingHelper.getInstance().DPIValueConvert(2.0);
-        private Color m_inkstrokeColor = Windows.UI.Colors.Black;
-        private Color m_commandStrokeColor = Windows.UI.Colors.Red;
+        private Color m_inkstrokeColor = Windows.UI.Color.FromArgb(255, 0, 0, 0);
+        private Color m_commandStrokeColor = Windows.UI.Color.FromArgb(255, 255, 0, 0);
         private RecoLanguage m_language;
 
         private com.evritra.writeanywhere.Core.StrokeRenderingMethod _StrokeRenderingMethodPen;
@@ -76,7 +76,7 @@ namespace com.evritra.writeanywhere.Settings {
             {
                 // The stored width is DPI-converted on every read, so callers get the converted
                 // value, not the raw stored number.
-                double mWidth = SettingsManager.Instance.Get<double>(SettingsKey.STROKE_WIDTH, SettingsLocation.Local);
+                double mWidth = SettingsManager.Instance.Get<double>(SettingsKey.STROKE_WIDTH, SettingsLocation.Any);
                 m_strokewidth =  Core.ScalingHelper.getInstance().DPIValueConvert(mWidth);
                 return m_strokewidth;
             }
@@ -84,7 +84,7 @@ namespace com.evritra.writeanywhere.Settings {
             {
                 if (value != m_strokewidth)
                 {
-                    SettingsManager.Instance.Set<double>(SettingsKey.STROKE_WIDTH, value, SettingsLocation.Roaming);
+                    SettingsManager.Instance.Set<double>(SettingsKey.STROKE_WIDTH, Core.ScalingHelper.getInstance().DPIValueConvertReverse(value), SettingsLocation.Roaming);
                     m_strokewidth = value;
                     this.PropertyChanged(this, new PropertyChangedEventArgs("StrokeWidth"));
                 }
@@ -97,7 +97,7 @@ namespace com.evritra.writeanywhere.Settings {
             {
                 // Colours are stored as strings and parsed by GetColor. This getter has no catch,
                 // so a string GetColor cannot parse throws out to the caller.
-                string mColor = SettingsManager.Instance.Get<string>(SettingsKey.INKSTROKE_COLOR, SettingsLocation.Local);
+                string mColor = SettingsManager.Instance.Get<string>(SettingsKey.INKSTROKE_COLOR, SettingsLocation.Any);
                 m_inkstrokeColor = GetColor(mColor);
                 return m_inkstrokeColor;
             }
@@ -116,7 +116,7 @@ namespace com.evritra.writeanywhere.Settings {
         {
             get
             {
-                string mColor = SettingsManager.Instance.Get<string>(SettingsKey.COMMANDSTROKE_COLOR, SettingsLocation.Local);
+                string mColor = SettingsManager.Instance.Get<string>(SettingsKey.COMMANDSTROKE_COLOR, SettingsLocation.Any);
                 m_commandStrokeColor = GetColor(mColor);
                 return m_commandStrokeColor;
             }
@@ -134,7 +134,7 @@ namespace com.evritra.writeanywhere.Settings {
         {
             get
             {
-                string mLanguage = SettingsManager.Instance.Get<string>(SettingsKey.RECO_LANGUAGE, SettingsLocation.Local);
+                string mLanguage = SettingsManager.Instance.Get<string>(SettingsKey.RECO_LANGUAGE, SettingsLocation.Any);
                 // Enum.TryParse ignores case. On a missing or unknown name it sets m_language to
                 // the enum's default value.
                 Enum.TryParse(mLanguage, true, out m_language);
@@ -159,7 +159,7 @@ namespace com.evritra.writeanywhere.Settings {
         {
             get
             {
-                var mMethod = SettingsManager.Instance.Get<string>(SettingsKey.STROKE_RENDERING_METHOD_PEN, SettingsLocation.Local);
+                var mMethod = SettingsManager.Instance.Get<string>(SettingsKey.STROKE_RENDERING_METHOD_PEN, SettingsLocation.Any);
                 // As with every TryParse here, a missing or unknown name gives the first member,
                 // EvritraPressure.
                 Enum.TryParse<Core.StrokeRenderingMethod>(mMethod, true, out _StrokeRenderingMethodPen);
@@ -181,7 +181,7 @@ namespace com.evritra.writeanywhere.Settings {
         {
             get
             {
-                var mMethod = SettingsManager.Instance.Get<string>(SettingsKey.STROKE_RENDERING_METHOD_FINGER, SettingsLocation.Local);
+                var mMethod = SettingsManager.Instance.Get<string>(SettingsKey.STROKE_RENDERING_METHOD_FINGER, SettingsLocation.Any);
                 Enum.TryParse<Core.StrokeRenderingMethod>(mMethod, true, out _StrokeRenderingMethodFinger);
                 return _StrokeRenderingMethodFinger;
             }
@@ -198,10 +198,10 @@ namespace com.evritra.writeanywhere.Settings {
         {
             get
             {
-                var mMethod = SettingsManager.Instance.Get<string>(SettingsKey.COMMAND_GESTURE_DISAMBIGUATION_MODE, SettingsLocation.Local);
-                // A failed parse gives CommandButtonOnly, the first member. The HoldAfter field
-                // initializer therefore only lasts until the first read.
-                Enum.TryParse<Core.CommandGestureDisambiguationMode>(mMethod, true, out _CommandGestureDisambiguationMode);
+                var mMethod = SettingsManager.Instance.Get<string>(SettingsKey.COMMAND_GESTURE_DISAMBIGUATION_MODE, SettingsLocation.Any);
+                // A missing or unknown name keeps the current value (initially HoldAfter).
+                Core.CommandGestureDisambiguationMode parsed;
+                if (Enum.TryParse<Core.CommandGestureDisambiguationMode>(mMethod, true, out parsed)) _CommandGestureDisambiguationMode = parsed;
                 return _CommandGestureDisambiguationMode;
             }
             set
@@ -222,7 +222,7 @@ namespace com.evritra.writeanywhere.Settings {
                 try
                 {
                     _TimeDelayHideIndicatorsAfterTapToShow = SettingsManager.Instance
-                        .Get<double>(SettingsKey.TIME_DELAY_SHOW_INDICATORS_AFTER_TAP, SettingsLocation.Local);
+                        .Get<double>(SettingsKey.TIME_DELAY_SHOW_INDICATORS_AFTER_TAP, SettingsLocation.Any);
                 }
                 catch
                 {
@@ -247,7 +247,7 @@ namespace com.evritra.writeanywhere.Settings {
                 try
                 {
                     _TapTimerInterval = SettingsManager.Instance
-                        .Get<double>(SettingsKey.TAP_TIMER_THRESHOLD_INTERVAL, SettingsLocation.Local);
+                        .Get<double>(SettingsKey.TAP_TIMER_THRESHOLD_INTERVAL, SettingsLocation.Any);
                 }
                 catch
                 {
@@ -276,7 +276,7 @@ namespace com.evritra.writeanywhere.Settings {
                 try
                 {
                     _EnableWriteIt = SettingsManager.Instance
-                        .Get<bool>(SettingsKey.ENABLE_WRITEIT, SettingsLocation.Local);
+                        .Get<bool>(SettingsKey.ENABLE_WRITEIT, SettingsLocation.Any);
                 }
                 catch
                 {
@@ -304,7 +304,7 @@ namespace com.evritra.writeanywhere.Settings {
                     // value that Get<int> cannot return leaves the cached 800 or the last good
                     // value.
                     _HoldTimerInterval = SettingsManager.Instance
-                        .Get<int>(SettingsKey.HOLD_TIMER_THRESHOLD_INTERVAL, SettingsLocation.Local);
+                        .Get<int>(SettingsKey.HOLD_TIMER_THRESHOLD_INTERVAL, SettingsLocation.Any);
                 }
                 catch
                 {
@@ -330,7 +330,7 @@ namespace com.evritra.writeanywhere.Settings {
                 try
                 {
                     _StrokeHoldTimerInterval = SettingsManager.Instance
-                        .Get<int>(SettingsKey.STROKE_HOLD_TIMER_THRESHOLD_INTERVAL, SettingsLocation.Local);
+                        .Get<int>(SettingsKey.STROKE_HOLD_TIMER_THRESHOLD_INTERVAL, SettingsLocation.Any);
                 }
                 catch
                 {
@@ -358,7 +358,7 @@ namespace com.evritra.writeanywhere.Settings {
                     // This value is squared. The default 1.0 stands for a distance of 1, and the
                     // length minimum's default 10.0 for a length of about 3.16.
                     _StrokeHoldDistanceSquaredThreshold = SettingsManager.Instance
-                        .Get<double>(SettingsKey.STROKE_HOLD_DISTANCE_SQUARED_THRESHOLD, SettingsLocation.Local);
+                        .Get<double>(SettingsKey.STROKE_HOLD_DISTANCE_SQUARED_THRESHOLD, SettingsLocation.Any);
                 }
                 catch
                 {
@@ -384,7 +384,7 @@ namespace com.evritra.writeanywhere.Settings {
                 try
                 {
                     _StrokeHoldStrokeLengthSquaredMinimum = SettingsManager.Instance
-                        .Get<double>(SettingsKey.STROKE_HOLD_STROKE_LENGTH_SQUARED_MINIMUM, SettingsLocation.Local);
+                        .Get<double>(SettingsKey.STROKE_HOLD_STROKE_LENGTH_SQUARED_MINIMUM, SettingsLocation.Any);
                 }
                 catch
                 {
@@ -410,7 +410,7 @@ namespace com.evritra.writeanywhere.Settings {
                 try
                 {
                     _MultiTapTimerInterval = SettingsManager.Instance
-                        .Get<double>(SettingsKey.MULTI_TAP_TIMER_INTERVAL, SettingsLocation.Local);
+                        .Get<double>(SettingsKey.MULTI_TAP_TIMER_INTERVAL, SettingsLocation.Any);
                 }
                 catch
                 {
@@ -436,7 +436,7 @@ namespace com.evritra.writeanywhere.Settings {
                 try
                 {
                     _MultiTapMovementThreshold = SettingsManager.Instance
-                        .Get<double>(SettingsKey.MULTI_TAP_MOVEMENT_THRESHOLD, SettingsLocation.Local);
+                        .Get<double>(SettingsKey.MULTI_TAP_MOVEMENT_THRESHOLD, SettingsLocation.Any);
                 }
                 catch
                 {
@@ -462,7 +462,7 @@ namespace com.evritra.writeanywhere.Settings {
                 try
                 {
                     _BackspaceGestureEnabled = SettingsManager.Instance
-                        .Get<bool>(SettingsKey.BACKSPACE_GESTURE_ENABLED, SettingsLocation.Local);
+                        .Get<bool>(SettingsKey.BACKSPACE_GESTURE_ENABLED, SettingsLocation.Any);
                 }
                 catch
                 {
@@ -487,7 +487,7 @@ namespace com.evritra.writeanywhere.Settings {
             {
                 try
                 {
-                    var m = SettingsManager.Instance.Get<string>(SettingsKey.TOUCH_MODE, SettingsLocation.Local);
+                    var m = SettingsManager.Instance.Get<string>(SettingsKey.TOUCH_MODE, SettingsLocation.Any);
                     // Unlike the other getters, an exception here is logged. A failed parse is not
                     // an exception, though, and silently yields Pen.
                     Enum.TryParse<Core.TouchMode>(m, true, out _TouchMode);
@@ -521,10 +521,10 @@ namespace com.evritra.writeanywhere.Settings {
                     var key = TouchMode == Core.TouchMode.Pen
                         ? SettingsKey.WRITEABLE_INDICATOR_CONDITION_PEN
                         : SettingsKey.WRITEABLE_INDICATOR_CONDITION_FINGER;
-                    var m = SettingsManager.Instance.Get<string>(key, SettingsLocation.Local);
+                    var m = SettingsManager.Instance.Get<string>(key, SettingsLocation.Any);
                     Core.WriteableIndicatorCondition newValue;
-                    // A missing or unknown stored name yields Never.
-                    Enum.TryParse(m, true, out newValue);
+                    // A missing or unknown stored name keeps the current value (initially StylusHover).
+                    if (!Enum.TryParse(m, true, out newValue)) newValue = _WriteableIndicatorCondition;
                     // Raising the event from a getter lets a TouchMode change reach the views. It
                     // cannot recurse, because the handler ignores this property name. The catch
                     // below also swallows exceptions thrown by listeners.

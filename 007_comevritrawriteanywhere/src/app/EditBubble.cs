@@ -253,13 +253,13 @@ namespace com.evritra.writeanywhere.app
                 _top = centerY + (OffSetDistance);
             }
 
-            // Horizontal clamping compares against centerX, not the bubble's left edge, so a
-            // bubble can be pulled right against the parent's edge even while it would still fit.
-            if (centerX + this.Width > parentRectangle.Right)
+            // The bubble spans centerX +/- Width/2; only a bubble crossing the parent's edge is
+            // pulled back against it.
+            if (centerX + this.Width / 2 > parentRectangle.Right)
             {
                 _left = parentRectangle.Right - this.Width;
             }
-            else if (centerX - this.Width < parentRectangle.Left) //outside of border
+            else if (centerX - this.Width / 2 < parentRectangle.Left) //outside of border
             {
                 _left = parentRectangle.Left;
             }
