@@ -355,14 +355,16 @@ namespace com.evritra.utilities.Update
                     }
                 }
 
-                // The worker is created once, and its DoWork lambda is bound on that first call.
-                // DoWork returns as soon as DownloadFileAsync has started, so IsBusy covers only
-                // the start of a download, not the transfer.
+                // The worker is created once; its DoWork lambda downloads for the latest caller, so
+                // a settings window opened later gets its own completion. DoWork returns as soon as
+                // DownloadFileAsync has started, so IsBusy covers only the start of a download, not
+                // the transfer.
+                _source = source;
                 if (_downloadWorker == null)
                 {
                     _downloadWorker = new BackgroundWorker();
                     _downloadWorker.WorkerSupportsCancellation = true;
-                    _downloadWorker.DoWork += (s, e) => { resultType = DownLoadUpdate(source); };
+                    _downloadWorker.DoWork += (s, e) => { resultType = DownLoadUpdate(_source); };
                 }
                 else if (_downloadWorker.IsBusy)
                 {

@@ -498,9 +498,9 @@ namespace com.evritra.utilities.Update
                     // _cumulativeDownResult is not interleaved.
                     lock (LOCKOBJECT)
                     {
-                        // Raise download progress changed event                    
+                        // Raise download progress changed event, for the caller's source
                         if (DownloadProgressChanged != null)
-                            DownloadProgressChanged(source, updateType, downloadResult);
+                            DownloadProgressChanged(_source, updateType, downloadResult);
 
                         // Reset on every callback, so completion is raised only by the callback
                         // that supplies the last missing result.
