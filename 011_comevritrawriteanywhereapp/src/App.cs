@@ -556,8 +556,8 @@ namespace com.evritra.writeanywhere.app {
                         com.evritra.utilities.Update.UpdateManager.Instance.Start(this, false);
                     }
                 }
-                InitUpdateTimer();
             }
+            InitUpdateTimer();
         }
         
         private void InitUpdateTimer() {
