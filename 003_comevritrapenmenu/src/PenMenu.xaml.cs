@@ -23,7 +23,9 @@ namespace com.evritra.penmenu
             HIGHLIGHT,
             ERASE,
             TRASH,
-            EDIT
+            EDIT,
+            // The host's name for its desktop (text input) pen mode; no tool here sets it.
+            DESKTOP_MODE
         }
         /// <summary>
         /// These numeric values are explicit, so casts to or from int keep their meaning.
@@ -32,7 +34,13 @@ namespace com.evritra.penmenu
         {
             ERASER = 0,
             TRASH = 1,
-            NONE = 2
+            NONE = 2,
+            // The host's names for clearing all ink (page cleared, trash in notes or desktop mode,
+            // delete all): each is the trash's clear action.
+            CLEAR_PAGE = TRASH,
+            CLEAR_ALL = TRASH,
+            CLEAR_ALL_DESKTOP = TRASH,
+            DELETE_ALL = TRASH
         }
 
         //For Tool Delegation
@@ -1151,11 +1159,8 @@ namespace com.evritra.penmenu
         private void CloseMenu_Click(object sender, RoutedEventArgs e)
         {
             CloseAllFlyouts();
-
-            if (DelegateHideOnCloseClick != null)
-            {
-                DelegateHideOnCloseClick(sender, e);
-            }
+            // CloseMenuClick resets the mode and tells DelegateHideOnCloseClick.
+            CloseMenuClick(sender, e);
         }
         #endregion =============== START PEN MENU SUBMENU EVENT HANDLERS (UI) ===============
 
