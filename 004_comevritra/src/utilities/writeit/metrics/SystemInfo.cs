@@ -257,7 +257,7 @@ namespace com.evritra.utilities.writeit.metrics
                 // read from type 0, otherwise from type 1.
                 if (null == this.serialNumber)
                 {
-                    if (IsIdeaPad(_enclosureType, _brandType))
+                    if (IsIdeaPad(_brandType, _enclosureType))
                         this.serialNumber = serialNumberEnclosure;
                     else
                         this.serialNumber = serialNumberMachine;
