@@ -17,6 +17,7 @@ namespace com.evritra.writeanywhere.tutorial
         public TutorialWriteText()
         {
             InitializeComponent();
+            TryAginWriteNameClick += () => TutorialClearCanvasClick(this, null);
         }
 
         private Action tryAgainCB;

@@ -30,7 +30,7 @@ namespace com.evritra.writeanywhere.tutorial
                 // A missing gesture sheet is silently ignored.
                 if (File.Exists(imagePath))
                 {
-                    Process.Start(imagePath);
+                    Process.Start(new ProcessStartInfo(imagePath) { UseShellExecute = true });
                 }
             }
         }

@@ -49,7 +49,7 @@ namespace com.evritra.writeanywhere.tutorial
                 imagePath = imagePath.Substring(0, imagePath.LastIndexOf("\\")) + "/Resources/Files/" + Resource.GestureSheetFileName;
                 if (File.Exists(imagePath))
                 {
-                    Process.Start(imagePath);
+                    Process.Start(new ProcessStartInfo(imagePath) { UseShellExecute = true });
                 }
             }
         }

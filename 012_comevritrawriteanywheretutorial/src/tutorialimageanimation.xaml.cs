@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using Utilities.Common.Types;
 
 namespace com.evritra.writeanywhere.tutorial
 {

@@ -3,7 +3,6 @@ using com.evritra.writeanywhere.Settings.Enumerations;
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using Utilities.Common.Types;
 
 namespace com.evritra.writeanywhere.tutorial
 {
