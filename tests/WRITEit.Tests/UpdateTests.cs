@@ -276,6 +276,21 @@ namespace WRITEit.Tests
         }
 
         [Fact]
+        public void DownloadThatCannotStartIsReportedToTheCallerAtOnce()
+        {
+            _server.Put("/apps/" + Setup, new byte[] { 1 });
+            PutManifest(UpdateServer.Sign(Manifest(new Version(999, 0), "00"), _server.Signer));
+            Assert.Equal(ReturnType.SUCCESSNEWERVERSIONAVAILABLE, Check().AutoUpdateResult);
+
+            // The setup is gone by the time the user approves: no download starts, so no event
+            // will come, and App's "not in progress" path must be taken.
+            _server.Put("/apps/" + Setup, null);
+            AutoUpdateManager.Instance.IsApprovedToRun = true;
+            Assert.Equal(ReturnType.ERRORCANNOTDOWNLOADUPDATE, UpdateManager.Instance.DownLoadUpdate(new object()));
+            Assert.Equal(UpdateState.DownloadError, AutoUpdateManager.Instance.State);
+        }
+
+        [Fact]
         public void LanguageListIsParsedIntoItsPacks()
         {
             string list = "<resources>" +

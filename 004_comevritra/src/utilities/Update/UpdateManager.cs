@@ -394,8 +394,9 @@ namespace com.evritra.utilities.Update
 
         /// <summary>
         /// The return value only says whether the downloads could be started. It is
-        /// INFO_SETUP_DOWNLOADING whenever neither sub-manager call throws, and the per-part
-        /// results arrive through the DownloadCompleted events.
+        /// INFO_SETUP_DOWNLOADING when every approved part started, and the per-part results
+        /// arrive through the DownloadCompleted events. A part that could not start raises no
+        /// event, so its error is returned instead.
         /// </summary>
         private ReturnType DownloadUpdateInternal(object source)
         {
@@ -413,6 +414,10 @@ namespace com.evritra.utilities.Update
                     result.LanguageUpdateResult = LanguageUpdateManager.Instance.DownLoadUpdate(this);
 
                 resultType = ReturnType.INFO_SETUP_DOWNLOADING;
+                if (result.AutoUpdateResult != ReturnType.Unknown && result.AutoUpdateResult != ReturnType.INFO_SETUP_DOWNLOADING)
+                    resultType = result.AutoUpdateResult;
+                else if (result.LanguageUpdateResult != ReturnType.Unknown && result.LanguageUpdateResult != ReturnType.INFO_SETUP_DOWNLOADING)
+                    resultType = result.LanguageUpdateResult;
             }
             catch (System.Exception ex)
             {
