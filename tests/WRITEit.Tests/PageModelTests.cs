@@ -165,6 +165,20 @@ namespace WRITEit.Tests
         }
 
         [Fact]
+        public void Layout_LinesReadLeftToRightAndParagraphsLineByLine()
+        {
+            var first = new TextLine(new List<InkWord> { Word("world", 60), Word("hello", 0) });
+            first.Sort();
+            var paragraph = new Paragraph();
+            paragraph.AddChild(first);
+            paragraph.AddChild(new TextLine(Words("second", "line")));
+
+            Assert.Equal("hello world ", first.GetText());
+            Assert.Equal(2, paragraph.GetLines().Count);
+            Assert.StartsWith("hello world \nsecond line ", paragraph.GetText());
+        }
+
+        [Fact]
         public void RectF_InsetMovesEachSideByTheAmount()
         {
             var r = new RectF(0, 0, 100, 40);
