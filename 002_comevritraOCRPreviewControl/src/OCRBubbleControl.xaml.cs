@@ -7,7 +7,7 @@ using com.evritra.utilities.Hunspell;
 using SpellCheck = com.evritra.utilities.Hunspell.SpellCheck;
 using com.evritra.utilities.Resources.Strings;
 using com.evritra.utilities.writeit.metrics;
-using com.evritra.utilities.writeit.metrics.ConstantsAndEnumerations;
+using Metrics = com.evritra.utilities.writeit.metrics.ConstantsAndEnumerations.Metrics;
 using com.evritra.writeanywhere.Core;
 using com.evritra.writeanywhere.Settings;
 using com.evritra.writeanywhere.Settings.Enumerations;
@@ -778,7 +778,7 @@ namespace com.evritra.OCRPreviewControl
                 {
                     Mode = BindingMode.TwoWay,
                     Source = this._ocrBubbleProperties,
-                    Path = new PropertyPath("Margin")
+                    Path = new PropertyPath("BubbleMargin")
                 });
             }
             //Binding margin between the bubble content and Top Canvas
@@ -788,14 +788,14 @@ namespace com.evritra.OCRPreviewControl
                 {
                     Mode = BindingMode.TwoWay,
                     Source = this._ocrBubbleProperties,
-                    Path = new PropertyPath("Margin")
+                    Path = new PropertyPath("BubbleMargin")
                 });
 
                 TopCanvas3.SetBinding(FrameworkElement.MarginProperty, new Binding
                 {
                     Mode = BindingMode.TwoWay,
                     Source = this._ocrBubbleProperties,
-                    Path = new PropertyPath("Margin")
+                    Path = new PropertyPath("BubbleMargin")
                 });
             }
 
@@ -821,8 +821,12 @@ namespace com.evritra.OCRPreviewControl
             ManageCommandButtons(true);
         }
 
+        /// <summary>
+        /// Called when the settings window closes: the command buttons follow the settings again.
+        /// </summary>
         public void EnableSettings()
         {
+            UpdateSettings();
         }
 
         // To support a finite word buffer display
@@ -1603,7 +1607,7 @@ namespace com.evritra.OCRPreviewControl
             comboBox.Tag = item;
             comboBox.Visibility = Visibility.Visible;
 
-            if (comboBox.IsMeasureValid)
+            if (!comboBox.IsMeasureValid)
             {
                 comboBox.Measure(new Size(Double.PositiveInfinity, Double.PositiveInfinity));
             }

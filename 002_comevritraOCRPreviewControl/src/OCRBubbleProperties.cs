@@ -7,7 +7,6 @@ using com.evritra.rallazo.pil.nodes;
 using com.evritra.utilities.Hunspell;
 using com.evritra.utilities.Resources.Strings;
 using com.evritra.utilities.writeit.metrics;
-using com.evritra.utilities.writeit.metrics.ConstantsAndEnumerations.Metrics;
 using com.evritra.writeanywhere.Core;
 
 namespace com.evritra.OCRPreviewControl

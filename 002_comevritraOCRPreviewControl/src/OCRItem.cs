@@ -6,7 +6,7 @@ using System.Windows.Media;
 using com.evritra.utilities.Hunspell;
 using com.evritra.utilities.Resources.Strings;
 using com.evritra.utilities.writeit.metrics;
-using com.evritra.utilities.writeit.metrics.ConstantsAndEnumerations.Metrics;
+using static com.evritra.utilities.writeit.metrics.ConstantsAndEnumerations.Metrics;
 using com.evritra.rallazo.pil.nodes;
 
 namespace com.evritra.OCRPreviewControl
