@@ -834,7 +834,7 @@ namespace com.evritra.rallazo.pil.controller_engine
         {
             int bufferSize;
             if (!com.evritra.writeanywhere.Settings.SettingsManager.Instance.TryGet<int>(
-                    com.evritra.writeanywhere.Settings.Enumerations.SettingsKey.OCRPreviewInRange, out bufferSize))
+                    com.evritra.writeanywhere.Settings.Enumerations.SettingsKey.AUTO_CONVERT_BUFFER_SIZE, out bufferSize))
             {
                 bufferSize = 100;
             }

@@ -20,7 +20,7 @@ namespace com.evritra.rallazo.pil.recognition_controller
     {
         /// <summary>
         /// Filled once per process and left null when the device has no recognizers, so the static
-        /// queries below then throw or fall back.
+        /// queries below then fall back to en-US or answer false.
         /// </summary>
         static IList<InkRecognizer> s_inkRecognizers;
 
