@@ -73,8 +73,8 @@ namespace com.evritra.writeanywhere.view
                     if (strokeElem.IsInterpretedAsCommand)
                     {
                         strokeElem.IsInterpretedAsCommand = false;
-                        // Leaving command state updates with todelete set, unlike entering it.
-                        strokeElem.Update(canvas, node, todelete: true);
+                        // Leaving command state redraws the whole stroke, unlike entering it.
+                        strokeElem.Update(canvas, node, drawAll: true);
                     }
                 }
             }

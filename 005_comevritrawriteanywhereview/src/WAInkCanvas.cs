@@ -137,6 +137,7 @@ namespace com.evritra.writeanywhere.view
         public void UnWirePenSDK(PageController controller, StrokeBuilder strokebuilder)
         {
             controller.UnRegisterObserver(this);
+            strokebuilder.UnRegisterPageUpdateObserver();
         }
 
         private bool m_gesturesEnabled = true;
@@ -250,9 +251,10 @@ namespace com.evritra.writeanywhere.view
 
         public async void processDown(MotionEvent e)
         {
-            // Only pen and mouse are handled here. Any other SourceType is ignored, and
-            // processMove and processUp do the same.
-            if((e.InputSource != MotionEvent.SourceType.pen) && (e.InputSource != MotionEvent.SourceType.mouse ))
+            // Pen, finger (the host passes finger input only in finger mode) and mouse are
+            // handled here. Any other SourceType is ignored, and processMove and processUp do the
+            // same.
+            if((e.InputSource != MotionEvent.SourceType.pen) && (e.InputSource != MotionEvent.SourceType.FINGER) && (e.InputSource != MotionEvent.SourceType.mouse ))
             {
                 return;
             }
@@ -308,7 +310,7 @@ namespace com.evritra.writeanywhere.view
 
         public async void processMove(MotionEvent e)
         {
-            if ((e.InputSource != MotionEvent.SourceType.pen) && (e.InputSource != MotionEvent.SourceType.mouse))
+            if ((e.InputSource != MotionEvent.SourceType.pen) && (e.InputSource != MotionEvent.SourceType.FINGER) && (e.InputSource != MotionEvent.SourceType.mouse))
             {
                 return;
             }           
@@ -359,7 +361,7 @@ namespace com.evritra.writeanywhere.view
 
         public async void processUp(MotionEvent e)
         {
-            if ((e.InputSource != MotionEvent.SourceType.pen) && (e.InputSource != MotionEvent.SourceType.mouse))
+            if ((e.InputSource != MotionEvent.SourceType.pen) && (e.InputSource != MotionEvent.SourceType.FINGER) && (e.InputSource != MotionEvent.SourceType.mouse))
             {
                 return;
             }
@@ -474,8 +476,8 @@ namespace com.evritra.writeanywhere.view
             m_visualHost.Clear(this);
             this.Children.Remove(m_visualHost);
 
-            // Clear the InkAnpofra interpretation
-            InkAnpofra.ClearInterpretation();
+            // The interpretation of the ink (the recognizer's state) is reset by the page
+            // controller itself when it clears or sets the page, which is what raises this call.
             m_visualHost = new WAVisualHost();
             // The new host is appended after the border, so after a clear it sits above the border
             // in Children order.
@@ -495,8 +497,17 @@ namespace com.evritra.writeanywhere.view
 
         }
 
+        /// <summary>
+        /// Stops the page and stroke notifications to this canvas; the controller and the stroke
+        /// builder hold it until then. A second call does nothing.
+        /// </summary>
         public void Dispose()
         {
+            if (m_controller != null)
+            {
+                UnWirePenSDK(m_controller, m_strokeBuilder);
+                m_controller = null;
+            }
         }
 
         #endregion

@@ -20,6 +20,7 @@ using Point1 = Windows.Foundation.Point;
 using SolidColorBrush = System.Windows.Media.SolidColorBrush;
 using WPFPoint = System.Windows.Point;
 using WPFColor = System.Windows.Media.Color;
+using Pen = System.Windows.Media.Pen;
 
 namespace com.evritra.writeanywhere.view.graphic
 {
@@ -279,7 +280,7 @@ namespace com.evritra.writeanywhere.view.graphic
         {
 
             // The pressure method falls back to the Bezier path for command strokes. The speed
-            // method throws.
+            // method draws as the pressure method.
             switch (StrokeRenderingMethod)
             {
                 case StrokeRenderingMethod.EVRITRA_BEZIER:
@@ -446,8 +447,9 @@ namespace com.evritra.writeanywhere.view.graphic
 
         private void StrokeReRender_EvritraSpeed(StrokeNode node, WAInkCanvas canvas)
         {
-            // This is the drawing method that is no longer used.
-            throw new NotImplementedException();
+            // The speed method is no longer used: such strokes are drawn with the pressure
+            // method (the canvas records no point times to take a speed from).
+            StrokeReRender_EvritraPressure(node, canvas);
         }
 
         private void StrokeReRender_EvritraPressure(StrokeNode node, WAInkCanvas canvas)
