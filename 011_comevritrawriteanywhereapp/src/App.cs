@@ -523,11 +523,11 @@ namespace com.evritra.writeanywhere.app {
         
         private void UnRegisterUpdateEvents() {
             try {
-                if ((appEventsRegistered == false)) {
+                if ((appEventsRegistered == true)) {
                     com.evritra.utilities.Update.UpdateManager.Instance.CheckCompleted -= new com.evritra.utilities.Update.OnCheckCompleted(UpdateManager_CheckCompleted);
                     com.evritra.utilities.Update.UpdateManager.Instance.DownloadProgressChanged -= new com.evritra.utilities.Update.OnDownloadProgressChanged(UpdateManager_DownloadProgressChanged);
                     com.evritra.utilities.Update.UpdateManager.Instance.DownloadCompleted -= new com.evritra.utilities.Update.OnDownloadCompleted(UpdateManager_DownloadCompleted);
-                    appEventsRegistered = true;
+                    appEventsRegistered = false;
                 }
             }
             catch (System.Exception e) {
@@ -578,7 +578,7 @@ namespace com.evritra.writeanywhere.app {
                 string previousWarnedDateTimeStr = com.evritra.writeanywhere.Settings.SettingsManager.Instance.Get<string>(com.evritra.writeanywhere.Settings.Enumerations.SettingsKey.UnsupportedOSLanguageDateWarned, com.evritra.writeanywhere.Settings.Enumerations.SettingsLocation.WRITEitData);
                 System.DateTime previousWarnedDateTime = System.DateTime.Parse(previousWarnedDateTimeStr);
                 int warningDaysForUnsupportedOSLanguage = com.evritra.writeanywhere.Settings.SettingsManager.Instance.Get<int>(com.evritra.writeanywhere.Settings.Enumerations.SettingsKey.WarningDaysForUnsupportedOSLanguage, com.evritra.writeanywhere.Settings.Enumerations.SettingsLocation.AppSettings);
-                string previousSystemCultureInfoName = com.evritra.writeanywhere.Settings.SettingsManager.Instance.Get<string>(com.evritra.writeanywhere.Settings.Enumerations.SettingsKey.UnsupportedOSLanguageNameWarned, com.evritra.writeanywhere.Settings.Enumerations.SettingsLocation.AppSettings);
+                string previousSystemCultureInfoName = com.evritra.writeanywhere.Settings.SettingsManager.Instance.Get<string>(com.evritra.writeanywhere.Settings.Enumerations.SettingsKey.UnsupportedOSLanguageNameWarned, com.evritra.writeanywhere.Settings.Enumerations.SettingsLocation.WRITEitData);
                 if (((System.DateTime.Now.CompareTo(previousWarnedDateTime.AddDays(warningDaysForUnsupportedOSLanguage)) >= 0) 
                             || ((sysCultureInfo != null) 
                             && (sysCultureInfo.Name.Equals(previousSystemCultureInfoName) == false)))) {
@@ -1149,7 +1149,7 @@ namespace com.evritra.writeanywhere.app {
                             for (int j = 0; (j < jEnd); j++) {
                                 values[j] = System.Convert.ToInt32(e.Args[(i + j)]);
                             }
-                            i = (i + jEnd);
+                            i = (i + jEnd - 1);
                             if ((values[0] != 0)) {
                                 this.PostMessage(values[0], new System.IntPtr(values[1]), new System.IntPtr(values[2]));
                             }

@@ -2,9 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 
-using com.evritra.utilities.LinearInterpolation;
 using com.evritra.writeanywhere.view;
-using com.evritra.writeanywhere.view.Editing;
 using Point = com.evritra.utilities.LinearInterpolation.Point;
 
 namespace com.evritra.writeanywhere.app

@@ -12,43 +12,14 @@ using System.Runtime.CompilerServices;
 
 using com.evritra.utilities;
 using com.evritra.utilities.Utility;
-using com.evritra.writeanywhere.app.Automation;
-using com.evritra.writeanywhere.app.Language;
 using com.evritra.writeanywhere.app.Properties;
-using com.evritra.writeanywhere.app.Region;
-using com.evritra.writeanywhere.app.Service;
-using com.evritra.writeanywhere.app.UI.Control;
-using com.evritra.writeanywhere.Automation.Exception;
-using com.evritra.writeanywhere.Automation.Utilities;
-using com.evritra.writeanywhere.Automation.Impl.AutomationIInA;
-using com.evritra.writeanywhere.Automation.Vista;
-using com.evritra.writeanywhere.Control.Hook;
-using com.evritra.writeanywhere.Control.View;
-using com.evritra.writeanywhere.Control.Extensions;
-using com.evritra.writeanywhere.Configuration;
-using com.evritra.writeanywhere.Controller.Command.Impl;
 using com.evritra.writeanywhere.Core;
-using com.evritra.writeanywhere.Core.Ink;
-using com.evritra.writeanywhere.Core.Util;
-using com.evritra.writeanywhere.Logger;
-using com.evritra.writeanywhere.Outlink;
-using com.evritra.writeanywhere.Outlink.Shortcut;
-using com.evritra.writeanywhere.Reco.Impl;
-using com.evritra.writeanywhere.RecoPoolService.GardeTix;
 using com.evritra.writeanywhere.Settings;
-using com.evritra.writeanywhere.View;
-using com.evritra.writeanywhere.View.Object;
 using com.evritra.writeanywhere.Settings.Enumerations;
-using com.evritra.writeanywhere.app.UI.SkinBase;
-using com.evritra.writeanywhere.app.UI.Window;
-using com.evritra.writeanywhere.app.UpdateCheck;
-using com.evritra.writeanywhere.Control;
 using com.evritra.rallazo.pil.controller_engine;
 using com.evritra.rallazo.pil.model;
-using com.evritra.rallazo.pil.ui;
-using com.evritra.writeanywhere.framework.controller.backend;
 using com.evritra.utilities.writeit.metrics;
-using com.evritra.utilities.writeit.metrics.ConstantsAndEnumerations;
+using static com.evritra.utilities.writeit.metrics.ConstantsAndEnumerations;
 
 namespace com.evritra.writeanywhere.app
 {
@@ -81,17 +52,6 @@ namespace com.evritra.writeanywhere.app
         Right,
         Bottom
     }
-}
-
-namespace com.evritra.utilities
-{
-    public enum RecoEngine
-    {
-        Microsoft_Win_8,
-        Microsoft_XP_Tablet,
-        GardeTix,
-        Hanvon
-    };
 }
 
 namespace com.evritra.writeanywhere.app.Properties {
@@ -135,7 +95,6 @@ namespace com.evritra.writeanywhere.app
             TouchDown,
         };
 
-        private enum StrokeHoldState { None, Held };
         public delegate void OnApplicationUpdateMenuClick();
 
         /// <summary>
@@ -143,7 +102,7 @@ namespace com.evritra.writeanywhere.app
         /// pen-menu use. Being async void, callers cannot await it, and every exception, including
         /// one from the awaited page load, is logged here and not rethrown.
         /// </summary>
-        private async void OnionSkin_Start(bool startMinimzed, bool metricHandled)
+        private async void OnionSkin_Start(bool startMinimzed = false, bool metricHandled = false)
         {
             try
             {

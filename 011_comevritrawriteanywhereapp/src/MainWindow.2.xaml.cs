@@ -19,7 +19,7 @@ namespace com.evritra.writeanywhere.app
     using com.evritra.utilities;
     using com.evritra.utilities.Resources.Strings;
     using com.evritra.utilities.Utility;
-    using com.evritra.utilities.writeit.metrics.ConstantsAndEnumerations;
+    using static com.evritra.utilities.writeit.metrics.ConstantsAndEnumerations;
     using com.evritra.writeanywhere.Core;
     using com.evritra.writeanywhere.Settings;
     using com.evritra.writeanywhere.Settings.Enumerations;
@@ -83,19 +83,19 @@ namespace com.evritra.writeanywhere.app
 
             if (!SettingsManager.Instance.TryGet<int>(SettingsKey.TexetConvertTimeout, out mTextConvertTimeoutNormalPen))
                 mTextConvertTimeoutNormalPen = 1400;
+            // The convert timer is built before the settings are loaded; it takes the value here.
+            if (finalTextConvertTimer != null)
+                finalTextConvertTimer.Interval = TimeSpan.FromMilliseconds(mTextConvertTimeoutNormalPen);
 
             // The finger timeout defaults to twice the touch default delay. The short finger
             // timeout below defaults to one delay.
             if (!SettingsManager.Instance.TryGet<int>(SettingsKey.TexetConvertTimeoutFinger, out mTextConvertTimeoutNormalFinger))
                 mTextConvertTimeoutNormalFinger = ts_touch_DEFAULT_delay_ms * 2;
 
-            // Both short timeouts read the same TexetConvertTimeout key as the normal pen timeout.
-            // When that key exists, all three get the same value, and the 600 and touch-delay
-            // defaults apply only when it is absent.
-            if (!SettingsManager.Instance.TryGet<int>(SettingsKey.TexetConvertTimeout, out mTextConvertTimeoutShortPen))
+            if (!SettingsManager.Instance.TryGet<int>(SettingsKey.ShortTexetConvertTimeout, out mTextConvertTimeoutShortPen))
                 mTextConvertTimeoutShortPen = 600;
 
-            if (!SettingsManager.Instance.TryGet<int>(SettingsKey.TexetConvertTimeout, out mTextConvertTimeoutShortFinger))
+            if (!SettingsManager.Instance.TryGet<int>(SettingsKey.ShortTexetConvertTimeoutFinger, out mTextConvertTimeoutShortFinger))
                 mTextConvertTimeoutShortFinger = ts_touch_DEFAULT_delay_ms;
 
             if (!SettingsManager.Instance.TryGet<int>(SettingsKey.SendKeyInputTimeDelay, out _sendKeyInputTimeDelay))
@@ -729,7 +729,7 @@ namespace com.evritra.writeanywhere.app
                     Type devicesType = devices.GetType();
 
                     //Loop until there are no more devices to remove.
-                    int counterCallRemoveDevice = devices.Count + 1;
+                    int counterCallRemoveDevice = devices.Count;
                     while (devices.Count > 0)
                     {
                         devicesType.InvokeMember("HandleTabletRemoved",

@@ -1,19 +1,12 @@
-using com.evritra.rallazo.pil.canvas;
-using com.evritra.rallazo.pil.core;
 using com.evritra.rallazo.pil.gesture;
-using com.evritra.rallazo.pil.gesture.detectors;
 using com.evritra.rallazo.pil.model;
 using com.evritra.rallazo.pil.nodes;
 using com.evritra.rallazo.pil.controller_engine;
 
 using com.evritra.utilities;
-using com.evritra.writeanywhere.app.Controls;
 using com.evritra.writeanywhere.Core;
-using com.evritra.writeanywhere.delegates;
 using com.evritra.writeanywhere.view;
-using com.evritra.utilities.writeit.metrics.ConstantsAndEnumerations;
-using com.evritra.writeanywhere.app.core;
-using UIAComWrapperInternal;
+using static com.evritra.utilities.writeit.metrics.ConstantsAndEnumerations;
 
 using System;
 using System.Collections.Generic;
@@ -28,14 +21,9 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using Application = System.Windows.Application;
 using Rectangle = System.Windows.Shapes.Rectangle;
-using com.evritra.rallazo.pil.evaluator;
 using System.Runtime;
-using com.evritra.rallazo.pil.trie;
-using com.evritra.Utilities;
-using com.evritra.writeit.core.guiding;
 
 
-using com.evritra.writeanywhere.EmailContacts;
 using MessageBox = System.Windows.MessageBox;
 
 namespace com.evritra.writeanywhere.app

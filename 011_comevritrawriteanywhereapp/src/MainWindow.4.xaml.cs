@@ -33,24 +33,20 @@ using Path = System.Windows.Shapes.Path;
 // custom classes
 using com.evritra.writeanywhere.Core;
 using com.evritra.writeanywhere.view;
-using com.evritra.rallazo.pil.algorithm;
 using com.evritra.rallazo.pil.model;
 using com.evritra.rallazo.pil.nodes;
 using com.evritra.rallazo.pil.controller_engine;
 using com.evritra.rallazo.pil.gesture;
+using com.evritra.utilities.Extensions;
 using com.evritra.utilities;
 using com.evritra.utilities.writeit.metrics;
-using com.evritra.utilities.writeit.metrics.ConstantsAndEnumerations;
-using com.evritra.utilities.ExtendedViewScaling;
+using static com.evritra.utilities.writeit.metrics.ConstantsAndEnumerations;
 using com.evritra.utilities.Utility;
-using com.evritra.ExtendedViewScaling;
 
 using com.evritra.OCRPreviewControl;
 
 using System.Windows.Controls.Primitives;
-using com.evritra.utilities.DesktopUtility;
 
-using DevComponents.WPF.Controls;
 
 using Brushes = System.Windows.Media.Brushes;
 using MessageBox = System.Windows.MessageBox;
@@ -164,7 +160,7 @@ namespace com.evritra.writeanywhere.app
         private string GetRecognitionResult(List<Node> nodelist)
         {
             DesktopLogger.WriteLine("GetRecognitionResult() entry.");
-            DesktopLogger.WriteLine("RecoLanguage is " + Settings.GetInstance().RecoLanguage);
+            DesktopLogger.WriteLine("RecoLanguage is " + com.evritra.rallazo.pil.model.Settings.GetInstance().RecoLanguage);
             DesktopLogger.WriteLine("nodelist has " + nodelist.Count + " items");
             StringBuilder result = new StringBuilder();
 
@@ -694,7 +690,7 @@ namespace com.evritra.writeanywhere.app
                             {
                                 // Pending gesture strokes are switched to ink mode before being
                                 // rendered as ink and added to the page.
-                                strokeAboutToBeIndicatedAsInk.GetStroke().InputMode = InputMode.INK;
+                                strokeAboutToBeIndicatedAsInk.GetStroke().InputMode = com.evritra.rallazo.pil.model.InputMode.INK;
                                 m_inkCanvas.NotifyStrokeIsInterpretedAsInk(strokeAboutToBeIndicatedAsInk);
                                 m_pageController.AddStrokeNode(strokeAboutToBeIndicatedAsInk);
                             }

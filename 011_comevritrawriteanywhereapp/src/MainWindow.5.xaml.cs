@@ -1,10 +1,8 @@
 using System.ComponentModel.Design;
-using com.evritra.LPT.ocrpreview;
 using System.Timers;
 using System.Runtime.InteropServices;
 using System.Windows.Automation;
 
-using com.evritra.windows;
 using System.Windows.Threading;
 using com.evritra.OCRPreviewControl;
 using com.evritra.writeanywhere.view;
@@ -12,25 +10,12 @@ using com.evritra.writeanywhere.Core;
 using com.evritra.rallazo.pil.model;
 using com.evritra.rallazo.pil.controller_engine;
 using com.evritra.rallazo.pil.gesture;
-using com.evritra.rallazo.pil.geometry;
-using com.evritra.rallazo.pil.gesture.actions;
 using com.evritra.writeanywhere ;
-using com.evritra.writeanywhere.model ;
-using com.evritra.writeanywhere.view.control;
-using com.evritra.writeanywhere.recognitionEngine;
 using com.evritra.utilities;
 using com.evritra.utilities.writeit.metrics;
-using com.evritra.utilities.writeit.metrics.ConstantsAndEnumerations;
-using com.evritra.utilities.UIAwrap;
-using com.evritra.utilities.WpfAccessibilityHelpers;
-using com.evritra.penmenu.custom_controls;
-using com.evritra.penmenu.ColorSelectButton;
+using static com.evritra.utilities.writeit.metrics.ConstantsAndEnumerations;
 using com.evritra.writeanywhere.Settings;
 using com.evritra.writeanywhere.Settings.Enumerations;
-using com.evritra.windows.SIndicator;
-using com.evritra.windows.SIndicator.eventArgs;
-using com.evritra.windows.SIndicator.eventArgs.interpreters;
-using com.evritra.windows.SIndicator.eventArgs.helpers;
 
 using System;
 using System.Windows;
@@ -95,7 +80,7 @@ namespace com.evritra.writeanywhere.app
                                     }
                                 }
                             }
-                            else if (MouseTouchHelper.IsCanvasHidden() == Visibility.Visible)
+                            else if (MouseTouchHelper.IsCanvasHidden() == ActionControlHelper.HideCanvasReason.None)
                             {
                                 handled = true;
                                 return new System.IntPtr(Native.MA_NOACTIVATE);
@@ -133,7 +118,7 @@ namespace com.evritra.writeanywhere.app
                             // Both conversions turn the screen position into canvas coordinates
                             // without the canvas offset that AdjustPointerForCanvasLocation
                             // applies.
-                            if (IsPointerPointForWriting(point) && (MouseTouchHelper.IsCanvasHidden() == Visibility.Visible))
+                            if (IsPointerPointForWriting(point) && (MouseTouchHelper.IsCanvasHidden() == ActionControlHelper.HideCanvasReason.None))
                             {
                                 if (PointerDeviceType.Pen == point.PointerDevice.PointerDeviceType)
                                 {
@@ -160,7 +145,7 @@ namespace com.evritra.writeanywhere.app
                                         touchPoint.X,
                                         touchPoint.Y,
                                         point.Properties.Pressure,
-                                        MotionEvent.Action.Hover,
+                                        MotionEvent.Action.HoverEnter,
                                         source,
                                         !IgnorePenBarrelButton && point.Properties.IsBarrelButtonPressed
                                     );
@@ -191,7 +176,7 @@ namespace com.evritra.writeanywhere.app
                             id = (uint)Native.GET_POINTERID_WPARAM(wParam.ToInt32());
                             point = PointerPoint.GetCurrentPoint(id);
 
-                            if (IsPointerPointForWriting(point) && (MouseTouchHelper.IsCanvasHidden() == Visibility.Visible))
+                            if (IsPointerPointForWriting(point) && (MouseTouchHelper.IsCanvasHidden() == ActionControlHelper.HideCanvasReason.None))
                             {
                                 // When the pen event library still reports the pen in range, the
                                 // leave is ignored. This keeps the cursor and hover state from
@@ -209,7 +194,7 @@ namespace com.evritra.writeanywhere.app
                                         touchPoint.X,
                                         touchPoint.Y,
                                         point.Properties.Pressure,
-                                        MotionEvent.Action.Leave,
+                                        MotionEvent.Action.OutOfRange,
                                         source,
                                         !IgnorePenBarrelButton && point.Properties.IsBarrelButtonPressed
                                     );
@@ -222,7 +207,7 @@ namespace com.evritra.writeanywhere.app
 
                                 handled = true;
                             }
-                            else if (MouseTouchHelper.IsCanvasHidden() != Visibility.Visible)
+                            else if (MouseTouchHelper.IsCanvasHidden() != ActionControlHelper.HideCanvasReason.None)
                             {
                                 reshowUITimer.Interval = ts_touch;
                                 TimerManager.RefreshTimer(reshowUITimer); // Reset UI show timer
@@ -244,7 +229,7 @@ namespace com.evritra.writeanywhere.app
                             // Any pointer contact cancels a pending pen-menu popup from a
                             // barrel-button press.
                             TimerManager.StopTimer(penmenuTimer);
-                            if (IsPointerPointForWriting(point) && (MouseTouchHelper.IsCanvasHidden() == Visibility.Visible))
+                            if (IsPointerPointForWriting(point) && (MouseTouchHelper.IsCanvasHidden() == ActionControlHelper.HideCanvasReason.None))
                             {
                                 // Down, update and up use the canvas-offset conversion, so stroke
                                 // points line up with the canvas position rather than the screen.
@@ -289,13 +274,12 @@ namespace com.evritra.writeanywhere.app
                             float pressure = point.Properties.Pressure;
                             bool isBarrelButtonPressed = point.Properties.IsBarrelButtonPressed;
 
-                            if (IsPointerPointForWriting(point) && (MouseTouchHelper.IsCanvasHidden() == Visibility.Visible))
+                            if (IsPointerPointForWriting(point) && (MouseTouchHelper.IsCanvasHidden() == ActionControlHelper.HideCanvasReason.None))
                             {
                                 Windows.Foundation.Point touchPoint = AdjustPointerForCanvasLocation(point.Position);
 
-                                // In contact, the update is sent as an InRange stroke event. Out
-                                // of contact it is a hover Update, which can also arm the pen
-                                // menu.
+                                // In contact, the update is a stroke Move. Out of contact it is a
+                                // hover move, which can also arm the pen menu.
                                 if (point.IsInContact)
                                 {
                                     MotionEvent.SourceType source = (PointerDeviceType.Pen == point.PointerDevice.PointerDeviceType) ? MotionEvent.SourceType.Pen : MotionEvent.SourceType.Finger;
@@ -306,7 +290,7 @@ namespace com.evritra.writeanywhere.app
                                         touchPoint.X,
                                         touchPoint.Y,
                                         pressure,
-                                        MotionEvent.Action.InRange,
+                                        MotionEvent.Action.Move,
                                         source,
                                         IgnorePenBarrelButton ? false : isBarrelButtonPressed
                                     );
@@ -336,7 +320,7 @@ namespace com.evritra.writeanywhere.app
                                         touchPoint.X,
                                         touchPoint.Y,
                                         pressure,
-                                        MotionEvent.Action.Update,
+                                        MotionEvent.Action.Hover,
                                         source,
                                         IgnorePenBarrelButton ? false : isBarrelButtonPressed
                                     );
@@ -362,7 +346,7 @@ namespace com.evritra.writeanywhere.app
                             id = (uint)Native.GET_POINTERID_WPARAM(wParam.ToInt32());
                             point = PointerPoint.GetCurrentPoint(id);
 
-                            if (IsPointerPointForWriting(point) && (MouseTouchHelper.IsCanvasHidden() == Visibility.Visible))
+                            if (IsPointerPointForWriting(point) && (MouseTouchHelper.IsCanvasHidden() == ActionControlHelper.HideCanvasReason.None))
                             {
                                 Windows.Foundation.Point touchPoint = AdjustPointerForCanvasLocation(point.Position);
 
@@ -470,7 +454,7 @@ namespace com.evritra.writeanywhere.app
 
                             // Pen coming into range cancels canvas hiding and restarts reshow with
                             // the mouse interval.
-                            if (MouseTouchHelper.IsCanvasHidden() != Visibility.Visible)
+                            if (MouseTouchHelper.IsCanvasHidden() != ActionControlHelper.HideCanvasReason.None)
                             {
                                 reshowUITimer.Interval = ts_mouse;
                                 TimerManager.RefreshTimer(reshowUITimer); // Reset UI show timer
@@ -579,7 +563,7 @@ namespace com.evritra.writeanywhere.app
                             {
                                 if (mGlobalGestureDetector != null)
                                 {
-                                    mGlobalGestureDetector.ProcessDown(new MotionEvent(((uint)touchId), wp, lp, 1, MotionEvent.Action.Down, MotionEvent.SourceType.Finger));
+                                    mGlobalGestureDetector.ProcessDown(new MotionEvent(((uint)touchId), wp, lp, 1, MotionEvent.Action.Down, MotionEvent.SourceType.Finger, false));
                                 }
                             }
                             catch (Exception err)
@@ -598,7 +582,7 @@ namespace com.evritra.writeanywhere.app
                             {
                                 if (mGlobalGestureDetector != null)
                                 {
-                                    mGlobalGestureDetector.ProcessUp(new MotionEvent(((uint)touchId), wp, lp, 1, MotionEvent.Action.Up, MotionEvent.SourceType.Finger));
+                                    mGlobalGestureDetector.ProcessUp(new MotionEvent(((uint)touchId), wp, lp, 1, MotionEvent.Action.Up, MotionEvent.SourceType.Finger, false));
                                 }
                             }
                             catch (Exception err)
@@ -682,16 +666,16 @@ namespace com.evritra.writeanywhere.app
                         }
                         break;
 
-                    case 2030: // pen tip feedback setting
+                    case 2030: // the tutorial's "don't show again": how many more starts show it (-1: none)
                         {
                             handled = true;
-                            int pentipFeedbackLevel = (int)wParam;
-                            SettingsManager.Instance.Set<int>(SettingsKey.PenTip_Looks_Like, pentipFeedbackLevel, SettingsLocation.UserSettings);
+                            int showTutorialTimes = (int)wParam;
+                            SettingsManager.Instance.Set<int>(SettingsKey.ShowTutorial, showTutorialTimes, SettingsLocation.FirstRun);
                         }
                         break;
 
                     // Messages 2031 and 2032 switch finger inking on and off from outside.
-                    case 2031:
+                    case 2032:
                         {
                             // use Finger to ink
                             com.evritra.writeanywhere.Core.TouchMode touch = com.evritra.writeanywhere.Core.TouchMode.FINGER_ON;
@@ -699,7 +683,7 @@ namespace com.evritra.writeanywhere.app
                         }
                         break;
 
-                    case 2032:
+                    case 2031:
                         {
                             // not use Finger to ink
                             com.evritra.writeanywhere.Core.TouchMode touch = com.evritra.writeanywhere.Core.TouchMode.FINGER_OFF;
@@ -901,7 +885,7 @@ namespace com.evritra.writeanywhere.app
 
             WASettings.getInstance().TouchMode = touch;
             // latch the setting and use in WndProc()
-            this.ChangeStyleForInputMode(touch);
+            ChangeStyleForInputMode(touch);
             // The settings window is expected to exist here, since the touch style is applied to
             // it as well as to this window.
             mSettingsWindow.ChangeWindowStyleForInputMode(touch); 

@@ -1,20 +1,14 @@
 namespace com.evritra.writeanywhere.app
 {
     #region Imports
-    using com.evritra.rallazo.pil;
     using com.evritra.rallazo.pil.controller_engine;
     using com.evritra.rallazo.pil.gesture;
     using com.evritra.rallazo.pil.nodes;
     using com.evritra.utilities;
     using com.evritra.writeanywhere.Core;
-    using com.evritra.writeanywhere.Core.Tts;
-    using com.evritra.writeanywhere.Core.Tts.ExceptionHandling;
-    using com.evritra.writeanywhere.Core.Tts.MessageHandling;
     using com.evritra.writeanywhere.Settings;
     using com.evritra.writeanywhere.Settings.Enumerations;
     using com.evritra.writeanywhere.view;
-    using com.evritra.writeit.tracking;
-    using DevComponents.WPF.Controls;
     using System;
     using System.Linq;
     using System.Security.Principal;
@@ -26,16 +20,11 @@ namespace com.evritra.writeanywhere.app
     using System.Windows.Shell;
     using System.Windows.Threading;
     using NWrap = com.evritra.writeanywhere.Core.Native;
-    using CWrap = com.evritra.writeanywhere.Core.AutomationControlTypeWrapper;
-    using CTWrap = com.evritra.writeanywhere.Core.AutomationControlTypeWrapper;
     using Microsoft.Win32;
     using System.Media;
     using System.Drawing;
-    using l = com.evritra.writeanywhere.app.Localizer;
     using Windows.ApplicationModel.DataTransfer;
-    using com.evritra.writeanywhere.OCRLoader; using com.evritra.writeanywhere.Core.TTSHelper;
-    using com.evritra.status.announcement; using System.Windows.Automation.Peers; using WIUtilities;using com.evritra.utilities.writeit.metrics.ConstantsAndEnumerations;
-    using OCRPreviewWindow = com.evritra.WANextGen.OCRControl.OCRPreviewWindow;
+    using static com.evritra.utilities.writeit.metrics.ConstantsAndEnumerations;
 
     #endregion Imports
 
@@ -195,13 +184,10 @@ namespace com.evritra.writeanywhere.app
                     // The rect is captured through the dispatcher because this handler is raised
                     // by UI Automation, and Left, Top, Width and Height belong to the window's
                     // thread.
-                    this.Dispatcher.BeginInvoke(
+                    this.Dispatcher.Invoke(
                         new Action(() => { thisAppRect = new Rect(this.Left, this.Top, this.Width, this.Height);
                         }));
 
-                    // This check reads thisAppRect right after queuing the lambda that fills it;
-                    // BeginInvoke only queues work, so on this call the rect can still be the
-                    // empty default and the OSK check is skipped.
                     if (thisAppRect.Height > 0 && thisAppRect.Width > 0)
                     {
                         // A null result counts the same as false, so an unknown OSK state still

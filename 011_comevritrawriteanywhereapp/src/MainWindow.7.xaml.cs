@@ -20,19 +20,13 @@ using com.evritra.utilities;
 using Windows.UI.Input.Preview.Injection;
 using com.evritra.rallazo.pil.controller_engine;
 using com.evritra.rallazo.pil.nodes;
-using com.evritra.rallazo.pil.recognition;
-using com.evritra.rallazo.pil.recognition.shape;
 using com.evritra.writeanywhere.Core;
-using com.evritra.writeanywhere.Core.Enumerations;
 using System.Windows.Automation;
-using com.evritra.peneventlib;
 using System.Windows.Threading;
 using Windows.UI.Input.Inking;
-using com.evritra.rallazo.pil.uicontroller;
 using com.evritra.rallazo.pil.model;
 using com.evritra.OCRPreviewControl;
 using System.Windows.Controls.Primitives;
-using com.evritra.rallazo.pil.nodes.utility.textEditor;
 
 using com.evritra.writeanywhere.view;
 using com.evritra.writeanywhere.Settings;
@@ -487,6 +481,7 @@ namespace com.evritra.writeanywhere.app
 
         public async void NodeAdded(List<Node> nodelist)
         {
+            NodeAddedUpdateBubble(nodelist);
             if (isOnionSkinEnabled())
             {
                 return;
@@ -663,10 +658,8 @@ namespace com.evritra.writeanywhere.app
 
                     if (isSingleQuote || isDoubleSingle || isQuoteCombo) //easier to just check if ends with ' or "
                     {
-                        // FindIndex returns -1 when the index is absent and 0 when it is the first
-                        // word, so index 0 is added again each time it is seen while any other
-                        // index is added only once.
-                        if(isDoubleSingle && _doubleSinglesList.FindIndex(location => (wordIndex)== location) <= 0)
+                        // Each index is recorded once.
+                        if(isDoubleSingle && _doubleSinglesList.FindIndex(location => (wordIndex)== location) < 0)
                         {
                             _doubleSinglesList.Add(wordIndex);                            
                         }
@@ -879,9 +872,8 @@ namespace com.evritra.writeanywhere.app
             }
             DesktopLogger.WriteLine("DeleteAndConvert(" + n.ToString() + ") entry");
 
-            // This assumes the node's grandparent is a NodeLayout; any other parent chain throws
-            // an invalid cast exception.
-            List<InkWord> originalwordlist = ((NodeLayout)n.GetParent().GetParent()).GetWords();
+            // The caller passes a text line; its parent is the paragraph (NodeLayout) it is in.
+            List<InkWord> originalwordlist = ((NodeLayout)n.GetParent()).GetWords();
             List<InkWord> removewordlist = new List<InkWord>();
 
             // convertCount is zero or negative while the word count is within the preview limit,
@@ -916,7 +908,7 @@ namespace com.evritra.writeanywhere.app
             {
                 DeleteAndConvert(true);
             }
-            
+            NodeRemovedUpdateBubble(nodelist);
 
             if (nodelist.Count <= 0)
            {

@@ -19,7 +19,7 @@ namespace com.evritra.writeanywhere.app
     using com.evritra.writeanywhere.Settings;
     using com.evritra.utilities;
     using com.evritra.utilities.Resources.Strings;
-    using com.evritra.utilities.writeit.metrics.ConstantsAndEnumerations;
+    using static com.evritra.utilities.writeit.metrics.ConstantsAndEnumerations;
 
 
     using U = com.evritra.writeanywhere.Core.Util;
@@ -41,12 +41,11 @@ namespace com.evritra.writeanywhere.app
         /// <param name="e"></param>
         private void Menu_Item_AppUpdates_Click(object sender, System.EventArgs e)
         {
-            // dr may be unset. In that case the click does nothing and the indicator stays as it
-            // is.
-            if (dr != null)
+            // With no listener the click does nothing and the indicator stays as it is.
+            if (AppUpdateMenuClick != null)
             {
                 SIndicatorHidden("");
-                dr();
+                AppUpdateMenuClick();
             }
         }
 
@@ -82,7 +81,7 @@ namespace com.evritra.writeanywhere.app
             else
             {
                 isFirstTime = true;
-                S.SettingsManager.Instance.Set(S.Enumerations.SettingsKey.FirstTimeIndicator, true);
+                S.SettingsManager.Instance.Set(S.Enumerations.SettingsKey.FirstTimeIndicator, true, S.Enumerations.SettingsLocation.User);
             }
             return isFirstTime;
         }
@@ -136,7 +135,7 @@ namespace com.evritra.writeanywhere.app
             string feddbackLink = "http://feedback.example";
             
             string sUrl = "\"" + feddbackLink + "\"";
-            this.StartWithoutWindow("explorer.exe", sUrl);
+            StartWithoutWindow("explorer.exe", sUrl);
 
             LogMetrics_Object(Metrics.ObjectName.FeedbackButton);
         }
@@ -252,7 +251,7 @@ namespace com.evritra.writeanywhere.app
                 // Update State
                 clickedSender.Checked = !(clickedSender.Checked);
                 // Update Settings
-                SettingsManager.Instance.Set(S.Enumerations.SettingsKey.AutoRun, clickedSender.Checked);
+                SettingsManager.Instance.Set(S.Enumerations.SettingsKey.AutoRun, clickedSender.Checked, S.Enumerations.SettingsLocation.User);
             }
         }
 
@@ -560,42 +559,6 @@ namespace com.evritra.writeanywhere.app
 
             return activeSessionWindow;
         }
-        private async void OnionSkin_Start(bool startMinimzed = false, bool metricHandled = false)
-        {
-
-            //validate to check for language
-            await Core.Util.CheckLanguagePresentForWRITEitOnionMode();
-
-            // Init creates the note window only once. It returns early if the window is already
-            // showing or could not be created, so calling Start twice does not repeat the setup
-            // below.
-            OnionSkin_Init();
-            if (this.isOnionSkinEnabled()
-                || this.mOnionSkinWindow == null
-                )
-            {
-                return;
-            }
-            if (!startMinimzed)
-            {
-                this.mOnionSkinWindow.ShowOnTop();
-                this.mOnionSkinWindow.OCRPreviewEnabled = true;
-            }
-            else
-            {
-                this.mOnionSkinWindow.WindowState = WindowState.Minimized;
-                System.Windows.MessageBox.Show("Press Control+Z to restore notes");
-            }
-            this.OnionSkin_Start2();
-            this.penMenuAnotationToggleButton_Click(null, null);
-            this.IsAnnotationEnabled = true;
-            this.LogMetrics_Object(Metrics.ObjectName.TrayWRITEitNote);
-
-            // Callers that have already logged the gesture pass metricHandled true, so the drag is
-            // counted only once.
-            if (!metricHandled)
-                this.LogMetrics_InsertGesture(Metrics.GestureType.Drag);
-        }
         private bool ShowSettingsWindowMenu(
             bool forceOpen = false,
             Window owner = null           
@@ -647,7 +610,7 @@ namespace com.evritra.writeanywhere.app
                 // default value for penStrokeColor
                 penStrokeColorStr = System.Windows.Media.Colors.Black.ToString();
 
-                SettingsManager.Instance.Set(S.Enumerations.SettingsKey.PenStrokeColor, penStrokeColorStr);
+                SettingsManager.Instance.Set(S.Enumerations.SettingsKey.PenStrokeColor, penStrokeColorStr, S.Enumerations.SettingsLocation.User);
             }
 
             // add the stroke color
@@ -665,7 +628,7 @@ namespace com.evritra.writeanywhere.app
                 // default value for highlightColor
                 highlightColorStr = "#28FFFF00";
 
-                SettingsManager.Instance.Set(S.Enumerations.SettingsKey.HighLightColor, highlightColorStr);
+                SettingsManager.Instance.Set(S.Enumerations.SettingsKey.HighLightColor, highlightColorStr, S.Enumerations.SettingsLocation.User);
             }
 
             // add the highlight color
@@ -908,7 +871,7 @@ namespace com.evritra.writeanywhere.app
             // only update the save location if we got a new one...
             if (!string.IsNullOrWhiteSpace(newDirectory))
             {
-                SettingsManager.Instance.Set(S.Enumerations.SettingsKey.DefaultSaveLocation, newDirectory);
+                SettingsManager.Instance.Set(S.Enumerations.SettingsKey.DefaultSaveLocation, newDirectory, S.Enumerations.SettingsLocation.User);
                 if (this.mSettingsWindow != null)
                 {
                     this.mSettingsWindow.CurrentSaveLocation = newDirectory;

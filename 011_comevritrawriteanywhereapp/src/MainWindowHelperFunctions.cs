@@ -10,21 +10,15 @@ using System.Xml.Serialization;
 using System.Windows.Ink;
 using UIA;
 using com.evritra.rallazo.pil.controller_engine;
-using com.evritra.rallazo.pil.controller;
 using com.evritra.rallazo.pil.nodes;
 using com.evritra.rallazo.pil.gesture;
-using com.evritra.rallazo.pil.sensor;
-using com.evritra.rallazo.pil.view;
 using com.evritra.rallazo.pil.model;
-using com.evritra.rallazo.pil.utility;
 
-using getpass;
 using System.Windows.Automation;
 using System.Windows.Automation.Peers;
 using System.Windows.Automation.Provider;
 using com.evritra.writeanywhere.Core;
 using com.evritra.utilities;
-using com.evritra.writeanywhere.view.customcontrols;
 using System.Threading;
 using System.Threading.Tasks;
 using com.evritra.utilities.Utility;
@@ -58,7 +52,7 @@ namespace com.evritra.writeanywhere.app
                     // Only a change in the foreground window's rectangle triggers teardown here;
                     // the window's position is what this compares, so a focus change inside a
                     // window that stays put leaves the indicators as they are.
-                    var ForegroundWindowRectSizeHasChanged = Utility.RectangleUtility.TheseRectanglesAreSizedDifferently(timerChangedRect, this.lastForegroundWindowRect);
+                    var ForegroundWindowRectSizeHasChanged = RectangleUtility.TheseRectanglesAreSizedDifferently(timerChangedRect, this.lastForegroundWindowRect);
                     if (ForegroundWindowRectSizeHasChanged)
                     {
                         this.HideAndDestroyCurrentIndicator("DestroyTheCanvasAndInkIfWindowChanges");
@@ -156,7 +150,7 @@ namespace com.evritra.writeanywhere.app
                                 var worksWindowRect = Native.GetForegroundWindowRect();
                                 var eRect = focusedElementFromUia.BoundingRectangle;
 
-                                var ForegroundWindowRectSizeHasChanged = Utility.RectangleUtility.TheseRectanglesAreSizedDifferently(worksWindowRect, this.lastForegroundWindowRect);
+                                var ForegroundWindowRectSizeHasChanged = RectangleUtility.TheseRectanglesAreSizedDifferently(worksWindowRect, this.lastForegroundWindowRect);
                                 var EBubRectSizeHasChanged = AutomationWrapper.TheseRectanglesAreSizedDifferently(eRect, this.lastFocusedElementRect);
                                 var isRedrawForOSK = (RebuildAction.OSKisShowing == rebuildAction);
                                 var isPageEmpty = this.m_pageController.IsPageEmpty();
@@ -340,10 +334,9 @@ namespace com.evritra.writeanywhere.app
                             }
                             else
                             {
-                                // The result is unused; the call is made for its effect on
-                                // _targetWindow before HasTextInputFields and
+                                // The call fills _targetWindow before HasTextInputFields and
                                 // getTextFieldsCollection are read.
-                                var DowrkAround = _targetWindow.GetAllTextFields();
+                                _targetWindow.GetAllTextFields();
                             }
 
                             if (this._targetWindow.HasTextInputFields)
@@ -457,7 +450,7 @@ namespace com.evritra.writeanywhere.app
 
         #region Match & Update word bubbles
 
-        private async void NodeAdded(List<Node> nodelist)
+        private async void NodeAddedUpdateBubble(List<Node> nodelist)
         {
             try
             {
@@ -499,10 +492,10 @@ namespace com.evritra.writeanywhere.app
                     {
                         // Drawing is detected only with the SvrV3 engine, and recognition is
                         // switched off while a drawing is in progress.
-                        this.m_isDrawing = (Settings.GetInstance().RecoEngine == RecoEngine.SvrV3) && PILUtil.IsDrawing(textLineList);
+                        this.m_isDrawing = (com.evritra.rallazo.pil.model.Settings.GetInstance().RecoEngine == RecoEngine.SvrV3) && PILUtil.IsDrawing(textLineList);
                         try
                         {
-                            Settings.GetInstance().RecognitionEnalbed = !this.m_isDrawing;
+                            com.evritra.rallazo.pil.model.Settings.GetInstance().RecognitionEnalbed = !this.m_isDrawing;
                         }
                         catch { }
                     }
@@ -619,10 +612,10 @@ namespace com.evritra.writeanywhere.app
                         // if m_isDrawing is false, we use PIL to decide if it's the start of writing, if it is, then we don't update the OCR bubble ui at all.
                         if (!m_isDrawing)
                         {
-                            m_isDrawing = (Settings.GetInstance().RecoEngine == RecoEngine.SvrV3) && PILUtil.IsDrawing(textLineList);
+                            m_isDrawing = (com.evritra.rallazo.pil.model.Settings.GetInstance().RecoEngine == RecoEngine.SvrV3) && PILUtil.IsDrawing(textLineList);
                             try
                             {
-                                Settings.GetInstance().RecognitionEnalbed = !m_isDrawing;
+                                com.evritra.rallazo.pil.model.Settings.GetInstance().RecognitionEnalbed = !m_isDrawing;
                             }
                             catch { }
                         }
@@ -635,8 +628,8 @@ namespace com.evritra.writeanywhere.app
                                 // drawing, in case a setting change turned it back on.
                                 if (this.isOnionSkinEnabled())
                                 {
-                                    if (Settings.GetInstance().RecognitionEnalbed)
-                                        Settings.GetInstance().RecognitionEnalbed = false;
+                                    if (com.evritra.rallazo.pil.model.Settings.GetInstance().RecognitionEnalbed)
+                                        com.evritra.rallazo.pil.model.Settings.GetInstance().RecognitionEnalbed = false;
                                 }
                             }
                             catch { }
@@ -663,7 +656,7 @@ namespace com.evritra.writeanywhere.app
             }
         }
 
-        private async void NodeRemoved(List<Node> nodelist)
+        private async void NodeRemovedUpdateBubble(List<Node> nodelist)
         {
             try
             {
@@ -709,7 +702,7 @@ namespace com.evritra.writeanywhere.app
 
                         // The lines are processed on pool threads, so
                         // UpdateItemsAndDetermineIfThisIsADismissal runs off the UI thread.
-                        Parallel.ForEach(removedTextLineList, (line) => this.UpdateItemsAndDetermineIfThisIsADismissal(line));
+                        Parallel.ForEach(removedTextLineList, (line) => this.UpdateItemsAndDetermineIfThisIsADismissal(new List<TextLine> { line }));
                     }
                 }
             }
@@ -726,7 +719,7 @@ namespace com.evritra.writeanywhere.app
                     this.NodeRemoveTimer = new DispatcherTimer();
                     this.NodeRemoveTimer.Tag = null;
                     this.NodeRemoveTimer.Interval = TimeSpan.FromMilliseconds(200);
-                    this.NodeRemoveTimer.Tick += this.NodeRemovalTimer_Tick;
+                    this.NodeRemoveTimer.Tick += this.NodeRemoveTimer_Tick;
                 }
                 TimerManager.RefreshTimer(this.NodeRemoveTimer);
             }

@@ -21,15 +21,13 @@ using com.evritra.utilities;
 using System.Drawing.Imaging;
 using System.IO;
 using com.evritra.utilities.Resources.Strings;
-using com.evritra.utilities.Resources;
 
 using com.evritra.penmenu;
-using com.evritra.utilities.OCRPreviewControl;
 using com.evritra.writeanywhere.Settings.Enumerations;
 using com.evritra.writeanywhere.Settings;
 using System.Windows.Input;
 using com.evritra.utilities.writeit.metrics;
-using com.evritra.utilities.writeit.metrics.ConstantsAndEnumerations;
+using static com.evritra.utilities.writeit.metrics.ConstantsAndEnumerations;
 
 namespace com.evritra.writeanywhere.app
 {

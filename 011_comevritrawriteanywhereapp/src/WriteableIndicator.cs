@@ -11,7 +11,6 @@ using com.evritra.writeanywhere.Settings.Enumerations;
 using com.evritra.writeanywhere.Core;
 using com.evritra.utilities;
 using com.evritra.utilities.Utility;
-using com.evritra.utilities.LinearInterpolation;
 
 namespace com.evritra.writeanywhere.app
 {

@@ -10,7 +10,6 @@ using System.Windows.Ink;
 using System.Runtime.CompilerServices;
 using System.Windows.Automation;
 using com.evritra.rallazo.pil.controller_engine;
-using com.evritra.rallazo.pil.controllerengine.events;
 using com.evritra.rallazo.pil.gesture;
 using com.evritra.rallazo.pil.model;
 using com.evritra.rallazo.pil.nodes;
@@ -20,15 +19,11 @@ using com.evritra.utilities;
 using com.evritra.utilities.Utility;
 using com.evritra.utilities.writeit.metrics;
 using com.evritra.utilities.Resources.Strings;
-using com.evritra.utilities.writeit.metrics.ConstantsAndEnumerations;
-using com.evritra.writeanywhere.app.Enum;
-using com.evritra.writeanywhere.Constants;
+using static com.evritra.utilities.writeit.metrics.ConstantsAndEnumerations;
 using com.evritra.writeanywhere.Core;
-using com.evritra.writeanywhere.Core.Helper;
 using com.evritra.writeanywhere.Settings;
 using com.evritra.writeanywhere.Settings.Enumerations;
 using com.evritra.writeanywhere.view;
-using DevComponents.WPF.Controls;
 using Application = System.Windows.Application;
 using Brushes = System.Windows.Media.Brushes;
 using Cursors = System.Windows.Input.Cursors;
@@ -36,7 +31,6 @@ using Label = System.Windows.Controls.Label;
 using MessageBox = System.Windows.MessageBox;
 using Path = System.IO.Path;
 using Point = System.Windows.Point;
-using RadioButton = DevComponents.WPF.Controls.RadioButton;
 using Rectangle = System.Drawing.Rectangle;
 using Size = System.Windows.Size;
 using StackPanel = System.Windows.Controls.StackPanel;
@@ -764,6 +758,16 @@ namespace com.evritra.writeanywhere.app
         {
             writeanywhere = this;
             writeanywhere.Loaded += Window_Loaded;
+
+            // A borderless, transparent window over the desktop, not in the taskbar. App finds
+            // the running window by this title (/kill, /postmsg, a second start).
+            Title = "WRITEit";
+            AutomationProperties.SetAutomationId(this, "writeanywhere");
+            WindowStyle = WindowStyle.None;
+            AllowsTransparency = true;
+            Background = Brushes.Transparent;
+            ShowInTaskbar = false;
+            ResizeMode = ResizeMode.NoResize;
 
             CanvasHolder = new Canvas();
 

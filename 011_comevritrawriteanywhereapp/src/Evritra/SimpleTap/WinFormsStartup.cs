@@ -98,6 +98,8 @@ namespace Evritra.SimpleTap
             {
                 Environment.CurrentDirectory = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetEntryAssembly().Location);
                 com.evritra.writeanywhere.app.App app = new com.evritra.writeanywhere.app.App();
+                // Loads app.xaml: the resources the windows look up (TrayFontSize, styles).
+                app.InitializeComponent();
                 app.DispatcherUnhandledException += app_DispatcherUnhandledException;
                 // OnExplicitShutdown keeps the app running after its windows close, until Shutdown
                 // is called. Application.Current is already set here because App was constructed
