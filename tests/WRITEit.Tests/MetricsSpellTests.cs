@@ -16,18 +16,14 @@ namespace WRITEit.Tests
     /// Usage statistics through WRITEitMetricsManager (the stand-in client records what it is
     /// given), spell check through SpellCheck/SpellCheckManager over a tiny dictionary the tests
     /// write where the program looks for its dictionaries, and the on-screen keyboard service.
+    /// They run alone: SpellCheck keeps its dictionaries under the user's AppData folder, which
+    /// the settings tests move and clear.
     /// </summary>
+    [Collection("MetricsSpell")]
     public class MetricsSpellTests
     {
         // The folder the dictionaries ship in, beside com.evritra.dll.
         static readonly string ShippedDir = Path.Combine(Path.GetDirectoryName(typeof(SpellCheck).Assembly.Location), @"Hunspell\Languages\");
-
-        static MetricsSpellTests()
-        {
-            // SettingsTests moves the user's AppData folder, where SpellCheck keeps its copy of
-            // each dictionary; let that happen before these tests, not while they run.
-            System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(SettingsTests).TypeHandle);
-        }
 
         /// <summary>Writes a tiny dictionary for the language and removes any earlier per-user copy of it.</summary>
         static void MakeDictionary(string language)
@@ -180,5 +176,10 @@ namespace WRITEit.Tests
             Assert.Equal(ServiceState.SERVICE_PAUSED, CustomServiceControlManager.ToServiceState(ServiceControllerStatus.Paused));
             Assert.Equal(ServiceState.SERVICE_STATE_UNKNOWN, CustomServiceControlManager.ToServiceState((ServiceControllerStatus)0));
         }
+    }
+
+    [CollectionDefinition("MetricsSpell", DisableParallelization = true)]
+    public class MetricsSpellCollection
+    {
     }
 }
