@@ -332,7 +332,7 @@ namespace com.evritra.writeanywhere.app
                     {
                         TextPatternRange range = selections[0];
 
-                        UIA.Rect[] rs = selections[0].GetBoundingRectangles();
+                        UIA.Rect[] rs = Array.ConvertAll(selections[0].GetBoundingRectangles(), r => (UIA.Rect)r);
 
                         if (rs.Length == 1)
                         {

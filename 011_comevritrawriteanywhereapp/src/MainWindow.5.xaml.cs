@@ -469,9 +469,8 @@ namespace com.evritra.writeanywhere.app
                             }
                             else
                             {
-                                // Indicators are shown on pen range only for conditions strictly
-                                // between PenOutOfRangeOrInvisible and Never.
-                                if ((mWriteableIndicatorCondition > WriteableIndicatorCondition.PenOutOfRangeOrInvisible) && (mWriteableIndicatorCondition < WriteableIndicatorCondition.Never))
+                                // Indicators are shown on pen range only for the hover condition.
+                                if (mWriteableIndicatorCondition == WriteableIndicatorCondition.StylusHover)
                                 {
                                     TimerManager.StopTimer(mIndicatorHideTimer);
                                     peneventlib_hover_inrange = true;

@@ -2,7 +2,6 @@ using com.evritra.rallazo.pil.model;
 using com.evritra.writeanywhere.app;
 using System;
 using System.Globalization;
-using com.evritra.rallazo.pil.model;
 
 namespace com.evritra.utilities
 {
