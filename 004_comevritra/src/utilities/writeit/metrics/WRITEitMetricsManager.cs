@@ -570,7 +570,8 @@ namespace com.evritra.utilities.writeit.metrics
 
         public void EnableMetrics(bool forceMetric = false)
         {
-            if (!_isDisabledByAD)
+            // Refused while a policy switches the statistics off, as the statistics client reports it.
+            if (!IsDisabledByAD)
             {
                 if (_Singleton != null)
                 {
