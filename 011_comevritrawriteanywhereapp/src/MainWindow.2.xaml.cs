@@ -249,6 +249,9 @@ namespace com.evritra.writeanywhere.app
             base.OnSourceInitialized(e);
             HwndSource source = PresentationSource.FromVisual(this) as HwndSource;
             source.AddHook(WndProc);
+            // The handle exists from here on (Show, in the constructor); the clipboard viewer and the
+            // topmost calls of the constructor need it before Window_Loaded runs.
+            m_hWnd = source.Handle;
             bool globalHover = false;
             try
             {
