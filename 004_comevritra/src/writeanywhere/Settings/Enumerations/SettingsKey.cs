@@ -88,6 +88,8 @@ namespace com.evritra.writeanywhere.Settings.Enumerations
         [Description("TextRecognition/TimeDelayConvertAllStrokesFinger")] TexetConvertTimeoutFinger,
         [Description("TextRecognition/TimeDelayConvertAllStrokesFinger")] AUTO_CONVERT_TIMEDELAY_FINGER = TexetConvertTimeoutFinger,
         [Description("TextRecognition/TimeDelayConvertAllStrokesFinger")] AutoConvertTimeDelayTouch = TexetConvertTimeoutFinger,
+        [Description("TextRecognition/ShortTimeDelayConvertAllStrokesPen")] ShortTexetConvertTimeout,
+        [Description("TextRecognition/ShortTimeDelayConvertAllStrokesFinger")] ShortTexetConvertTimeoutFinger,
         [Description("TextRecognition/AllowInsertImage")] CONVERT_IMAGES_TO_TEXT,
         [Description("TextRecognition/AllowInsertImage")] OCRPreviewAlwaysAllowImage = CONVERT_IMAGES_TO_TEXT,
         [Description("TextRecognition/ShowAutoConvertTimeDelay")] ENABLE_AUTOCONVERT_TIMEDELAY,
