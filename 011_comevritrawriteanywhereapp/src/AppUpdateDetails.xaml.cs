@@ -69,10 +69,13 @@ namespace com.evritra.writeanywhere.app
             this.MouseDown += new System.Windows.Input.MouseButtonEventHandler(this.DragMoveEvent);
 
             ReleaseNotesLink.NavigateUri = Util.GetReleaseNotesUrl();
+            this.Title_Evritra.Text = com.evritra.utilities.Resources.Strings.Resource.AppName;
+            this.Title_Message.Text = com.evritra.utilities.Resources.Strings.Resource.Update_InstalledHeader;
 
             if (this._isMajorUpdate)
             {
                 this.MajorUpdateSection.Visibility = System.Windows.Visibility.Visible;
+                this.MajorUpdateDetailsHeader.Text = com.evritra.utilities.Resources.Strings.Resource.Update_NewFeaturesHeader;
 
                 // Features are appended below MajorUpdateDetailsHeader in this order.
                 AddMajorUpdateFeature(com.evritra.utilities.Resources.Strings.Resource.NewFeatureInBuild1);
@@ -181,9 +184,8 @@ namespace com.evritra.writeanywhere.app
         {
             var url = e.Uri.AbsoluteUri;
 
-            // With the .NET Framework default of shell execution, the URL opens in the user's
-            // default handler.
-            System.Diagnostics.ProcessStartInfo procUrl = new System.Diagnostics.ProcessStartInfo(url);
+            // Shell execution opens the URL in the user's default handler.
+            System.Diagnostics.ProcessStartInfo procUrl = new System.Diagnostics.ProcessStartInfo(url) { UseShellExecute = true };
             System.Diagnostics.Process.Start(procUrl);
             // Marks the navigation handled so the Hyperlink does not also try to navigate inside
             // this window.

@@ -131,7 +131,7 @@ namespace com.evritra.writeanywhere.app
                         ToolTip = "Cut",
                         Icon = new System.Windows.Controls.Image()
                         {
-                            Source = new BitmapImage(new Uri(@"/WriteAnywheer;component/Resources/Cut_6523.png", UriKind.RelativeOrAbsolute))
+                            Source = new BitmapImage(new Uri(@"/WriteAnywhere;component/Resources/Cut_6523.png", UriKind.RelativeOrAbsolute))
                         },
                         ClickAction = MenuItemClickAction.DontHide
                     },

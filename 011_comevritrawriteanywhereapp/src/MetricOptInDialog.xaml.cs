@@ -53,6 +53,12 @@ namespace com.evritra.writeanywhere.app
             // The window has no title bar (WindowStyle None), so a press anywhere on it starts a
             // move.
             this.MouseDown += new System.Windows.Input.MouseButtonEventHandler(this.DragMoveEvent);
+
+            // Title, question (before the privacy link) and disclaimer from the string table.
+            this.Title_Evritra.Text = com.evritra.utilities.Resources.Strings.Resource.MetricOptIn_Title;
+            this.Message.Inlines.InsertBefore(this.Message.Inlines.FirstInline,
+                new System.Windows.Documents.Run(com.evritra.utilities.Resources.Strings.Resource.MetricOptIn_Question + " "));
+            this.Disclaimer.Text = com.evritra.utilities.Resources.Strings.Resource.MetricOptIn_Disclaimer;
         }
 
         /// <summary>

@@ -1,11 +1,6 @@
-using com.evritra.penmenu.interfaces;
 using com.evritra.utilities;
-using com.evritra.utilities.Entities;
-using com.evritra.utilities.GlobalConstants;
-using com.evritra.utilities.Helpers;
 using com.evritra.utilities.Resources.Strings;
 using com.evritra.utilities.Update;
-using DevComponents.WpfDock;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -86,6 +81,10 @@ namespace com.evritra.writeanywhere.app
                 {
                     statusFailed = appUpdateStatus.AutoUpdateDetails.Status == Status.FAILED;
                     this.SetAutoUIElements(appUpdateStatus.AutoUpdateDetails);
+                }
+                if (appUpdateStatus != null && appUpdateStatus.LanguageUpdateDetails != null)
+                {
+                    this.SetLanguageUIElements(appUpdateStatus.LanguageUpdateDetails);
                 }
 
                 // On failure the header text is not set, so the red details text becomes the main
@@ -419,7 +418,7 @@ namespace com.evritra.writeanywhere.app
                 if (_mode == ControlMode.DownLoadUpdate)
                 {
                     CustomMessageBox confirmationMessageScreen = new CustomMessageBox(this, Resource.Update_DownloadHeader,
-                        Resource.Update_UpdateCancellationConfirmation, Resource.Yes, Resource.No);
+                        Resource.Update_UpdateCancellationConfirmation, Resource.Yes, Resource.No, false);
                     MessageBoxResult result = confirmationMessageScreen.ShowMessage("");
                     if (result == System.Windows.MessageBoxResult.Yes)
                     {
@@ -589,7 +588,7 @@ namespace com.evritra.writeanywhere.app
                     if (this._mode == ControlMode.DownLoadUpdate)
                     {
                         CustomMessageBox confirmationMessageScreen = new CustomMessageBox(this, Resource.Update_DownloadHeader,
-                        Resource.Update_UpdateCancellationConfirmation, Resource.Yes, Resource.No);
+                        Resource.Update_UpdateCancellationConfirmation, Resource.Yes, Resource.No, false);
                         MessageBoxResult result = confirmationMessageScreen.ShowMessage("");
                         if (result == System.Windows.MessageBoxResult.Yes)
                         {
@@ -646,7 +645,7 @@ namespace com.evritra.writeanywhere.app
                 {
                     // Starting a process with the URL opens it in the shell's default handler,
                     // usually the browser.
-                    Process.Start(new ProcessStartInfo(releaseNotesUrl.AbsoluteUri));
+                    Process.Start(new ProcessStartInfo(releaseNotesUrl.AbsoluteUri) { UseShellExecute = true });
                     e.Handled = true;
                 }
                 else

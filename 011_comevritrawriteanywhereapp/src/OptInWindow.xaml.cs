@@ -55,7 +55,7 @@ namespace com.evritra.writeanywhere.app
             // determine if the start on boot box was checked.
             if (OnBoot.IsChecked != null)
             {
-                string executionPath = Assembly.GetExecutingAssembly().Location;
+                string executionPath = Environment.ProcessPath;
                 // retrieve the start up folder shortcut location.
                 string executableName = Path.GetFileNameWithoutExtension(executionPath);
                 string shortcutLocation = null;
@@ -74,7 +74,7 @@ namespace com.evritra.writeanywhere.app
                     {
                         // The shortcut starts the app with /autorun so that a launch at login can
                         // be told apart from a manual start.
-                        if (Util.CreateStartupShortcut(shortcutLocation, executionPath, "/autorun", null))
+                        if (!Util.CreateStartupShortcut(shortcutLocation, executionPath, "/autorun", null))
                         {
                             DesktopLogger.WriteLine("Failure trying to create startup shortcut");
                         }

@@ -34,6 +34,9 @@ namespace com.evritra.writeanywhere.app
         public PasswordNotificationWindow()
         {
             InitializeComponent();
+            PasswordUnusableTitle.Content = com.evritra.utilities.Resources.Strings.Resource.AppName;
+            NonUsableNotification.Content = com.evritra.utilities.Resources.Strings.Resource.PasswordNotification_Message;
+            PasswordOptOut.Content = com.evritra.utilities.Resources.Strings.Resource.PasswordNotification_OptOut;
             CreateBangIcon();
             // Both animation clocks are applied to Opacity in turn. The fade-out clock is applied
             // last.
@@ -118,8 +121,7 @@ namespace com.evritra.writeanywhere.app
         {
             WindowInteropHelper windowInteropHelper = new WindowInteropHelper(this);
             int exStyle = Native.GetWindowLong(windowInteropHelper.Handle, Native.GWL_EXSTYLE);
-            // WS_EX_NOACTIVATE stops the popup from taking focus away from the password field. No
-            // handler in the XAML is attached to Window_Loaded.
+            // WS_EX_NOACTIVATE stops the popup from taking focus away from the password field.
             exStyle |= Native.WS_EX_NOACTIVATE;
             Native.SetWindowLong(windowInteropHelper.Handle, Native.GWL_EXSTYLE, exStyle);
         }

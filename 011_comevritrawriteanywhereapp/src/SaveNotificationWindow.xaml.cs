@@ -5,7 +5,6 @@ using System.Windows.Documents;
 
 using System.Diagnostics;
 using System.Windows.Media.Animation;
-using com.evritra.utilities.Resources;
 
 namespace com.evritra.writeanywhere.app
 {
@@ -25,7 +24,7 @@ namespace com.evritra.writeanywhere.app
         public String Location { get { return _location; } set { _location = value; } }
         public String Excerpt { get { return _excerpt; } set { _excerpt = value; } }
 
-        String _saveNotificationText = Strings.Resource.SaveNotificationSavedTo;
+        String _saveNotificationText = com.evritra.utilities.Resources.Strings.Resource.SaveNotificationSavedTo;
 
         /// <summary>
         /// Contructor
@@ -198,7 +197,7 @@ namespace com.evritra.writeanywhere.app
         {
             if (_location != null)
             {
-                Process.Start(_location);
+                Process.Start(new ProcessStartInfo(_location) { UseShellExecute = true });
                 // This bypasses the class's own Hide, so the clocks keep running and the
                 // fade-out's completion still hides the window properly.
                 base.Hide();

@@ -10,14 +10,12 @@ using com.evritra.utilities;
 using com.evritra.utilities.Resources.Strings;
 using com.evritra.utilities.writeit.metrics;
 using System.ComponentModel;
-using com.evritra.utilities.Localization;
 using com.evritra.writeanywhere;
 using com.evritra.writeanywhere.Core;
 using System.Security.Policy;
 using MahApps.Metro.Controls;
 using System.Windows.Automation;
-using com.evritra.writeanywhere.Core.Utilities;
-using com.evritra.utilities.writeit.metrics.ConstantsAndEnumerations;
+using static com.evritra.utilities.writeit.metrics.ConstantsAndEnumerations;
 using System.Windows.Automation.Provider;
 using Windows.UI.Input;
 
@@ -795,7 +793,7 @@ namespace com.evritra.writeanywhere.app
         {
             bool styleFound = false;
             //change the style based on whether we are in touch mode or pen mode
-            ResourceDictionaryCollection dCol = this.Resources.MergedDictionaries;
+            System.Collections.ObjectModel.Collection<ResourceDictionary> dCol = this.Resources.MergedDictionaries;
             // The mode styles are recognised by their Source URIs. A matching dictionary is
             // redirected in place rather than added again, so repeated mode switches do not stack
             // dictionaries.
@@ -851,7 +849,7 @@ namespace com.evritra.writeanywhere.app
                 if (WRITEitMetricsManager.Instance.IsEnabled)
                 {
                     var currentModeOfDevice = Metrics.GetCurrentDeviceMode();
-                    WRITEitMetricsManager.Instance.LogSettingChange_Handedness(value, currentModeOfDevice);
+                    WRITEitMetricsManager.Instance.LogSettingChange_TimeDelay(value, currentModeOfDevice);
                 }
                 isDirty = true;
             }

@@ -17,10 +17,11 @@ using com.evritra.writeanywhere.Settings.Enumerations;
 using com.evritra.utilities;
 using com.evritra.utilities.Update;
 using com.evritra.utilities.writeit.metrics;
-using com.evritra.utilities.writeit.metrics.ConstantsAndEnumerations;
+using static com.evritra.utilities.writeit.metrics.ConstantsAndEnumerations;
 using utility = com.evritra.utilities;
 using MessageBox = System.Windows.MessageBox;
 using Windows.UI.Input;
+using RecoEngine = com.evritra.rallazo.pil.model.RecoEngine;
 
 namespace com.evritra.writeanywhere.app
 {
@@ -964,7 +965,7 @@ namespace com.evritra.writeanywhere.app
                         WRITEitMetricsManager.Instance.LogObjectClick(Metrics.ObjectName.GesturesHelpLink.ToString(), deviceMode);
                     }
 
-                    Process.Start(strPathFile);
+                    Process.Start(new ProcessStartInfo(strPathFile) { UseShellExecute = true });
                 }
 
             }
@@ -978,6 +979,7 @@ namespace com.evritra.writeanywhere.app
 
             ProcessStartInfo StartInformation = new ProcessStartInfo();
             StartInformation.FileName = FAQUrl;
+            StartInformation.UseShellExecute = true;
             StartInformation.WindowStyle = ProcessWindowStyle.Maximized;
 
             // Disposing the Process object only releases its handle, and the started browser keeps
@@ -1077,7 +1079,7 @@ namespace com.evritra.writeanywhere.app
         private void WindowsLanguageSwitchingLink_RequestNavigate(object sender, RequestNavigateEventArgs e)
         {
             string languageClickableURI = utility.Resources.Strings.Resource.languageSwitchingURI;
-            Process.Start(new ProcessStartInfo(languageClickableURI));
+            Process.Start(new ProcessStartInfo(languageClickableURI) { UseShellExecute = true });
             e.Handled = true;
         }
 
@@ -1178,7 +1180,7 @@ namespace com.evritra.writeanywhere.app
                             CombinedReturnType result = LanguageUpdateManager.Instance.RunUpdate(this);
                             if (LanguageUpdateManager.Instance.State == UpdateState.Failed && result.LanguageUpdateResult != ReturnType.ERROR_DEVICE_NOT_SUPPORTED)
                             {
-                                ShowMessage(ControlMode.InformationWithConfirmation, utility.Resources.Strings.Resource.LangUpdate_UpdateFailureMessage, ControlType.ApplicationUpdate);
+                                ShowMessage(ControlMode.InformationWithConfirmation, utility.Resources.Strings.Resource.LangUpdate_UpdateFailureMessage, ControlType.LanguageUpdate);
                                 DesktopLogger.WriteLine("App.LangaugeUpdateManager_DownloadCompleted : Language Update download failed with exit code : " + result.LanguageUpdateResult.ToString());
                                 Application.Current.Dispatcher.Invoke(
                                     new Action(() =>
@@ -1420,7 +1422,7 @@ namespace com.evritra.writeanywhere.app
             }
             else if (combinedResult.AutoUpdateResult == ReturnType.ERROR_NONE)
             {
-                message = GetMessageForReturnType(combinedResult.LanguageUpdateResult, ControlType.ApplicationUpdate);
+                message = GetMessageForReturnType(combinedResult.LanguageUpdateResult, ControlType.LanguageUpdate);
                 result = combinedResult.LanguageUpdateResult;
             }
             else

@@ -33,8 +33,8 @@ namespace com.evritra.writeanywhere.app
 
         /// <summary>
         /// Clearing first makes repeated calls replace the list rather than append to it. Every
-        /// mode other than finger reads the pen setting. Empty entries, as in "500,,1000", are
-        /// skipped.
+        /// mode other than finger reads the pen setting. Empty and blank entries, as in "500,,1000" or
+        /// "500, ,1000", are skipped.
         /// </summary>
         public void Refresh(Core.TouchMode mode)
         {
@@ -49,14 +49,15 @@ namespace com.evritra.writeanywhere.app
             {
                 configstring = SettingsManager.Instance.Get<String>(Settings.Enumerations.SettingsKey.AUTO_DELAY_PEN, Settings.Enumerations.SettingsLocation.DefaultConfig);
             }
-            String[] ss = configstring.Split(',');
+            // A missing setting leaves the list empty.
+            String[] ss = (configstring ?? "").Split(',');
 
             foreach (string s in ss)
             {
-                s.Trim();
-                if (!String.IsNullOrEmpty(s))
+                string entry = s.Trim();
+                if (!String.IsNullOrEmpty(entry))
                 {
-                    Values.Add(Convert.ToInt32(s));
+                    Values.Add(Convert.ToInt32(entry));
                 }
             }
         }
