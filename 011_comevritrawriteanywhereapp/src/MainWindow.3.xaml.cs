@@ -908,6 +908,8 @@ namespace com.evritra.writeanywhere.app
                                 }
                             }//end foreach childimage loop on the canvas children  
 
+                            // The user's clipboard is kept and comes back after the paste.
+                            saveClipboardData();
                             ClipboardFormatter.CopyImageToClipboard(bitmap);
                         }
                         else
@@ -922,6 +924,10 @@ namespace com.evritra.writeanywhere.app
                     DesktopLogger.WriteLine("calling output result.");
                     // Runs after the image is on the clipboard, because outputResult may paste it.
                     outputResult(insertReason, finalChar); // send OCR results
+                    if (insertReason == Metrics.InsertType.AutostrokeToTextConversion)
+                    {
+                        RestoreClipboardAfterPaste();
+                    }
 
 
                     #region changes for Logging
