@@ -210,7 +210,7 @@ namespace com.evritra.writeanywhere.app
                     mOnionSkinWindow.IsStarted = true;
 
                     mOnionSkinWindow.WindowState = WindowState.Normal;
-                    mOnionSkinWindow.Show();
+                    mOnionSkinWindow.ShowOnTop();
                     ChangePenMenuToAnnotationMode();
                     RestoreSettingsWindowIfNeedBe(mOnionSkinWindow);
                 }

@@ -854,8 +854,10 @@ namespace com.evritra.writeanywhere.app
                 }
                 catch (UnauthorizedAccessException)
                 {
-                    // User can't save in that directory, don't close window
+                    // User can't save in that directory, don't close window; the refused folder is
+                    // not kept, so cancelling the next dialog stores nothing.
                     bContinue = false;
+                    newDirectory = "";
                     System.Windows.MessageBox.Show(Resource.UnauthorizedAccessDirectoryMessage1 + "\r\n" + Resource.UnauthorizedAccessDirectoryMessage2,
                         Resource.UnauthorizedAccessDirectoryCaption, System.Windows.MessageBoxButton.OK,
                         System.Windows.MessageBoxImage.Error, 

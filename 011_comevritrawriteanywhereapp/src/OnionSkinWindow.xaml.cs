@@ -161,6 +161,17 @@ namespace com.evritra.writeanywhere.app
             }
         }
 
+        /// <summary>
+        /// Shows the toolbar and brings it to the front; Topmost is switched on and off, so it
+        /// does not stay above other windows.
+        /// </summary>
+        public void ShowOnTop()
+        {
+            Show();
+            Topmost = true;
+            Topmost = false;
+        }
+
         #endregion
 
         #region Save Screen
@@ -224,6 +235,10 @@ namespace com.evritra.writeanywhere.app
             {
                 inkCanvasOpacity = value;
                 isInkCanvasOpacityChanged = true;
+            }
+            if (OnionSkinSlider != null)
+            {
+                OnionSkinSlider.Value = value;
             }
             return isInkCanvasOpacityChanged;
         }
@@ -675,7 +690,7 @@ namespace com.evritra.writeanywhere.app
                 if(!String.IsNullOrWhiteSpace(saveLocation))
                 {
                     // Process.Start on a folder path opens it in the shell.
-                    System.Diagnostics.Process.Start(saveLocation);
+                    System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(saveLocation) { UseShellExecute = true });
                 }
 
             }
