@@ -178,10 +178,10 @@ namespace com.evritra.writeanywhere.app
 
                             if (IsPointerPointForWriting(point) && (MouseTouchHelper.IsCanvasHidden() == ActionControlHelper.HideCanvasReason.None))
                             {
-                                // When the pen event library still reports the pen in range, the
-                                // leave is ignored. This keeps the cursor and hover state from
-                                // flickering while the library tracks the pen.
-                                if (PointerDeviceType.Pen == point.PointerDevice.PointerDeviceType && !peneventlib_hover_inrange)
+                                // When the pen event library runs and still reports the pen in
+                                // range, the leave is ignored. This keeps the cursor and hover
+                                // state from flickering while the library tracks the pen.
+                                if (PointerDeviceType.Pen == point.PointerDevice.PointerDeviceType && !(m_globalHoverEnabled && peneventlib_hover_inrange))
                                 {
                                     MouseTouchHelper.ResetSystemCursor();
                                     Windows.Foundation.Point touchPoint = com.evritra.writeanywhere.Core.ScalingHelper.getInstance().RTPointConvert(com.evritra.writeanywhere.Core.ScalingHelper.getInstance().MetroPointConvert(point.Position));
