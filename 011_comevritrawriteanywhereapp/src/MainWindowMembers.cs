@@ -253,12 +253,12 @@ namespace com.evritra.writeanywhere.app
             ocrBubble.IsVisibleChanged += (s, e) => _isOCRBubbleVisible = ocrBubble.IsVisible;
         }
 
-        /// <summary>Shows the bubble with the words written so far.</summary>
+        /// <summary>Shows the bubble with the words written so far (when the preview is on).</summary>
         private void UpdateOCRBubble()
         {
             if (ocrBubble != null)
             {
-                ocrBubble.Refresh(enableOCRPreview);
+                ocrBubble.Refresh(true);
             }
         }
 
