@@ -487,7 +487,7 @@ namespace com.evritra.writeanywhere.app {
             try {
                 bool startUpExists = com.evritra.writeanywhere.Core.Util.DeleteStartupShortcut();
                 if ((startUpExists == true)) {
-                    var fullFileName = System.Reflection.Assembly.GetEntryAssembly().Location;
+                    var fullFileName = System.Environment.ProcessPath;
                     string baseFileName = System.IO.Path.GetFileNameWithoutExtension(fullFileName);
                     string lnkPath = null;
                     string startupFolderPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Startup);
@@ -976,13 +976,14 @@ namespace com.evritra.writeanywhere.app {
             }
             try {
                 // If a .cmd file exists beside the app executable then run that, else run the app executable itself
-                string cmdFileName = (System.Reflection.Assembly.GetExecutingAssembly().Location + ".cmd");
+                // The program's executable (the assembly itself is WRITEit.dll beside it).
+                string cmdFileName = (System.Environment.ProcessPath + ".cmd");
                 string argList = !string.IsNullOrEmpty(this._restartArguments) ? this._restartArguments : null;
                 if (System.IO.File.Exists(cmdFileName)) {
                     com.evritra.writeanywhere.Core.Util.RunProgramNoWindow(cmdFileName, argList, false);
                 }
                 else {
-                    com.evritra.writeanywhere.Core.Util.RunProgramNoWindow(System.Reflection.Assembly.GetExecutingAssembly().Location, argList, false);
+                    com.evritra.writeanywhere.Core.Util.RunProgramNoWindow(System.Environment.ProcessPath, argList, false);
                 }
                 // Sleep for enough time to allow the new instance of app to load its
                 // resources and file locks, etc. before the current instance exits.

@@ -202,7 +202,7 @@ namespace com.evritra.writeanywhere.app
         private void Menu_AutoRun_Click(object sender, EventArgs e)
         {
            
-            string appLocation = System.Reflection.Assembly.GetEntryAssembly().Location; 
+            string appLocation = System.Environment.ProcessPath;
 
             // Get base file name
             string appBaseFileName = Path.GetFileNameWithoutExtension(appLocation);

@@ -122,7 +122,7 @@ namespace com.evritra.writeanywhere.app
                 System.Windows.Shell.JumpTask jt = new System.Windows.Shell.JumpTask();				
                 // A null ApplicationPath makes the jump task start the running executable.
                 jt.ApplicationPath = null;
-                jt.IconResourcePath = Assembly.GetExecutingAssembly().Location; //reuse "WRITEit.exe" as tile icon
+                jt.IconResourcePath = Environment.ProcessPath; //reuse "WRITEit.exe" as tile icon
                 jt.Title = Resource.New_Canvas;
                 jt.Description = Resource.New_Canvas_Description;
                 jl.JumpItems.Add(jt);

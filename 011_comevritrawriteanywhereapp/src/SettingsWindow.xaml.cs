@@ -768,7 +768,7 @@ namespace com.evritra.writeanywhere.app
                         var currentModeOfDevice = Metrics.GetCurrentDeviceMode();
                         WRITEitMetricsManager.Instance.LogObjectClick(Metrics.ObjectName.GestureCheatSheet.ToString(), currentModeOfDevice);
                     }
-                    System.Diagnostics.Process.Start(fileToOpen);
+                    System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(fileToOpen) { UseShellExecute = true });
                 }
             }
         }
@@ -778,6 +778,7 @@ namespace com.evritra.writeanywhere.app
             string url = Resource.FAQURL;
             System.Diagnostics.ProcessStartInfo processStartInfo = new System.Diagnostics.ProcessStartInfo();
             processStartInfo.FileName = url;
+            processStartInfo.UseShellExecute = true;
             processStartInfo.WindowStyle = System.Diagnostics.ProcessWindowStyle.Maximized;
 
             // Disposing only releases the Process object. The started browser or viewer keeps

@@ -27,8 +27,8 @@ namespace com.evritra.writeanywhere.app
 
         private MotionGestureDetector mGestureDetector;
         /// <summary>
-        /// Pointer ids whose down landed outside the test area. An id is removed when a later
-        /// update, up or capture-change message for it arrives.
+        /// Pointer ids whose down landed outside the test area. An id is removed when its up or
+        /// capture-change message arrives.
         /// </summary>
         private HashSet<uint> mIgnoredPointers = new HashSet<uint>();
         private Point mScreenPosition;
@@ -357,10 +357,9 @@ namespace com.evritra.writeanywhere.app
                     break;
                 case Native.WM_POINTERUPDATE:
                     pointerId = (uint)Native.GET_POINTERID_WPARAM(wParam.ToInt32());
-                    // The message is dropped and the id leaves the ignored set.
+                    // The message is dropped; the id stays ignored until its up or capture change.
                     if (mIgnoredPointers.Contains(pointerId))
                     {
-                        mIgnoredPointers.Remove(pointerId);
                         break;
                     }
                      pointerPoint = Windows.UI.Input.PointerPoint.GetCurrentPoint(pointerId);
