@@ -602,19 +602,20 @@ namespace com.evritra.writeanywhere.app
             AutoConvertTimeDelayValues.Instance.Refresh(mode);
 
             int initialValue = 0;
-            // Pen and touch keep separate delays. The start level comes from the machine-level
-            // value, falling back to 1400 ms for pen and 3000 ms for touch when that value is
-            // missing. The slider handler writes the user-level key.
+            // Pen and touch keep separate delays. The start level comes from the value the program
+            // uses (the user's choice over the machine's), falling back to 1400 ms for pen and
+            // 3000 ms for touch when that value is missing. The slider handler writes the user-level
+            // key.
             if (mode == TouchMode.PenOn)
             {
-                if (!SettingsManager.Instance.TryGet<int>(SettingsKey.AutoConvertTimeDelayPen, out initialValue, SettingsLocation.AppDataMachine))
+                if (!SettingsManager.Instance.TryGet<int>(SettingsKey.AutoConvertTimeDelayPen, out initialValue, SettingsLocation.Any))
                 {
                     initialValue = 1400;
                 }
             }
             else
             {
-                if (!SettingsManager.Instance.TryGet<int>(SettingsKey.AutoConvertTimeDelayTouch, out initialValue, SettingsLocation.AppDataMachine))
+                if (!SettingsManager.Instance.TryGet<int>(SettingsKey.AutoConvertTimeDelayTouch, out initialValue, SettingsLocation.Any))
                 {
                     initialValue = 3000;
                 }
