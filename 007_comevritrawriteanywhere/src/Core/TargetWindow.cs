@@ -469,7 +469,7 @@ namespace com.evritra.writeanywhere.Core
                 {
                     var pcPane = new PropertyCondition(AutomationElementWrapper.GetAutomationProperty("ControlTypeProperty"),
                                                         AutomationElementWrapper.ConvertPropertyValueFormat("ControlType", "Pane"),
-                                                         PropertyConditionFlags.IgnoreCase);
+                                                         PropertyConditionFlags.None);
                     var pane = _currentRootWindowAutomationElement.FindAll(TreeScope.Descendants, pcPane).OfType<AutomationElement>();
 
                     resultElement =  pane.Where(t => t.Current.Name.Contains("https://exportwriter.zoho.com"))
@@ -619,7 +619,7 @@ namespace com.evritra.writeanywhere.Core
                     {
                         //Firefox has classname as MozillaWindowClass whereas rootWindowElement is found as Internet Explorer_Server 
                         var winprotCondition = new PropertyCondition(AutomationElementWrapper.GetAutomationProperty("ControlTypeProperty"),
-                                                                     AutomationElementWrapper.ConvertPropertyValueFormat("ControlType", "Window"), PropertyConditionFlags.IgnoreCase);
+                                                                     AutomationElementWrapper.ConvertPropertyValueFormat("ControlType", "Window"), PropertyConditionFlags.None);
 
                         //for Firefox, set the rootetElement as parent Window to find visible elements
                         rootElement = GetAutomationElementForCondition(winprotCondition);
@@ -628,7 +628,7 @@ namespace com.evritra.writeanywhere.Core
                     #endregion IsFirefoxBrowser
 
                     var propGroup = new PropertyCondition(AutomationElementWrapper.GetAutomationProperty("ControlTypeProperty"),
-                                                              AutomationElementWrapper.ConvertPropertyValueFormat("ControlType", "Group"), PropertyConditionFlags.IgnoreCase);
+                                                              AutomationElementWrapper.ConvertPropertyValueFormat("ControlType", "Group"), PropertyConditionFlags.None);
 
                     List<AutomationElementWrapper> google_w_c = null;
                     //try to find visible group in parent element
@@ -681,11 +681,11 @@ namespace com.evritra.writeanywhere.Core
                         {
                             var pcDocument = new PropertyCondition(AutomationElementWrapper.GetAutomationProperty("ControlTypeProperty"),
                                                                    AutomationElementWrapper.ConvertPropertyValueFormat("ControlType", "Document"),
-                                                                   PropertyConditionFlags.IgnoreCase);
+                                                                   PropertyConditionFlags.None);
                            subParent = GetAutomationElementForCondition(pcDocument);
                            Condition pc;
                             pc = new PropertyCondition(AutomationElementWrapper.GetAutomationProperty("ControlTypeProperty"),
-                                                        AutomationElementWrapper.ConvertPropertyValueFormat("ControlType", "Edit"), PropertyConditionFlags.IgnoreCase);
+                                                        AutomationElementWrapper.ConvertPropertyValueFormat("ControlType", "Edit"), PropertyConditionFlags.None);
                             listOfConditions.Add(pc);
                         }
                         #endregion
@@ -695,11 +695,11 @@ namespace com.evritra.writeanywhere.Core
                         {
                             var pcDocument = new PropertyCondition(AutomationElementWrapper.GetAutomationProperty("ControlTypeProperty"),
                                                                    AutomationElementWrapper.ConvertPropertyValueFormat("ControlType", "Document"),
-                                                                   PropertyConditionFlags.IgnoreCase);
+                                                                   PropertyConditionFlags.None);
                             subParent = GetAutomationElementForCondition(pcDocument);
                             Condition pc;
                             pc = new PropertyCondition(AutomationElementWrapper.GetAutomationProperty("ControlTypeProperty"),
-                                                        AutomationElementWrapper.ConvertPropertyValueFormat("ControlType", "ComboBox"), PropertyConditionFlags.IgnoreCase);
+                                                        AutomationElementWrapper.ConvertPropertyValueFormat("ControlType", "ComboBox"), PropertyConditionFlags.None);
                             listOfConditions.Add(pc);
                         }
                         #endregion
@@ -711,7 +711,7 @@ namespace com.evritra.writeanywhere.Core
 
                             var propCondition1 = new PropertyCondition(AutomationElementWrapper.GetAutomationProperty("ControlTypeProperty"),
                                                         AutomationElementWrapper.ConvertPropertyValueFormat("ControlType", "Pane"),
-                                                         PropertyConditionFlags.IgnoreCase);
+                                                         PropertyConditionFlags.None);
                             propCondition.Add(propCondition1);
 
                             var propCondition2 = new PropertyCondition(AutomationElementWrapper.GetAutomationProperty("NameProperty"),
@@ -723,11 +723,11 @@ namespace com.evritra.writeanywhere.Core
 
                             Condition pc;
                             pc = new PropertyCondition(AutomationElementWrapper.GetAutomationProperty("ControlTypeProperty"),
-                                                       AutomationElementWrapper.ConvertPropertyValueFormat("ControlType", "ComboBox"), PropertyConditionFlags.IgnoreCase);
+                                                       AutomationElementWrapper.ConvertPropertyValueFormat("ControlType", "ComboBox"), PropertyConditionFlags.None);
                             listOfConditions.Add(pc);
 
                             pc = new PropertyCondition(AutomationElementWrapper.GetAutomationProperty("IsTextPatternAvailableProperty"),
-                                                       AutomationElementWrapper.ConvertPropertyValueFormat("IsTextPatternAvailable", "true"), PropertyConditionFlags.IgnoreCase);
+                                                       AutomationElementWrapper.ConvertPropertyValueFormat("IsTextPatternAvailable", "true"), PropertyConditionFlags.None);
                             listOfConditions.Add(pc);
                         }
                         #endregion
@@ -735,7 +735,7 @@ namespace com.evritra.writeanywhere.Core
                         if (subParent != null)
                         {
                             var pc = new PropertyCondition(AutomationElementWrapper.GetAutomationProperty("IsPasswordProperty"),
-                                                           AutomationElementWrapper.ConvertPropertyValueFormat("IsPassword", "false"), PropertyConditionFlags.IgnoreCase);
+                                                           AutomationElementWrapper.ConvertPropertyValueFormat("IsPassword", "false"), PropertyConditionFlags.None);
                             listOfConditions.Add(pc);
                             var propforSubParent = new AndCondition(listOfConditions.ToArray());
                             resultElement = GetChildForCurrentElement(subParent, propforSubParent);
@@ -844,31 +844,31 @@ namespace com.evritra.writeanywhere.Core
                                 {
                                     var ieDocument = new PropertyCondition(AutomationElementWrapper.GetAutomationProperty("ControlTypeProperty"),
                                                                            AutomationElementWrapper.ConvertPropertyValueFormat("ControlType", "Document"),
-                                                                           PropertyConditionFlags.IgnoreCase);
+                                                                           PropertyConditionFlags.None);
                                     collectionOfConditons.Add(ieDocument);
                                 }
                                 else
                                 {
                                     var ieDocument = new PropertyCondition(AutomationElementWrapper.GetAutomationProperty("ControlTypeProperty"),
                                                                            AutomationElementWrapper.ConvertPropertyValueFormat("ControlType", "Pane"),
-                                                                           PropertyConditionFlags.IgnoreCase);
+                                                                           PropertyConditionFlags.None);
                                     collectionOfConditons.Add(ieDocument);
                                 }
 
                                 if (IsFirefoxBrowser)
                                 {
                                     collectionOfConditons.Add(new PropertyCondition(AutomationElementWrapper.GetAutomationProperty("IsValuePatternAvailableProperty"),
-                                                               AutomationElementWrapper.ConvertPropertyValueFormat("IsValuePatternAvailable", "true"), PropertyConditionFlags.IgnoreCase));
+                                                               AutomationElementWrapper.ConvertPropertyValueFormat("IsValuePatternAvailable", "true"), PropertyConditionFlags.None));
                                 }
                                 else if (!IsChromeBrowser)
                                 {
                                     collectionOfConditons.Add(new PropertyCondition(
                                         AutomationElementWrapper.GetAutomationProperty("IsTextPatternAvailableProperty"),
-                                        AutomationElementWrapper.ConvertPropertyValueFormat("IsTextPatternAvailable", "true"), PropertyConditionFlags.IgnoreCase));
+                                        AutomationElementWrapper.ConvertPropertyValueFormat("IsTextPatternAvailable", "true"), PropertyConditionFlags.None));
                                 }
 
                                 collectionOfConditons.Add(new PropertyCondition(AutomationElementWrapper.GetAutomationProperty("IsPasswordProperty"),
-                                                           AutomationElementWrapper.ConvertPropertyValueFormat("IsPassword", "false"), PropertyConditionFlags.IgnoreCase));
+                                                           AutomationElementWrapper.ConvertPropertyValueFormat("IsPassword", "false"), PropertyConditionFlags.None));
 
                                 var fbDocCondition = new AndCondition(collectionOfConditons.ToArray());
 
@@ -888,32 +888,32 @@ namespace com.evritra.writeanywhere.Core
                                 if (IsChromeBrowser)
                                 {
                                     listOfConditions.Add(new PropertyCondition(AutomationElementWrapper.GetAutomationProperty("ControlTypeProperty"),
-                                                                 AutomationElementWrapper.ConvertPropertyValueFormat("ControlType", "Edit"), PropertyConditionFlags.IgnoreCase));
+                                                                 AutomationElementWrapper.ConvertPropertyValueFormat("ControlType", "Edit"), PropertyConditionFlags.None));
                                     listOfConditions.Add(new PropertyCondition(AutomationElementWrapper.GetAutomationProperty("IsTextPatternAvailableProperty"),
-                                                                 AutomationElementWrapper.ConvertPropertyValueFormat("IsTextPatternAvailable", "true"), PropertyConditionFlags.IgnoreCase));
+                                                                 AutomationElementWrapper.ConvertPropertyValueFormat("IsTextPatternAvailable", "true"), PropertyConditionFlags.None));
                                     listOfConditions.Add(new PropertyCondition(AutomationElementWrapper.GetAutomationProperty("IsValuePatternAvailableProperty"),
-                                                                 AutomationElementWrapper.ConvertPropertyValueFormat("IsValuePatternAvailable", "true"), PropertyConditionFlags.IgnoreCase));
+                                                                 AutomationElementWrapper.ConvertPropertyValueFormat("IsValuePatternAvailable", "true"), PropertyConditionFlags.None));
                                     listOfConditions.Add(new PropertyCondition(AutomationElementWrapper.GetAutomationProperty("IsPasswordProperty"),
-                                                                 AutomationElementWrapper.ConvertPropertyValueFormat("IsPassword", "false"), PropertyConditionFlags.IgnoreCase));
+                                                                 AutomationElementWrapper.ConvertPropertyValueFormat("IsPassword", "false"), PropertyConditionFlags.None));
 
                                 }
                                 else
                                 {
                                     listOfConditions.Add(new PropertyCondition(AutomationElementWrapper.GetAutomationProperty("ControlTypeProperty"),
-                                                                 AutomationElementWrapper.ConvertPropertyValueFormat("ControlType", "ComboBox"), PropertyConditionFlags.IgnoreCase));
+                                                                 AutomationElementWrapper.ConvertPropertyValueFormat("ControlType", "ComboBox"), PropertyConditionFlags.None));
                                     if (IsFirefoxBrowser)
                                     {
                                         listOfConditions.Add(new PropertyCondition(AutomationElementWrapper.GetAutomationProperty("IsValuePatternAvailableProperty"),
-                                                                     AutomationElementWrapper.ConvertPropertyValueFormat("IsValuePatternAvailable", "true"), PropertyConditionFlags.IgnoreCase));
+                                                                     AutomationElementWrapper.ConvertPropertyValueFormat("IsValuePatternAvailable", "true"), PropertyConditionFlags.None));
                                     }
                                     else
                                     {
                                         listOfConditions.Add(new PropertyCondition(AutomationElementWrapper.GetAutomationProperty("IsTextPatternAvailableProperty"),
-                                                                     AutomationElementWrapper.ConvertPropertyValueFormat("IsTextPatternAvailable", "true"), PropertyConditionFlags.IgnoreCase));
+                                                                     AutomationElementWrapper.ConvertPropertyValueFormat("IsTextPatternAvailable", "true"), PropertyConditionFlags.None));
                                     }
                                     
                                     listOfConditions.Add(new PropertyCondition(AutomationElementWrapper.GetAutomationProperty("IsPasswordProperty"),
-                                                                 AutomationElementWrapper.ConvertPropertyValueFormat("IsPassword", "false"), PropertyConditionFlags.IgnoreCase));
+                                                                 AutomationElementWrapper.ConvertPropertyValueFormat("IsPassword", "false"), PropertyConditionFlags.None));
                                 }
 
                                 var propforSubParent = new AndCondition(listOfConditions.ToArray());
@@ -956,10 +956,10 @@ namespace com.evritra.writeanywhere.Core
             var listOfConditions = new List<Condition>();
             listOfConditions.Add(new PropertyCondition(AutomationElementWrapper.GetAutomationProperty("ControlTypeProperty"),
                                                        AutomationElementWrapper.ConvertPropertyValueFormat("ControlType", "Button"),
-                                                       PropertyConditionFlags.IgnoreCase));
+                                                       PropertyConditionFlags.None));
             listOfConditions.Add(new PropertyCondition(AutomationElementWrapper.GetAutomationProperty("IsPasswordProperty"),
                                                         AutomationElementWrapper.ConvertPropertyValueFormat("IsPassword", "false"),
-                                                        PropertyConditionFlags.IgnoreCase));
+                                                        PropertyConditionFlags.None));
             var childCondition = new AndCondition(listOfConditions.ToArray());
             SetFirefoxFacebookSearchButtonSibling(resultElement, childCondition);
         }
@@ -1365,11 +1365,11 @@ namespace com.evritra.writeanywhere.Core
                     {
                         List<Condition> listOfConditions = new List<Condition>();
                         listOfConditions.Add(new PropertyCondition(AutomationElementWrapper.GetAutomationProperty("ControlTypeProperty"),
-                                                                 AutomationElementWrapper.ConvertPropertyValueFormat("ControlType", "Edit"), PropertyConditionFlags.IgnoreCase));
+                                                                 AutomationElementWrapper.ConvertPropertyValueFormat("ControlType", "Edit"), PropertyConditionFlags.None));
                         listOfConditions.Add(new PropertyCondition(AutomationElementWrapper.GetAutomationProperty("IsValuePatternAvailableProperty"),
-                                                                 AutomationElementWrapper.ConvertPropertyValueFormat("IsValuePatternAvailable", "true"), PropertyConditionFlags.IgnoreCase));
+                                                                 AutomationElementWrapper.ConvertPropertyValueFormat("IsValuePatternAvailable", "true"), PropertyConditionFlags.None));
                         listOfConditions.Add(new PropertyCondition(AutomationElementWrapper.GetAutomationProperty("IsPasswordProperty"),
-                                                                 AutomationElementWrapper.ConvertPropertyValueFormat("IsPassword", "false"), PropertyConditionFlags.IgnoreCase));
+                                                                 AutomationElementWrapper.ConvertPropertyValueFormat("IsPassword", "false"), PropertyConditionFlags.None));
 
                         var conditon = new AndCondition(listOfConditions.ToArray());
                         var targetElement = _currentRootWindowAutomationElement.FindFirst(TreeScope.Descendants, conditon);

@@ -712,7 +712,8 @@ namespace com.evritra.writeanywhere.Core
                             // without logging.
                             if (property != null && value != null)
                             {
-                                propCond = new PropertyCondition(property, value, PropertyConditionFlags.IgnoreCase);
+                                // The UI Automation client takes IgnoreCase for text values only.
+                                propCond = new PropertyCondition(property, value, value is string ? PropertyConditionFlags.IgnoreCase : PropertyConditionFlags.None);
                                 propertyConditionList.Add(propCond);
                             }
                         }
