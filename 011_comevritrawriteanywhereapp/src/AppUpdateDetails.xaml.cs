@@ -14,7 +14,7 @@ namespace com.evritra.writeanywhere.app
        
     public partial class AppUpdateDetails : Window
     {
-        private string name = typeof(MetricOptInWindow).Name;
+        private string name = typeof(AppUpdateDetails).Name;
 
         private static object LOCKOBJECT = new object();
         private bool isClosing = false;

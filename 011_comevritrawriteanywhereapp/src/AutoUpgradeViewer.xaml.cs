@@ -161,9 +161,6 @@ namespace com.evritra.writeanywhere.app
             // hold real sizes.
             Application.Current.Dispatcher.InvokeAsync(() =>
             {
-                // The WinForms working area is in device pixels while SystemParameters.WorkArea is
-                // in device-independent units; the two match only at 96 DPI.
-                var workingArea = System.Windows.Forms.Screen.PrimaryScreen.WorkingArea;
                 Left = Convert.ToInt32(System.Windows.SystemParameters.WorkArea.Width - ActualWidth);
                 double actualHeight = System.Windows.SystemParameters.WorkArea.Height - ActualHeight;
                 
@@ -185,7 +182,7 @@ namespace com.evritra.writeanywhere.app
                         if (actualHeight < 0)
                         {
                             Left -= ActualWidth;
-                            actualHeight = workingArea.Bottom - ActualHeight;
+                            actualHeight = System.Windows.SystemParameters.WorkArea.Bottom - ActualHeight;
                         }                        
                     }
                 }
