@@ -2,8 +2,10 @@ using System;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Input;
+using System.Windows.Interop;
 using System.Windows.Media;
 using com.evritra.penmenu;
+using com.evritra.writeanywhere.Core;
 
 namespace com.evritra.writeanywhere.app
 {
@@ -73,6 +75,18 @@ namespace com.evritra.writeanywhere.app
                     PenMenuClosing(s, e);
                 }
             };
+        }
+
+        /// <summary>
+        /// Clicks on the menu must not take the focus from the program being written into (its
+        /// paste, cut and copy go there), so the window never activates.
+        /// </summary>
+        protected override void OnSourceInitialized(EventArgs e)
+        {
+            base.OnSourceInitialized(e);
+            IntPtr handle = new WindowInteropHelper(this).Handle;
+            int exStyle = Native.GetWindowLong(handle, Native.GWL_EXSTYLE);
+            Native.SetWindowLong(handle, Native.GWL_EXSTYLE, exStyle | Native.WS_EX_NOACTIVATE);
         }
 
         private static void Raise(PenMenu.ClickEvent handler, object sender, RoutedEventArgs e)
