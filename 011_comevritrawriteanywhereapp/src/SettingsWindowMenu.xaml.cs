@@ -1308,7 +1308,8 @@ namespace com.evritra.writeanywhere.app
             {
                 if (this.Owner != null)
                 {
-                    MainWindow mw = this.Owner as MainWindow;
+                    // In notes mode the owner is the notes toolbar, whose owner is the main window.
+                    MainWindow mw = (this.Owner as MainWindow) ?? (this.Owner.Owner as MainWindow);
                     // Lets the main window's update menu show progress for this download again.
                     mw.AppUpdateMenuClick += new MainWindow.OnApplicationUpdateMenuClick(mainWindow_AppUpdateMenuClick);
                 }
@@ -1573,7 +1574,7 @@ namespace com.evritra.writeanywhere.app
 
                         if (this.Owner != null)
                         {
-                            MainWindow mw = (MainWindow)this.Owner;
+                            MainWindow mw = (this.Owner as MainWindow) ?? (MainWindow)this.Owner.Owner;
                             mw.ShowTrayIconBalloonTip(1000, balloonTitle, message, icon);
                         }
                     }
