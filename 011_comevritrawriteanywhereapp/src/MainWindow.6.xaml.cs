@@ -255,9 +255,11 @@ namespace com.evritra.writeanywhere.app
 
             if (!_optOutPasswordNotification && mPasswordNotificationWindow != null)
             {
+                // Called from the UI Automation focus handler's thread: the window's visibility is
+                // read on the window's own thread.
                 if (_targetWindow != null && 
                     (_targetWindow.IsCurrentFieldPassword &&
-                    mPasswordNotificationWindow.IsVisible))
+                    mPasswordNotificationWindow.Dispatcher.Invoke(() => mPasswordNotificationWindow.IsVisible)))
                 {
                     returnValue = true;
                 }
