@@ -309,7 +309,9 @@ namespace com.evritra.writeanywhere.app
 
                                 // The notification is shown only when it is not already visible,
                                 // so repeated rebuilds on the same password field do not stack it.
+                                // No notice window exists once the user opted out of it.
                                 if (this._targetWindow.IsCurrentFieldPassword &&
+                                    this.mPasswordNotificationWindow != null &&
                                     this.mPasswordNotificationWindow.IsVisible == false)
                                 {
                                     var rect = contextualCloudButtonAutomationElement.BoundingRectangle;
