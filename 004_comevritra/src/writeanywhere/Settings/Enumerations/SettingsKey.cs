@@ -152,7 +152,7 @@ namespace com.evritra.writeanywhere.Settings.Enumerations
         [Description("OptIn/OnBoot")] OptInBoot,
         [Description("OptIn/OnBoot")] AppOnBoot = OptInBoot,
         [Description("OptIn/OnBoot")] AutoRun = OptInBoot,
-        [Description("OptIn/Date")] AppOptInDate,
+        [Description("OptIn/Accept")] AppOptInDate = OptInAccept,
 
         // Tutorial
         [Description("Tutorial/TutorialDoNotShowAgain")] TutorialDoNotShowAgain,
