@@ -62,54 +62,24 @@ namespace com.evritra.writeanywhere.Core
                  KeyInput((ushort)key, 0, KEYEVENTF_KEYUP), KeyInput((ushort)modifier, 0, KEYEVENTF_KEYUP));
         }
 
-        private static INPUT KeyInput(ushort vk, ushort scan, uint flags)
+        private static Native.INPUT KeyInput(ushort vk, ushort scan, uint flags)
         {
-            INPUT input = new INPUT();
+            Native.INPUT input = new Native.INPUT();
             input.type = INPUT_KEYBOARD;
-            input.ki.wVk = vk;
-            input.ki.wScan = scan;
-            input.ki.dwFlags = flags;
+            input.u.ki.wVk = vk;
+            input.u.ki.wScan = scan;
+            input.u.ki.dwFlags = flags;
             return input;
         }
 
-        private static void Send(params INPUT[] inputs)
+        private static void Send(params Native.INPUT[] inputs)
         {
-            SendInput((uint)inputs.Length, inputs, Marshal.SizeOf(typeof(INPUT)));
+            Native.SendInput((uint)inputs.Length, inputs, Marshal.SizeOf(typeof(Native.INPUT)));
         }
 
         private const uint INPUT_KEYBOARD = 1;
         private const uint KEYEVENTF_KEYUP = 0x0002;
         private const uint KEYEVENTF_UNICODE = 0x0004;
-
-        [StructLayout(LayoutKind.Sequential)]
-        private struct KEYBDINPUT
-        {
-            public ushort wVk;
-            public ushort wScan;
-            public uint dwFlags;
-            public uint time;
-            public IntPtr dwExtraInfo;
-        }
-
-        /// <summary>INPUT with its union sized for the largest member (MOUSEINPUT).</summary>
-        [StructLayout(LayoutKind.Explicit)]
-        private struct INPUT
-        {
-            [FieldOffset(0)] public uint type;
-            [FieldOffset(8)] public KEYBDINPUT ki;
-            [FieldOffset(8)] private MousePadding padding;
-        }
-
-        [StructLayout(LayoutKind.Sequential)]
-        private struct MousePadding
-        {
-            public int dx, dy;
-            public uint mouseData, dwFlags, time;
-            public IntPtr dwExtraInfo;
-        }
-
-        [DllImport("user32.dll", SetLastError = true)]
-        private static extern uint SendInput(uint nInputs, INPUT[] pInputs, int cbSize);
     }
 
     /// <summary>The editing keys WRITEit and the tutorial send to the focused program.</summary>

@@ -43,11 +43,12 @@ namespace com.evritra.writeanywhere.Core {
         EvritraSpeed,
         WindowsBezier,
 
-        // Names callers use.
+        // Names callers use. Standard is the method the live ink is drawn with (pressure), so a
+        // finished stroke drawn with it needs no second rendering (005 InkRenderer).
         EVRITRA_PRESSURE = EvritraPressure,
         EVRITRA_SPEED = EvritraSpeed,
         EVRITRA_BEZIER = WindowsBezier,
-        Standard = WindowsBezier
+        Standard = EvritraPressure
     }
 
     public enum WriteableIndicatorCondition
