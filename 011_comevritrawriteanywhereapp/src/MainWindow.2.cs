@@ -118,6 +118,8 @@ namespace com.evritra.writeanywhere.app
                             processName);
                     }
                 }
+                //validate to check for language
+                await Core.Util.CheckLanguagePresentForWRITEitOnionMode();
                 OnionSkin_Init();
                 // Stays 0 when there is no overlay window, so the canvas background below then
                 // becomes fully transparent.

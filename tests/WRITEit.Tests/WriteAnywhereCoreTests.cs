@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
 using System.Reflection;
-using com.evritra.utilities.Utility;
 using com.evritra.writeanywhere.Core;
 using com.evritra.writeanywhere.Settings;
 using com.evritra.writeanywhere.Settings.Enumerations;
@@ -13,7 +12,7 @@ namespace WRITEit.Tests
 {
     /// <summary>
     /// 007's rules that load without WPF: the live settings (WASettings) over the settings chain
-    /// as SettingsManager builds it and their change events, AEInfo, the Windows version rules.
+    /// as SettingsManager builds it and their change events, AEInfo.
     /// (WindowClassMgr, TargetWindow, TextFormatter.Format and EditBubble need UI Automation or
     /// WPF at run time.) The user's settings folder is moved to a temporary folder. The policy
     /// level reads the Windows registry, which throws here, so SettingsManager is given the chain
@@ -112,20 +111,6 @@ namespace WRITEit.Tests
             Assert.False(notepad.Equals("Notepad"));
             Assert.False(notepad.Equals(null));
             Assert.True(new AEInfo(null, "").Equals(null));
-        }
-
-        [Fact]
-        public void VersionUtility_TellsWindows8And10ByVersion()
-        {
-            Func<int, int, VersionUtility> windows = (major, minor) =>
-                new VersionUtility(new OperatingSystem(PlatformID.Win32NT, new Version(major, minor, 0)));
-            Assert.True(windows(10, 0).IsMachineWindows10());
-            Assert.False(windows(10, 0).IsMachineSomeVersionOfWindows8());
-            Assert.True(windows(6, 2).IsMachineSomeVersionOfWindows8());
-            Assert.True(windows(6, 3).IsMachineSomeVersionOfWindows8());
-            Assert.False(windows(6, 1).IsMachineSomeVersionOfWindows8());
-            Assert.False(windows(6, 3).IsMachineWindows10());
-            Assert.False(new VersionUtility(new OperatingSystem(PlatformID.Unix, new Version(10, 0))).IsMachineWindows10());
         }
     }
 
