@@ -3,9 +3,8 @@
 // It refuses whatever it cannot verify:
 // - XMLFileValidator: the document must carry one enveloped XML signature covering the whole
 //   document, made with the key of the X.509 certificate in its KeyInfo, and that certificate must
-//   chain to a trusted root: one of the system's, or one of the certificate files named in the
-//   environment variable EVRITRA_TRUSTED_SIGNERS (paths separated by the path separator).
-//   Revocation is not checked.
+//   chain to a root the system trusts (the machine's or the user's root store). Revocation is
+//   not checked.
 // - FileValidator: the file's Authenticode signature is checked by Windows (WinVerifyTrust);
 //   where Windows is not there to ask, the file is refused.
 using System;
@@ -30,8 +29,6 @@ namespace Evritra.CertificateValidation
 
     public static class XMLFileValidator
     {
-        public const string TrustedSignersVariable = "EVRITRA_TRUSTED_SIGNERS";
-
         public static TrustStatus GetTrustStatus(XmlDocument document)
         {
             try
@@ -86,37 +83,8 @@ namespace Evritra.CertificateValidation
             {
                 chain.ChainPolicy.RevocationMode = X509RevocationMode.NoCheck;
                 chain.ChainPolicy.ExtraStore.AddRange(extra);
-                if (chain.Build(signer))
-                    return true;
-            }
-
-            X509Certificate2Collection anchors = LoadTrustedSigners();
-            if (anchors.Count == 0)
-                return false;
-
-            using (X509Chain chain = new X509Chain())
-            {
-                chain.ChainPolicy.RevocationMode = X509RevocationMode.NoCheck;
-                chain.ChainPolicy.TrustMode = X509ChainTrustMode.CustomRootTrust;
-                chain.ChainPolicy.CustomTrustStore.AddRange(anchors);
-                chain.ChainPolicy.ExtraStore.AddRange(extra);
                 return chain.Build(signer);
             }
-        }
-
-        private static X509Certificate2Collection LoadTrustedSigners()
-        {
-            X509Certificate2Collection anchors = new X509Certificate2Collection();
-            string paths = Environment.GetEnvironmentVariable(TrustedSignersVariable);
-            if (string.IsNullOrEmpty(paths))
-                return anchors;
-
-            foreach (string path in paths.Split(Path.PathSeparator, StringSplitOptions.RemoveEmptyEntries))
-            {
-                if (File.Exists(path))
-                    anchors.Add(X509CertificateLoader.LoadCertificateFromFile(path));
-            }
-            return anchors;
         }
     }
 

@@ -1,9 +1,12 @@
 // Stand-in for the usage-statistics client Evritra.QualityStats (the maker's library, not served),
 // written from WRITEit's callers. It records every event it is given in RecordedEvents and in the
-// trace output, and sends nothing anywhere.
+// trace output, and sends nothing anywhere. AreMetricsEnabled reads the policy that switches the
+// statistics off.
+using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
+using Microsoft.Win32;
 
 namespace Evritra.QualityStats
 {
@@ -51,9 +54,27 @@ namespace Evritra.QualityStats
             get { lock (_recorded) { return _recorded.ToList(); } }
         }
 
-        /// <summary>No policy switches statistics off here.</summary>
+        /// <summary>
+        /// False while a policy switches the statistics off: Metrics\IsEnabled false (or 0) under
+        /// HKCU\Software\Policies\Evritra\&lt;app name&gt;, where the program's policy settings
+        /// stand. Without such a policy, or without a registry to read, they are allowed.
+        /// </summary>
         public bool AreMetricsEnabled()
         {
+            try
+            {
+                using (RegistryKey policy = Registry.CurrentUser.OpenSubKey(@"Software\Policies\Evritra\" + _appName + @"\Metrics"))
+                {
+                    object value = policy == null ? null : policy.GetValue("IsEnabled");
+                    if (value is int number)
+                        return number != 0;
+                    if (value is string text && bool.TryParse(text.Trim(), out bool enabled))
+                        return enabled;
+                }
+            }
+            catch (Exception)
+            {
+            }
             return true;
         }
 

@@ -13,14 +13,14 @@ using System.Xml;
 using com.evritra.utilities;
 using com.evritra.utilities.Update;
 using com.evritra.writeanywhere;
-using Evritra.CertificateValidation;
 using Xunit;
 
 namespace WRITEit.Tests
 {
     /// <summary>
     /// Update server on 127.0.0.1 for the update tests: the app settings AutoUpdateBaseURL and
-    /// LanguageUpdateBaseURL point at it, and a self-signed certificate is the trusted signer.
+    /// LanguageUpdateBaseURL point at it, and a self-signed certificate, put in the user's root
+    /// store while the tests run, is the trusted signer.
     /// </summary>
     public sealed class UpdateServer : IDisposable
     {
@@ -28,14 +28,10 @@ namespace WRITEit.Tests
         public readonly Dictionary<string, byte[]> Files = new Dictionary<string, byte[]>();
         public readonly string BaseUrl;
         public readonly X509Certificate2 Signer = NewCertificate("CN=WRITEit update signer");
-        private readonly string _folder = Path.Combine(Path.GetTempPath(), "writeit-update-tests-" + Guid.NewGuid().ToString("N"));
 
         public UpdateServer()
         {
-            Directory.CreateDirectory(_folder);
-            string signerFile = Path.Combine(_folder, "signer.cer");
-            File.WriteAllBytes(signerFile, Signer.Export(X509ContentType.Cert));
-            Environment.SetEnvironmentVariable(XMLFileValidator.TrustedSignersVariable, signerFile);
+            TrustSigner(store => store.Add(X509CertificateLoader.LoadCertificate(Signer.Export(X509ContentType.Cert))));
 
             for (int port = 41800; ; port++)
             {
@@ -62,6 +58,15 @@ namespace WRITEit.Tests
 
             AutoUpdateManager.Instance.LoadSettings();
             UpdateManager.Instance.Init("");
+        }
+
+        private static void TrustSigner(Action<X509Store> change)
+        {
+            using (X509Store store = new X509Store(StoreName.Root, StoreLocation.CurrentUser))
+            {
+                store.Open(OpenFlags.ReadWrite);
+                change(store);
+            }
         }
 
         private static void SetAppSetting(Configuration config, string key, string value)
@@ -126,8 +131,7 @@ namespace WRITEit.Tests
         public void Dispose()
         {
             _listener.Close();
-            Environment.SetEnvironmentVariable(XMLFileValidator.TrustedSignersVariable, null);
-            try { Directory.Delete(_folder, true); } catch (IOException) { }
+            TrustSigner(store => store.Remove(Signer));
         }
     }
 

@@ -142,7 +142,7 @@ namespace com.evritra.writeanywhere.Settings.Enumerations
         [Description("Touch/ShowFingerModeInSettings")] Internal_ShowInputMethod = ShowFingerModeInSettings,
         [Description("Touch/ShowTapDetector")] ENABLE_CUSTOM_TAP,
         [Description("Touch/ShowTapDetector")] Internal_LaunchTapSettings = ENABLE_CUSTOM_TAP,
-        [Description("Touch/MouseTouchMillisecondDelay")] MouseTouchMillisecondDelay,
+        [Description("Touch/TimeDelayHideUIAfterTouch")] MouseTouchMillisecondDelay,
 
         // OSK, metrics, opt-in
         [Description("OSK/IsEnabled")] OSK,
@@ -159,7 +159,7 @@ namespace com.evritra.writeanywhere.Settings.Enumerations
         [Description("Tutorial/TutorialDoNotShowAgain")] ShowTutorial = TutorialDoNotShowAgain,
         [Description("Tutorial/TutorialDoNotShowAgain")] Tutorial_Show = TutorialDoNotShowAgain,
         [Description("Tutorial/TutorialDoNotShowAgain")] TutorialShowTimes = TutorialDoNotShowAgain,
-        [Description("Tutorial/TutorialPromptSequence")] TutorialPromptSequence,
+        [Description("Tutorial/TutorialDoNotShowAgain")] TutorialPromptSequence = TutorialDoNotShowAgain,
 
         // Updates
         [Description("AutoUpgrade/AutomaticAutoUpdateChecked")] AutoUpdateCheck,
