@@ -85,7 +85,7 @@ namespace com.evritra.writeanywhere.Core
             IntPtr monitor = IntPtr.Zero;
             try
             {
-                RECT rect = new RECT
+                Native.RECT rect = new Native.RECT
                 {
                     Left = (int)DPIValueConvertReverse(applicationWindowRectangle.Left),
                     Top = (int)DPIValueConvertReverse(applicationWindowRectangle.Top),
@@ -116,7 +116,7 @@ namespace com.evritra.writeanywhere.Core
                 }
                 if (IntPtr.Zero == monitor)
                 {
-                    monitor = MonitorFromPoint(new POINTSTRUCT(), MONITOR_DEFAULTTOPRIMARY);
+                    monitor = MonitorFromPoint(new Native.POINT(), MONITOR_DEFAULTTOPRIMARY);
                 }
                 int scale;
                 if (0 == GetScaleFactorForMonitor(monitor, out scale) && scale > 0)
@@ -138,17 +138,11 @@ namespace com.evritra.writeanywhere.Core
         private const uint MONITOR_DEFAULTTOPRIMARY = 1;
         private const uint MONITOR_DEFAULTTONEAREST = 2;
 
-        [StructLayout(LayoutKind.Sequential)]
-        private struct RECT { public int Left, Top, Right, Bottom; }
-
-        [StructLayout(LayoutKind.Sequential)]
-        private struct POINTSTRUCT { public int x, y; }
-
         [DllImport("user32.dll")] private static extern IntPtr GetDC(IntPtr hWnd);
         [DllImport("user32.dll")] private static extern int ReleaseDC(IntPtr hWnd, IntPtr hDC);
         [DllImport("gdi32.dll")] private static extern int GetDeviceCaps(IntPtr hdc, int index);
-        [DllImport("user32.dll")] private static extern IntPtr MonitorFromRect(ref RECT rect, uint flags);
-        [DllImport("user32.dll")] private static extern IntPtr MonitorFromPoint(POINTSTRUCT pt, uint flags);
+        [DllImport("user32.dll")] private static extern IntPtr MonitorFromRect(ref Native.RECT rect, uint flags);
+        [DllImport("user32.dll")] private static extern IntPtr MonitorFromPoint(Native.POINT pt, uint flags);
         [DllImport("shcore.dll")] private static extern int GetScaleFactorForMonitor(IntPtr hMon, out int scale);
         #endregion
     }
