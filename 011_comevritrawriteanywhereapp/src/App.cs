@@ -1127,7 +1127,7 @@ namespace com.evritra.writeanywhere.app {
                     if ((arg == "/kill")) {
                         exiting = true;
                         // Since we will be going down, unpin WRITEit to prevent duplicate taskbar icons
-                        com.evritra.writeanywhere.Core.TaskbarIcon.UnpinFromTaskbar(System.Reflection.Assembly.GetExecutingAssembly().Location);
+                        com.evritra.writeanywhere.Core.TaskbarIcon.UnpinFromTaskbar(System.Environment.ProcessPath);
                         System.IntPtr mainWindowHandle = GetMainWindowHandle();
                         if ((mainWindowHandle != System.IntPtr.Zero)) {
                             com.evritra.writeanywhere.Core.Native.SendMessage(mainWindowHandle, ((int)(com.evritra.writeanywhere.Core.Native.WM.CLOSE)), System.IntPtr.Zero, System.IntPtr.Zero);

@@ -78,15 +78,13 @@ namespace com.evritra.writeanywhere.app
         }
 
         /// <summary>
-        /// Puts the timer that shows the canvas again after a click-through back to its start.
+        /// Restarts the timer that shows the canvas again after a click-through ("Reset UI show
+        /// timer", as WndProc calls its RefreshTimer), so a cleared page does not leave the
+        /// overlay see-through.
         /// </summary>
         private Task ResetUITimer()
         {
-            TimerManager.StopTimer(reshowUITimer);
-            if (reshowUITimer != null)
-            {
-                reshowUITimer.Tag = null;
-            }
+            TimerManager.RefreshTimer(reshowUITimer);
             return Task.CompletedTask;
         }
 
