@@ -388,6 +388,8 @@ namespace com.evritra.writeanywhere.app
                     if (Resource.ButtonDownloadText == this.OKButton.Content.ToString())
                     {
                         AutoUpdateManager.Instance.IsApprovedToRun = true;
+                        // The language pack is approved by its check box.
+                        LanguageUpdateManager.Instance.IsApprovedToRun = this.LanguageUpgradeOption.IsChecked == true;
                     }
                     else {
                         this.MessageResult = MessageBoxResult.Cancel;

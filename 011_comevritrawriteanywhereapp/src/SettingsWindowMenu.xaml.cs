@@ -370,7 +370,8 @@ namespace com.evritra.writeanywhere.app
                 bool? b;
 
                 //Auto Save
-                if (!SettingsManager.Instance.TryGet<bool?>(SettingsKey.AutoSaveCanvas, out b, SettingsLocation.AppDataUser))
+                // Kept at the machine level, where notes mode's exit prompt reads and stores its answer.
+                if (!SettingsManager.Instance.TryGet<bool?>(SettingsKey.AutoSaveCanvas, out b, SettingsLocation.AppDataMachine))
                 {
                     b = true;
                 }
@@ -1666,9 +1667,9 @@ namespace com.evritra.writeanywhere.app
                 bool? isChecked = this.CanvasAutoSave.IsChecked;
                 if (isChecked != null)
                 {
-                    // A change is logged only when a user-level value already exists and differs.
-                    // The new value is always stored.
-                    bool? settingchecked = SettingsManager.Instance.Get<bool?>(SettingsKey.AutoSaveCanvas, SettingsLocation.AppDataUser);
+                    // A change is logged only when a stored value already exists and differs. The new
+                    // value is always stored.
+                    bool? settingchecked = SettingsManager.Instance.Get<bool?>(SettingsKey.AutoSaveCanvas, SettingsLocation.AppDataMachine);
                     if (settingchecked != null)
                     {
                         if (((bool)settingchecked) != ((bool)this.CanvasAutoSave.IsChecked))
@@ -1681,7 +1682,7 @@ namespace com.evritra.writeanywhere.app
                             }
                         }
                     }
-                    SettingsManager.Instance.Set(SettingsKey.AutoSaveCanvas, (bool)this.CanvasAutoSave.IsChecked, SettingsLocation.AppDataUser);
+                    SettingsManager.Instance.Set(SettingsKey.AutoSaveCanvas, (bool)this.CanvasAutoSave.IsChecked, SettingsLocation.AppDataMachine);
                 }
             }
         }
