@@ -177,7 +177,7 @@ namespace WRITEit.Tests
         }
 
         [Fact]
-        public void RecognizerChoice_WinRtInkAbsent_DefaultEngineReportsEnglishAndNoInstalledLanguage()
+        public void LanguageQueries_WinRtInkAbsent_DefaultEngineReportsEnglishAndNoInstalledLanguage()
         {
             // WinRT ink cannot be activated here, as on a system without handwriting recognition:
             // the default (Microsoft) engine's queries answer instead of failing to load.

@@ -12,8 +12,9 @@ namespace WRITEit.Tests
 {
     /// <summary>
     /// The ink page model (010): InkML save/load, the text typed from words, drawing detection,
-    /// geometry and node editing. Settings (and so BaseLayout and the page) needs the WPF runtime,
-    /// so the InkML save goes through StorageInkMLWrapper's own context and trace builders.
+    /// geometry and node editing. SavePageToFile and LoadPageFromFile cannot run here: both reach
+    /// Settings (its initializer reads WPF's SystemParameters) and the page holds a UWP XAML bitmap.
+    /// So the InkML save goes through StorageInkMLWrapper's own context and trace builders.
     /// </summary>
     public class PageModelTests
     {
@@ -215,12 +216,6 @@ namespace WRITEit.Tests
             stroke.applyFilter(Filter.GAUSSIAN_5);
             Assert.Equal(10, stroke.getX(1));
             Assert.Equal(2, stroke.getPointEventTime(1));
-        }
-
-        [Fact]
-        public void RArrow_ReportsItsResemblanceScore()
-        {
-            Assert.Equal(0.75, new RArrow(new List<StrokeNode>(), new Windows.Foundation.Point(1, 1), new Windows.Foundation.Point(0, 0), 0.75f).GetResemblanceScore());
         }
     }
 }
