@@ -871,9 +871,8 @@ namespace com.evritra.writeanywhere.app
 
         private void ChangeTouchStyle(com.evritra.writeanywhere.Core.TouchMode touch)
         {
-            // The switcher is checked for FINGER_OFF, so the checked state shows finger inking as
-            // off.
-            if (touch == TouchMode.FINGER_OFF)
+            // The settings panel's touch-input switch is checked while finger inking is on.
+            if (touch == TouchMode.FINGER_ON)
             {
                 mSettingsWindow.FingerModeSwitcher.IsChecked = true;
             }
