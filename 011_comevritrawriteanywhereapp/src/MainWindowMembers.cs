@@ -69,12 +69,24 @@ namespace com.evritra.writeanywhere.app
         }
 
         /// <summary>
-        /// The ctor's stroke probe has had its second; the timer has done its job. A failed probe
-        /// already closed the window with exit code 253 (OnClosed), so nothing else is left here.
+        /// A second after the start, and after the session is unlocked (SystemEvents_SessionSwitch
+        /// refreshes the timer), the ink stroke builder is probed again as in the constructor; when
+        /// it fails the window closes with exit code 253, which App.OnExit turns into a restart.
         /// </summary>
         private void wpfStylusRestartTimer_Tick(object sender, EventArgs e)
         {
             TimerManager.StopTimer(wpfStylusRestartTimer);
+            try
+            {
+                new Windows.UI.Input.Inking.InkStrokeBuilder().CreateStroke(new System.Collections.Generic.List<Windows.Foundation.Point>()
+                    { new Windows.Foundation.Point(50, 50), new Windows.Foundation.Point(60, 60) });
+            }
+            catch (Exception ex)
+            {
+                DesktopLogger.WriteLine("CreateStroke Exception - RESTART WRITEit NOW", ex);
+                wpfStylusRestartTimer.Tag = 253;
+                Close();
+            }
         }
 
         /// <summary>
