@@ -1032,7 +1032,8 @@ namespace com.evritra.rallazo.pil.model
             Movement,
             StillTouching,
             FirstTime,
-            INVALID_NUMBER_OF_FINGERS,
+            // Judged while another pointer of the touch is still down.
+            INVALID_NUMBER_OF_FINGERS = StillTouching,
             SUCCESS = Success,
             DELAY_TOO_LONG = Time,
             MOVEMENT_LENGTH_TOO_LONG = Movement,
