@@ -252,7 +252,7 @@ namespace com.evritra.writeanywhere.app
             ocrBubble.IsOCRPreviewEnabled = enableOCRPreview;
             ocrBubble.TextCommand += ocrBubble_TextCommand;
             ocrBubble.ImageCommand += ocrBubble_ImageCommand;
-            ocrBubble.MaxWordBufferReached += () => ocrBubble_TextCommand(Metrics.InsertTextType.Text);
+            ocrBubble.MaxWordBufferReached += () => PushOCRWordToTypeset(ocrBubble.BubbleWordCount, Metrics.InsertType.Autoconvert_Word_Limit, Metrics.InsertTextType.Text);
             ocrBubble.UndoCommand += () => m_pageController.UndoCommand();
             ocrBubble.TrashCommand += () => ResetAndHideAll("ocrBubble TrashCommand");
             ocrBubble.SettingsCommand += ShowSettingWindows;
