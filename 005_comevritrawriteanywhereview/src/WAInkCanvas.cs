@@ -476,8 +476,8 @@ namespace com.evritra.writeanywhere.view
             m_visualHost.Clear(this);
             this.Children.Remove(m_visualHost);
 
-            // The interpretation of the ink (the recognizer's state) is reset by the page
-            // controller itself when it clears or sets the page, which is what raises this call.
+            // The interpretation of the ink is the recognizer's, which the page controller resets
+            // when it clears or sets the page; the view keeps none beyond the renderers cleared above.
             m_visualHost = new WAVisualHost();
             // The new host is appended after the border, so after a clear it sits above the border
             // in Children order.
