@@ -482,6 +482,7 @@ namespace com.evritra.writeanywhere.app
         public async void NodeAdded(List<Node> nodelist)
         {
             NodeAddedUpdateBubble(nodelist);
+            _isOCRBubbleVisible = true;
             if (isOnionSkinEnabled())
             {
                 return;

@@ -29,6 +29,11 @@ namespace com.evritra.writeanywhere.app
         private RectangleGeometry CanvasHolderClickHole;
 
         private bool isMainWindowActivated;
+        /// <summary>
+        /// The preview bubble follows the page's ink: set when ink is added, cleared when the bubble
+        /// is reset (dismissed, trashed, converted). It stays set while the preview is switched off
+        /// (notes mode), so NodeUpdated keeps the ink then.
+        /// </summary>
         private bool _isOCRBubbleVisible;
 
         /// <summary>
@@ -260,7 +265,6 @@ namespace com.evritra.writeanywhere.app
             ocrBubble.PointerLeave += ocrBubble_PointerLeave;
             ocrBubble.DropDownListOpened += () => TimerManager.StopTimer(finalTextConvertTimer);
             ocrBubble.DropDownListClosed += () => SetupEndStrokeTimer();
-            ocrBubble.IsVisibleChanged += (s, e) => _isOCRBubbleVisible = ocrBubble.IsVisible;
         }
 
         /// <summary>Shows the bubble with the words written so far (when the preview is on).</summary>
