@@ -152,6 +152,13 @@ namespace com.evritra.writeanywhere.app
                         return;
                 }
 
+                this.LogMetrics_Object(Metrics.ObjectName.TrayWRITEitNote);
+
+                // Callers that have already logged the gesture pass metricHandled true, so the drag is
+                // counted only once.
+                if (!metricHandled)
+                    this.LogMetrics_InsertGesture(Metrics.GestureType.Drag);
+
                 // A minimized start leaves IsStarted false and skips the annotation setup, so a
                 // later normal start still runs it in full.
                 if (startMinimzed)
@@ -160,6 +167,7 @@ namespace com.evritra.writeanywhere.app
                     {
                         mOnionSkinWindow.WindowState = WindowState.Minimized;
                         mOnionSkinWindow.Show();
+                        System.Windows.MessageBox.Show("Press Control+Z to restore notes");
                     }
                     ChangePenMenuToTextInputMode();
                     return;
