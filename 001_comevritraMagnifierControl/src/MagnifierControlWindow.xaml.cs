@@ -55,10 +55,8 @@ namespace com.evritra.MagnifierControl
         //
         void Window_Closing(Object sender, EventArgs e)
         {
-            // Stops the timer so it no longer ticks against a window that is closing. The control
-            // exists only once the window has loaded.
-            if (mControl != null)
-                mControl.stopUpdating();
+            // Stops the timer so it no longer ticks against a window that is closing.
+            mControl.stopUpdating();
         }
 
         //

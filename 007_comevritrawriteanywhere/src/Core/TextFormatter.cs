@@ -16,7 +16,7 @@ namespace com.evritra.writeanywhere.Core
             // Line lookup uses Win32 edit-control messages on a window handle and is skipped for
             // Metro processes.
             bool isMetro = Native.IsActiveProcessMetro();
-            if (false == isMetro && test != null)
+            if (false == isMetro)
             {
                 var isEmpty = TextFormatter.IsCurrentFocussedLineEmpty(test.Current.NativeWindowHandle);
                 if (isEmpty)

@@ -1124,7 +1124,7 @@ namespace com.evritra.rallazo.pil.controller_engine
             {
                 DesktopLogger.WriteLine("Exception in ConsumeAsync loop", e);
             }
-            DesktopLogger.WriteLine("PIL = Exiting ConsumeAsync loop", DesktopLogger.DEBUG_LEVEL.TERSE);
+            DesktopLogger.WriteLine("PIL = Exiting ConsumeAsync loop", DesktopLogger.DEBUG_LEVEL.High);
         }
 
         class DeselectAllNodesPageCommand : PageCommand

@@ -147,8 +147,8 @@ namespace com.evritra.rallazo.pil.model
             if (!file.Exists) { return null; }
             string name = file.Name;
 
-            // The page's creation time is the file's, in the form a new Page stamps.
-            Page page = new Page(file.CreationTime.ToString("yyyy-MM-dd HH：mm：ss：ffff"), layout==null? new BaseLayout() : layout);
+            // The page name is the file name including its extension.
+            Page page = new Page(name, layout==null? new BaseLayout() : layout);
 
 
 
