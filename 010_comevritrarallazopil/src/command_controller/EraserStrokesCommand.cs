@@ -138,7 +138,7 @@ namespace com.evritra.rallazo.pil.command_controller
                     if (m_remainderNodes.Count > 0)
                     {
                         _pageAccess.AddNodes(m_remainderNodes);
-
+                
                         await RunRecognition(_pageAccess);
                     }
                 }
