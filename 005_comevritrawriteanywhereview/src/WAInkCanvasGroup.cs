@@ -13,9 +13,14 @@ namespace com.evritra.writeanywhere.view
         private List<WAInkCanvas> m_canvaslist = new List<WAInkCanvas>();
         private WAInkCanvas m_activeCanvas;
 
+        /// <summary>
+        /// The group starts with one canvas on the given controller and stroke builder, and that
+        /// canvas is the active one.
+        /// </summary>
         public WAInkCanvasGroup(com.evritra.rallazo.pil.controller_engine.PageController controller, com.evritra.rallazo.pil.model.StrokeBuilder strokebuilder)
         {
-
+            m_activeCanvas = new WAInkCanvas(controller, strokebuilder);
+            m_canvaslist.Add(m_activeCanvas);
         }
         ~WAInkCanvasGroup()
         {
