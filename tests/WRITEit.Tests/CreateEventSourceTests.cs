@@ -30,7 +30,7 @@ namespace WRITEit.Tests
         }
 
         [Fact]
-        public void CreatesRefusesTwiceAndDeletesTheSource()
+        public void CreatesRefusesTwiceAndDeletesTheSource_ArgumentsNameAnother()
         {
             string dir = Directory.CreateTempSubdirectory("eventlog").FullName;
             string source = Path.Combine(dir, "Evritra-OSK_Management", "WRITEit");
@@ -40,13 +40,8 @@ namespace WRITEit.Tests
             Assert.Equal(1, Run(dir));
             Assert.Equal(0, Run(dir, "/delete"));
             Assert.False(Directory.Exists(source));
-        }
 
-        [Fact]
-        public void SecondAndThirdArgumentsNameSourceAndLog()
-        {
-            string dir = Directory.CreateTempSubdirectory("eventlog").FullName;
-
+            // The second and third arguments name another source and log.
             Assert.Equal(0, Run(dir, "", "Other", "OtherLog"));
             Assert.True(Directory.Exists(Path.Combine(dir, "OtherLog", "Other")));
         }

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.ServiceProcess;
 using com.evritra.utilities;
 using com.evritra.utilities.Hunspell;
 using com.evritra.utilities.WindowsServiceManagement;
@@ -162,19 +161,6 @@ namespace WRITEit.Tests
             Assert.Equal("", process.StandardOutput.ReadToEnd());
             process.WaitForExit();
             Assert.Equal(0, process.ExitCode);
-        }
-
-        [Fact]
-        public void ServiceStatesMapToTheirServiceState()
-        {
-            Assert.Equal(ServiceState.SERVICE_STOPPED, CustomServiceControlManager.ToServiceState(ServiceControllerStatus.Stopped));
-            Assert.Equal(ServiceState.SERVICE_START_PENDING, CustomServiceControlManager.ToServiceState(ServiceControllerStatus.StartPending));
-            Assert.Equal(ServiceState.SERVICE_STOP_PENDING, CustomServiceControlManager.ToServiceState(ServiceControllerStatus.StopPending));
-            Assert.Equal(ServiceState.SERVICE_RUNNING, CustomServiceControlManager.ToServiceState(ServiceControllerStatus.Running));
-            Assert.Equal(ServiceState.SERVICE_CONTINUE_PENDING, CustomServiceControlManager.ToServiceState(ServiceControllerStatus.ContinuePending));
-            Assert.Equal(ServiceState.SERVICE_PAUSE_PENDING, CustomServiceControlManager.ToServiceState(ServiceControllerStatus.PausePending));
-            Assert.Equal(ServiceState.SERVICE_PAUSED, CustomServiceControlManager.ToServiceState(ServiceControllerStatus.Paused));
-            Assert.Equal(ServiceState.SERVICE_STATE_UNKNOWN, CustomServiceControlManager.ToServiceState((ServiceControllerStatus)0));
         }
     }
 

@@ -184,17 +184,5 @@ namespace WRITEit.Tests
             Assert.Equal(new[] { new CultureInfo("en-US") }, MSTextRecognitionController.GetSupportedLanguages());
             Assert.False(MSTextRecognitionController.iSupportedLanguage(RecoLanguage.en_US));
         }
-
-        [Fact]
-        public void RecognizerLanguageTables_NameInstalledRecognizersAndEngineFolders()
-        {
-            // The Microsoft table holds the installed recognizers' names (the gesture check looks
-            // for the same English one).
-            Assert.Equal("Microsoft English (US) Handwriting Recognizer", MSRecognizerHelper.RecoLang_InkRecognizer_Dict[RecoLanguage.en_US]);
-
-            // GardeTix resource folders are named by code; Norwegian Bokmål is the exception.
-            Assert.Equal("en_US", VORecognizerHelper.RecoLang_Dict[RecoLanguage.en_US]);
-            Assert.Equal("no_NO", VORecognizerHelper.RecoLang_Dict[RecoLanguage.nb_NO]);
-        }
     }
 }

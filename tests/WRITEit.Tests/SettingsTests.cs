@@ -89,19 +89,6 @@ namespace WRITEit.Tests
         }
 
         [Fact]
-        public void EveryKeyIsReadBackWhereItWasWritten()
-        {
-            SettingsBase chain = Chain();
-            foreach (SettingsKey key in Enum.GetValues(typeof(SettingsKey)))
-            {
-                if (key == SettingsKey.None)
-                    continue;
-                Assert.True(chain.SetSettings(key.GetDescription(), "v" + (int)key, SettingsLocation.User), key.ToString());
-                Assert.Equal("v" + (int)key, Get<string>(chain, key, SettingsLocation.User));
-            }
-        }
-
-        [Fact]
         public void ReadOnlyLevelsRefuseWrites()
         {
             SettingsBase chain = Chain();

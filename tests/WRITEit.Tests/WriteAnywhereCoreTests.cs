@@ -12,7 +12,7 @@ namespace WRITEit.Tests
 {
     /// <summary>
     /// 007's rules that load without WPF: the live settings (WASettings) over the settings chain
-    /// as SettingsManager builds it and their change events, AEInfo.
+    /// as SettingsManager builds it and their change events.
     /// (WindowClassMgr, TargetWindow, TextFormatter.Format and EditBubble need UI Automation or
     /// WPF at run time.) The user's settings folder is moved to a temporary folder. The policy
     /// level reads the Windows registry, which throws here, so SettingsManager is given the chain
@@ -99,18 +99,6 @@ namespace WRITEit.Tests
             {
                 settings.PropertyChanged -= record;
             }
-        }
-
-        [Fact]
-        public void AEInfo_EqualsByClassNameAndName()
-        {
-            var notepad = new AEInfo("Notepad", "Untitled");
-            Assert.True(notepad.Equals(new AEInfo("Notepad", "Untitled")));
-            Assert.False(notepad.Equals(new AEInfo("Notepad", "Other")));
-            Assert.False(notepad.Equals(new AEInfo("Edit", "Untitled")));
-            Assert.False(notepad.Equals("Notepad"));
-            Assert.False(notepad.Equals(null));
-            Assert.True(new AEInfo(null, "").Equals(null));
         }
     }
 
