@@ -9,10 +9,7 @@ namespace DevComponents.WPF.Controls
 {
     public enum RadialMenuColorTheme
     {
-        Default,
-        Silver,
-        Black,
-        Blue
+        Silver
     }
 
     public enum MenuItemClickAction

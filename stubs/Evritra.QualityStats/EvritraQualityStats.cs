@@ -33,8 +33,6 @@ namespace Evritra.QualityStats
     {
         public int EventId { get; set; }
         public eVarElement[] Variables { get; set; }
-        public EventPriority Priority { get; set; }
-        public string AppName { get; set; }
     }
 
     public class EvritraQualityStats
@@ -81,7 +79,7 @@ namespace Evritra.QualityStats
         /// <summary>Records the event; nothing is sent.</summary>
         public void LogEvent(int eventId, eVarElement[] variables, EventPriority priority)
         {
-            RecordedEvent recorded = new RecordedEvent { EventId = eventId, Variables = variables, Priority = priority, AppName = _appName };
+            RecordedEvent recorded = new RecordedEvent { EventId = eventId, Variables = variables };
             lock (_recorded)
             {
                 _recorded.Add(recorded);

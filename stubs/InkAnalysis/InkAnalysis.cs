@@ -1,8 +1,7 @@
 // Stand-in for the Windows Ink Analysis library (IAWinFX: InkAnalyzer, ContextNode, InkWordNode,
 // AnalysisAlternate, InkRecognizer, ...), which is not served and not part of .NET's WPF. Only
 // the members 010's Vista and per-word recognition controllers call. It is a plain stand-in: it
-// holds the strokes it is given and their stroke types, but no handwriting recognizer is
-// installed here, so GetInkRecognizersByPriority lists none and Analyze finds no InkWord nodes;
+// holds the strokes it is given, but no handwriting recognizer is installed here, so GetInkRecognizersByPriority lists none and Analyze finds no InkWord nodes;
 // the controllers then report every stroke as unrecognised.
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -14,23 +13,17 @@ namespace System.Windows.Ink
 {
     public enum AnalysisModes
     {
-        None = 0,
         WritingRegionDetection = 1
     }
 
     public enum StrokeType
     {
-        Unspecified = 0,
-        Writing = 1,
-        Drawing = 2
+        Writing = 1
     }
 
     public enum ContextNodeType
     {
         Root,
-        WritingRegion,
-        Paragraph,
-        Line,
         InkWord,
         Unclassified
     }
@@ -41,12 +34,6 @@ namespace System.Windows.Ink
         Intermediate = 1,
         Poor = 2,
         Unknown = 3
-    }
-
-    public enum AnalysisStatus
-    {
-        Successful,
-        Unsuccessful
     }
 
     /// <summary>An installed handwriting recognizer.</summary>
@@ -100,11 +87,9 @@ namespace System.Windows.Ink
     /// <summary>The area a hint applies to.</summary>
     public class AnalysisRegion
     {
-        public bool IsInfinite { get; private set; }
-
+        /// <summary>Makes the hint cover all the ink; no recognizer here reads hints.</summary>
         public void MakeInfinite()
         {
-            IsInfinite = true;
         }
     }
 
@@ -176,16 +161,13 @@ namespace System.Windows.Ink
     }
 
     /// <summary>
-    /// Holds strokes with their language and type and analyses them into words with the
-    /// installed recognizers. None is installed in this stand-in.
+    /// Holds strokes and analyses them into words with the installed recognizers. None is
+    /// installed in this stand-in, so the language and type given for strokes are not kept.
     /// </summary>
     public class InkAnalyzer : IDisposable
     {
         internal readonly List<InkRecognizer> Recognizers = new List<InkRecognizer>();
-        private readonly Dictionary<Stroke, int> m_languageIds = new Dictionary<Stroke, int>();
-        private readonly Dictionary<Stroke, StrokeType> m_strokeTypes = new Dictionary<Stroke, StrokeType>();
         private readonly List<ContextNode> m_nodes = new List<ContextNode>();
-        private readonly List<AnalysisHintNode> m_hints = new List<AnalysisHintNode>();
         private readonly ContextNode m_root = new ContextNode(ContextNodeType.Root);
 
         public AnalysisModes AnalysisModes { get; set; }
@@ -208,26 +190,20 @@ namespace System.Windows.Ink
                 {
                     m_root.Strokes.Add(s);
                 }
-                m_languageIds[s] = languageId;
             }
         }
 
         public void SetStrokesType(StrokeCollection strokes, StrokeType type)
         {
-            foreach (Stroke s in strokes)
-            {
-                m_strokeTypes[s] = type;
-            }
         }
 
         /// <summary>
         /// Groups the writing strokes into words with the recognizers. With no recognizer
         /// installed, no word results and the strokes stay unclassified.
         /// </summary>
-        public AnalysisStatus Analyze()
+        public void Analyze()
         {
             m_nodes.Clear();
-            return Recognizers.Count > 0 ? AnalysisStatus.Successful : AnalysisStatus.Unsuccessful;
         }
 
         public ContextNodeCollection FindNodesOfType(ContextNodeType type)
@@ -252,8 +228,6 @@ namespace System.Windows.Ink
 
         public void ClearStrokeData(Stroke stroke)
         {
-            m_languageIds.Remove(stroke);
-            m_strokeTypes.Remove(stroke);
         }
 
         public void RemoveStrokes(StrokeCollection strokes)
@@ -261,8 +235,6 @@ namespace System.Windows.Ink
             foreach (Stroke s in new List<Stroke>(strokes))
             {
                 m_root.Strokes.Remove(s);
-                m_languageIds.Remove(s);
-                m_strokeTypes.Remove(s);
                 foreach (ContextNode n in m_nodes)
                 {
                     n.Strokes.Remove(s);
@@ -273,17 +245,12 @@ namespace System.Windows.Ink
 
         public AnalysisHintNode CreateAnalysisHint()
         {
-            AnalysisHintNode hint = new AnalysisHintNode();
-            m_hints.Add(hint);
-            return hint;
+            return new AnalysisHintNode();
         }
 
         public void Dispose()
         {
             m_nodes.Clear();
-            m_hints.Clear();
-            m_languageIds.Clear();
-            m_strokeTypes.Clear();
             m_root.Strokes.Clear();
         }
     }

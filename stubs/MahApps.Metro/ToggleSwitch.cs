@@ -1,5 +1,5 @@
 // Stand-in (MahApps.Metro): a switch with a header. It is a WPF ToggleButton that shows its
-// Header as content and raises IsCheckedChanged whenever IsChecked changes (by a click or by code).
+// Header as content and raises IsCheckedChanged whenever it is checked or unchecked (by a click or by code).
 using System;
 using System.Windows;
 using System.Windows.Controls.Primitives;
@@ -31,12 +31,6 @@ namespace MahApps.Metro.Controls
         protected override void OnUnchecked(RoutedEventArgs e)
         {
             base.OnUnchecked(e);
-            IsCheckedChanged?.Invoke(this, EventArgs.Empty);
-        }
-
-        protected override void OnIndeterminate(RoutedEventArgs e)
-        {
-            base.OnIndeterminate(e);
             IsCheckedChanged?.Invoke(this, EventArgs.Empty);
         }
     }

@@ -12,10 +12,10 @@ namespace UIA
             Height = height;
         }
 
-        public double Left { get; set; }
-        public double Top { get; set; }
-        public double Width { get; set; }
-        public double Height { get; set; }
+        public double Left { get; }
+        public double Top { get; }
+        public double Width { get; }
+        public double Height { get; }
         public double X { get { return Left; } }
         public double Y { get { return Top; } }
         public System.Windows.Point BottomRight { get { return new System.Windows.Point(Left + Width, Top + Height); } }

@@ -82,18 +82,14 @@ namespace com.gardetix.engine
         internal Resource(Engine engine, void* reference) : base(engine, reference) { }
     }
 
+    /// <summary>An object other engine objects can be attached to (nothing calls it through the interface).</summary>
     public interface IAttachTarget
     {
-        uint AttachedCount { get; }
-        void Attach(EngineObject obj);
-        void Detach(EngineObject obj);
-        EngineObject GetAttachedAt(uint index);
     }
 
+    /// <summary>An object that can be run (nothing calls it through the interface).</summary>
     public interface IRunnable
     {
-        void Run();
-        void Run(Progress progress);
     }
 }
 

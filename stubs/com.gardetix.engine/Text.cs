@@ -6,12 +6,9 @@ using com.gardetix.impl.engine;
 
 namespace com.gardetix.text
 {
-    /// <summary>A stroke handed to the engine as float coordinates.</summary>
+    /// <summary>A stroke handed to the engine as float coordinates (nothing here reads it).</summary>
     public interface IFloatStroke
     {
-        int PointCount { get; }
-        float GetX(int i);
-        float GetY(int i);
     }
 
     public unsafe class FloatStructuredInput : EngineObject
@@ -44,10 +41,7 @@ namespace com.gardetix.text
 
         public FloatStructuredInput Source { get; set; }
 
-        public uint AttachedCount { get { return attach.GetAttachedCount(this); } }
         public void Attach(EngineObject obj) { attach.Attach(this, obj); }
-        public void Detach(EngineObject obj) { attach.Detach(this, obj); }
-        public EngineObject GetAttachedAt(uint index) { return attach.GetAttachedAt(this, index); }
 
         public void Run() { Run(null); }
         public void Run(Progress progress) { runnable.Run(this, progress); }
@@ -87,21 +81,21 @@ namespace com.gardetix.text
     /// <summary>The strokes a segment covers, as ranges of input items.</summary>
     public sealed class InputRange
     {
-        public InputRange(InputRangeElement[] elements) { Elements = elements; }
+        private InputRange() { }
         public InputRangeElement[] Elements { get; private set; }
         public int Count { get { return Elements.Length; } }
     }
 
     public sealed class InputRangeElement
     {
-        public InputRangeElement(InputItemLocator first, InputItemLocator last) { First = first; Last = last; }
+        private InputRangeElement() { }
         public InputItemLocator First { get; private set; }
         public InputItemLocator Last { get; private set; }
     }
 
     public sealed class InputItemLocator
     {
-        public InputItemLocator(int componentIndex) { ComponentIndex = componentIndex; }
+        private InputItemLocator() { }
         public int ComponentIndex { get; private set; }
     }
 }
