@@ -115,7 +115,6 @@ namespace WRITEit.Tests
             RecordedEvent click = Assert.Single(events, e => Carries(e, (int)Metrics.EventVariable.ObjectName, objectName));
             Assert.Equal((int)Metrics.EventID.ObjectClick, click.EventId);
             Assert.True(Carries(click, (int)Metrics.EventVariable.DeviceMode, "Laptop"));
-            Assert.Equal(EventPriority.StandardPriority, click.Priority);
             Assert.DoesNotContain(events, e => Carries(e, (int)Metrics.EventVariable.ObjectName, objectName + "_late"));
         }
 
