@@ -99,7 +99,7 @@ namespace com.evritra.writeanywhere.app
 
         /// <summary>
         /// Opens the annotation overlay. With metricHandled true the caller has already logged the
-        /// pen-menu use. Being async void, callers cannot await it, and every exception, including
+        /// pen-menu use and the gesture. Being async void, callers cannot await it, and every exception, including
         /// one from the awaited page load, is logged here and not rethrown.
         /// </summary>
         private async void OnionSkin_Start(bool startMinimzed = false, bool metricHandled = false)
