@@ -336,7 +336,7 @@ namespace com.evritra.writeanywhere.app
                     {
                         DesktopLogger.WriteLine("System does NOT have a pen pointer device - ShowFingerModeInSettings IS available - use passive finger");
                         //Save settings - Single Touch
-                        if (SettingsManager.Instance.Set(SettingsKey.FingerModeDefault, "Finger"))
+                        if (SettingsManager.Instance.Set(SettingsKey.FingerModeDefault, "Finger", SettingsLocation.User))
                         {
                             WASettings.getInstance().TouchMode = TouchMode.Single;
                             MainWindow.ChangeStyleForInputMode(TouchMode.Single);

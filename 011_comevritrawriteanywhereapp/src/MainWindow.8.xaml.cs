@@ -81,7 +81,7 @@ namespace com.evritra.writeanywhere.app
             else
             {
                 isFirstTime = true;
-                S.SettingsManager.Instance.Set(S.Enumerations.SettingsKey.FirstTimeIndicator, true);
+                S.SettingsManager.Instance.Set(S.Enumerations.SettingsKey.FirstTimeIndicator, true, S.Enumerations.SettingsLocation.User);
             }
             return isFirstTime;
         }
@@ -251,7 +251,7 @@ namespace com.evritra.writeanywhere.app
                 // Update State
                 clickedSender.Checked = !(clickedSender.Checked);
                 // Update Settings
-                SettingsManager.Instance.Set(S.Enumerations.SettingsKey.AutoRun, clickedSender.Checked);
+                SettingsManager.Instance.Set(S.Enumerations.SettingsKey.AutoRun, clickedSender.Checked, S.Enumerations.SettingsLocation.User);
             }
         }
 
@@ -610,7 +610,7 @@ namespace com.evritra.writeanywhere.app
                 // default value for penStrokeColor
                 penStrokeColorStr = System.Windows.Media.Colors.Black.ToString();
 
-                SettingsManager.Instance.Set(S.Enumerations.SettingsKey.PenStrokeColor, penStrokeColorStr);
+                SettingsManager.Instance.Set(S.Enumerations.SettingsKey.PenStrokeColor, penStrokeColorStr, S.Enumerations.SettingsLocation.User);
             }
 
             // add the stroke color
@@ -628,7 +628,7 @@ namespace com.evritra.writeanywhere.app
                 // default value for highlightColor
                 highlightColorStr = "#28FFFF00";
 
-                SettingsManager.Instance.Set(S.Enumerations.SettingsKey.HighLightColor, highlightColorStr);
+                SettingsManager.Instance.Set(S.Enumerations.SettingsKey.HighLightColor, highlightColorStr, S.Enumerations.SettingsLocation.User);
             }
 
             // add the highlight color
@@ -873,7 +873,7 @@ namespace com.evritra.writeanywhere.app
             // only update the save location if we got a new one...
             if (!string.IsNullOrWhiteSpace(newDirectory))
             {
-                SettingsManager.Instance.Set(S.Enumerations.SettingsKey.DefaultSaveLocation, newDirectory);
+                SettingsManager.Instance.Set(S.Enumerations.SettingsKey.DefaultSaveLocation, newDirectory, S.Enumerations.SettingsLocation.User);
                 if (this.mSettingsWindow != null)
                 {
                     this.mSettingsWindow.CurrentSaveLocation = newDirectory;

@@ -137,11 +137,10 @@ namespace com.evritra.writeanywhere.Settings
         /// <typeparam name="T">The type of the object to store</typeparam>
         /// <param name="key">The key with which to set the given value.</param>
         /// <param name="value">The value to be set.</param>
-        /// <param name="location">The location where the Setting is to set; the user's settings when
-        /// none is named.</param>
+        /// <param name="location">The location where the Setting is to set.</param>
         /// <returns>True, if successful. 
         /// False, if not i.e. not set with the given location and key.</returns>
-        public bool Set<T>(SettingsKey key, T value, SettingsLocation location = SettingsLocation.User)
+        public bool Set<T>(SettingsKey key, T value, SettingsLocation location)
         {
             bool isSuccess = false;
 
