@@ -31,7 +31,7 @@ namespace com.evritra.utilities.WindowsServiceManagement
         }
 
         /// <summary>The ServiceState for a state the service controller reports.</summary>
-        public static ServiceState ToServiceState(ServiceControllerStatus status)
+        private static ServiceState ToServiceState(ServiceControllerStatus status)
         {
             switch (status)
             {
