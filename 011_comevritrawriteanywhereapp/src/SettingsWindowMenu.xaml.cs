@@ -1630,14 +1630,14 @@ namespace com.evritra.writeanywhere.app
         }
 
         /// <summary>
-        /// Runs on both Checked and Unchecked, including changes made by code while loading or
-        /// showing. Under policy it only forces the toggle off again; otherwise it stores the value
-        /// and turns metrics collection on or off.
+        /// Runs on both Checked and Unchecked. Changes made by code while loading are skipped, as
+        /// in the other handlers. Under policy it only forces the toggle off again; otherwise it
+        /// stores the value and turns metrics collection on or off.
         /// </summary>
         private void MetricsEnabled_IsCheckedChanged(object sender, EventArgs e)
         {
             bool adEnabled = DisableMetricsTogglePerActiveDirectory();
-            if (!adEnabled)
+            if (!adEnabled && !bLoading)
             {
                 bool? isChecked = this.MetricsEnabled.IsChecked;
                 if (isChecked != null)

@@ -1,5 +1,7 @@
 using System;
+using System.ComponentModel;
 using System.IO;
+using System.Reflection;
 using com.evritra.writeanywhere;
 using com.evritra.writeanywhere.Settings;
 using com.evritra.writeanywhere.Settings.Enumerations;
@@ -86,6 +88,22 @@ namespace WRITEit.Tests
 
             // Change events carry the key's name: the names of one setting give one name.
             Assert.Equal(SettingsKey.TouchMode.ToString(), SettingsKey.TOUCH_MODE.ToString());
+        }
+
+        [Fact]
+        public void EachSettingKeepsItsOwnStoredValue()
+        {
+            // A name equal to another setting's value would read and write that setting's key.
+            foreach (FieldInfo field in typeof(SettingsKey).GetFields(BindingFlags.Public | BindingFlags.Static))
+            {
+                string own = field.GetCustomAttribute<DescriptionAttribute>()?.Description;
+                Assert.Equal(own, ((SettingsKey)field.GetValue(null)).GetDescription());
+            }
+
+            SettingsBase chain = Chain();
+            Assert.True(chain.SetSettings(SettingsKey.AutoRun.GetDescription(), true, SettingsLocation.User));
+            Assert.True(Get<bool>(chain, SettingsKey.OptInBoot, SettingsLocation.User));
+            Assert.Null(Get<string>(chain, SettingsKey.TutorialShowTimes, SettingsLocation.User));
         }
 
         [Fact]

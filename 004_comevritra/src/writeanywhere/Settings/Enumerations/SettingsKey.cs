@@ -149,10 +149,10 @@ namespace com.evritra.writeanywhere.Settings.Enumerations
         [Description("Metrics/IsEnabled")] IsMetricsEnabled,
         [Description("Metrics/IsEnabled")] MetricsOn = IsMetricsEnabled,
         [Description("OptIn/Accept")] OptInAccept,
+        [Description("OptIn/Accept")] AppOptInDate = OptInAccept,
         [Description("OptIn/OnBoot")] OptInBoot,
         [Description("OptIn/OnBoot")] AppOnBoot = OptInBoot,
         [Description("OptIn/OnBoot")] AutoRun = OptInBoot,
-        [Description("OptIn/Accept")] AppOptInDate = OptInAccept,
 
         // Tutorial
         [Description("Tutorial/TutorialDoNotShowAgain")] TutorialDoNotShowAgain,
