@@ -929,7 +929,8 @@ namespace com.evritra.writeanywhere.app
 
         public async void PageCleared()
         {
-            ResetAndHideAll("PageCleared"); // This action is NOT user initiated, no need to log to metrics.
+            // The page it was told about stays: SetPage also reports PageCleared for a loaded page.
+            ResetAndHideAll("PageCleared", false); // This action is NOT user initiated, no need to log to metrics.
 
             await ResetUITimer();
         }

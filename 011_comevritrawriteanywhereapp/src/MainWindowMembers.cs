@@ -106,27 +106,29 @@ namespace com.evritra.writeanywhere.app
         }
 
         /// <summary>
-        /// Drops the ink on the page and the pending conversion and command.
+        /// Drops the pending conversion and command and, unless clearPage is false, the ink on the
+        /// page.
         /// </summary>
-        private void resetAll()
+        private void resetAll(bool clearPage = true)
         {
             TimerManager.StopTimer(finalTextConvertTimer);
             TimerManager.StopTimer(mCommandProcessingDelayTimer);
             mPendingCommandGesture = null;
             // The page reports PageCleared, which resets again; on an empty page nothing is sent.
-            if (m_pageController != null && !m_pageController.IsPageEmpty())
+            if (clearPage && m_pageController != null && !m_pageController.IsPageEmpty())
             {
                 m_pageController.ClearPage();
             }
         }
 
         /// <summary>
-        /// Drops the ink, hides both bubbles and the canvas. The caller's name goes to the log.
+        /// Drops the ink (unless clearPage is false), hides both bubbles and the canvas. The
+        /// caller's name goes to the log.
         /// </summary>
-        private void ResetAndHideAll(string callerName)
+        private void ResetAndHideAll(string callerName, bool clearPage = true)
         {
             DesktopLogger.WriteLine("ResetAndHideAll from " + callerName);
-            resetAll();
+            resetAll(clearPage);
             ResetOCRBubbleAndEditBubble(callerName);
             if (m_inkCanvas != null && !isOnionSkinEnabled())
             {

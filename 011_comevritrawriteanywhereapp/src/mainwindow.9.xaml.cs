@@ -768,6 +768,9 @@ namespace com.evritra.writeanywhere.app
             Background = Brushes.Transparent;
             ShowInTaskbar = false;
             ResizeMode = ResizeMode.NoResize;
+            // At the primary screen's origin; SwitchCanvasDimensionsBasedOnLandscape sizes it.
+            Left = 0;
+            Top = 0;
 
             CanvasHolder = new Canvas();
 
