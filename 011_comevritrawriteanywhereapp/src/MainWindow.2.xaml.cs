@@ -119,7 +119,8 @@ namespace com.evritra.writeanywhere.app
             mCanvasGestureDetector.EnabledGestures =
                 MotionGestureDetector.GestureType.SingleTap |
                 MotionGestureDetector.GestureType.DoubleTap |
-                MotionGestureDetector.GestureType.Hold;
+                MotionGestureDetector.GestureType.Hold |
+                MotionGestureDetector.GestureType.StrokeHold;
 
             mCanvasGestureDetector.onTap += new EventHandler<TapData>(mGestureDetector_onTap);
             mCanvasGestureDetector.onHold += new EventHandler<MotionEvent>(mGestureDetector_onHold);

@@ -393,9 +393,10 @@ namespace com.evritra.writeanywhere.app
                     }
                     if (isCurrentStrokeInGesture)
                     {
-                        // Switches the stroke in progress to command input, so it is treated as
-                        // part of the gesture and not as ink.
-                        m_strokeBuilder.InputMode = InputMode.Command;
+                        // The stroke in progress is no longer ink. Its held points were already
+                        // sent as the gesture (onStrokeHold), which runs at hold completion, so the
+                        // finished stroke is not sent as a gesture again.
+                        m_strokeBuilder.InputMode = InputMode.InkConvertedToCommand;
                     }
 
                     // delay processing since some gestures may later be identified as strokes with

@@ -869,8 +869,11 @@ namespace com.evritra.writeanywhere.app
             // is processed.
             if (mPendingCommandGesture == null) { return; }
             TimerManager.StopTimer(mCommandProcessingDelayTimer);
-            m_pageController_OnNewCommandRecognized(mPendingCommandGesture);
+            // Taken first: while a stroke is held, the handler parks the gesture again for the
+            // hold's completion.
+            InkGesturePacket packet = mPendingCommandGesture;
             mPendingCommandGesture = null;
+            m_pageController_OnNewCommandRecognized(packet);
         }
 
         private void mIndicatorHideTimer_Tick(object sender, EventArgs e)
