@@ -376,6 +376,7 @@ namespace com.evritra.writeanywhere.app {
                         }
                     }
                     else {
+                        RegisterUpdateEvents();
                         methodToProcessPostUpdate = null;
                         com.evritra.utilities.Update.UpdateManager.Instance.OnFirstRun = false;
                         com.evritra.utilities.Update.UpdateManager.Instance.Init(com.evritra.utilities.LanguageManager.Instance.CurrentRecoEngine.ToString());
@@ -679,6 +680,7 @@ namespace com.evritra.writeanywhere.app {
         }
         
         public async void CompletePendingApplicationUpdate() {
+            com.evritra.utilities.Update.UpdateManager.Instance.Init(com.evritra.utilities.LanguageManager.Instance.CurrentRecoEngine.ToString());
             com.evritra.utilities.Update.UpdateManager.Instance.Cleanup();
         }
         
