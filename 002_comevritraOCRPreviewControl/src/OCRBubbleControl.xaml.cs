@@ -1741,7 +1741,8 @@ namespace com.evritra.OCRPreviewControl
 
         /// <summary>
         /// WS_EX_NOACTIVATE stops the bubble from taking activation when shown or clicked, so input
-        /// keeps going to the target window. It is applied on Loaded and again before each Show.
+        /// keeps going to the target window. It is applied once the handle exists, on Loaded and again
+        /// before each Show.
         /// </summary>
         private void AvoidBubbleActivating()
         {
@@ -1930,6 +1931,7 @@ namespace com.evritra.OCRPreviewControl
             try
             {
                 base.OnSourceInitialized(e);
+                AvoidBubbleActivating();
                 var windowHWND = new WindowInteropHelper(this).Handle;
                 HwndSource.FromHwnd(windowHWND).AddHook(WndProc);
             }

@@ -481,6 +481,7 @@ namespace com.evritra.writeanywhere.app
 
         public async void NodeAdded(List<Node> nodelist)
         {
+            mPenMenuWindow?.EnableEraser();
             NodeAddedUpdateBubble(nodelist);
             _isOCRBubbleVisible = true;
             if (isOnionSkinEnabled())

@@ -589,6 +589,7 @@ namespace com.evritra.writeanywhere.app
                             mOnionSkinWindow.OnionSkinNewNote.IsEnabled = false;
                         }
                         mPenMenuWindow.DisableEraser(PenMenu.CLEAR_ACTION.CLEAR_ALL_DESKTOP);
+                        m_inkCanvas.EraserMode = false;
                     }
                 }
             }
