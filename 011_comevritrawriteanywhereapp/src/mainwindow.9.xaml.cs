@@ -564,6 +564,7 @@ namespace com.evritra.writeanywhere.app
                             mOnionSkinWindow.OnionSkinNewNote.IsEnabled = false;
                         }
                         mPenMenuWindow.DisableEraser(PenMenu.CLEAR_ACTION.CLEAR_ALL);
+                        m_inkCanvas.EraserMode = false;
                     }
                 }
             }
