@@ -176,6 +176,9 @@ namespace com.evritra.OCRPreviewControl
         public void Update(InkWord word)
         {
             Initialize(word);
+            OnPropertyChanged("OcrWordsList");
+            OnPropertyChanged("SelectedItem");
+            OnPropertyChanged("DisplayValue");
         }
 
         private void Initialize(InkWord word)
