@@ -546,8 +546,11 @@ namespace com.evritra.penmenu
         private void CloseMenuClick(object sender, RoutedEventArgs e)
         {
             // Closing resets both mode fields to INK. TextEditorFlyout is not closed here.
-            _penMenuMode = PEN_MODE.INK;
-            _penModeBeforeErase = PEN_MODE.INK;
+            ShowInkModeSkin();
+            if (DelegateInkChange != null)
+            {
+                DelegateInkChange(sender, e);
+            }
             PenSubmenu.IsOpen = false;
             InkingSubmenu.IsOpen = false;
             ColorSubmenu.IsOpen = false;
