@@ -322,7 +322,7 @@ namespace com.evritra.utilities
                 // sleep, so both threads may drain the queue for a while.
                 _backgroundWorker.CancelAsync();
             }
-            while (_queueLog != null && _queueLog.Count > 0)
+            while (_queueLog != null && _initialisationIsDone && _queueLog.Count > 0)
             {
                 DeQueue();
             }
@@ -940,12 +940,13 @@ namespace com.evritra.utilities
         }
 
         /// <summary>
-        /// Every call with a level other than OFF starts another worker; this runs on each
-        /// Initialize and each DebugLevel set.
+        /// A call with a level other than OFF starts a worker unless one is already running and
+        /// not cancelled; this runs on each Initialize and each DebugLevel set.
         /// </summary>
         private static void InitBackgroundWorker()
         {
-            if (_debugLevel != DEBUG_LEVEL.OFF)
+            if (_debugLevel != DEBUG_LEVEL.OFF &&
+                (_backgroundWorker == null || !_backgroundWorker.IsBusy || _backgroundWorker.CancellationPending))
             {
                 _backgroundWorker = new BackgroundWorker();
                 _backgroundWorker.WorkerSupportsCancellation = true;
