@@ -141,6 +141,7 @@ namespace com.evritra.utilities.Hunspell
                 // Null for unmapped or Asian languages. new SpellCheck(null) then gives a
                 // non-working primary.
                 string dictionaryLang = GetDictionaryFromOCRLanguage(ocrLanguage);            
+                _isPrimaryCustomDictionaryAdded = false;
                 // reinitialize the spell checker using new ocrLanguage.
                 _spellChecker = new SpellCheck(dictionaryLang);         
 
@@ -152,6 +153,7 @@ namespace com.evritra.utilities.Hunspell
                     // en_US or unmapped languages, any English checker from an earlier call is
                     // kept, and IsAWord still falls back to it.
                     _eSLSpellChecker = new SpellCheck("en_US");
+                    _isESLCustomDictionaryAdded = false;
                     if(!_isESLCustomDictionaryAdded)
                         _isESLCustomDictionaryAdded = _eSLSpellChecker.AddCustomDictionaryToCurrentSpellcheckerExecutable();
                 }
