@@ -232,8 +232,8 @@ namespace com.evritra.utilities.Update
 
         /// <summary>
         /// Each staging subfolder is moved under the same name into the resource folder.
-        /// Directory.Move throws when the destination already exists. The catch then skips the rest
-        /// of this block, including the staging and zip removal.
+        /// An existing folder of that name is removed first, because Directory.Move throws when the
+        /// destination already exists.
         /// </summary>
         public void UpdatePendingLanguagePack()
         {
@@ -251,6 +251,10 @@ namespace com.evritra.utilities.Update
                             if (!string.IsNullOrEmpty(folder))
                             {
                                 DirectoryInfo dirInfo = new DirectoryInfo(folder);
+                                if (Directory.Exists(ResourceFolderPath + dirInfo.Name + "\\"))
+                                {
+                                    LanguageUpdateUtil.RemoveDirectory(ResourceFolderPath + dirInfo.Name + "\\");
+                                }
                                 Directory.Move(dirInfo.FullName + "\\", ResourceFolderPath + dirInfo.Name + "\\");
                                 hasLanguagePackMoved = true;
                             }
@@ -1040,9 +1044,13 @@ namespace com.evritra.utilities.Update
             }
             finally
             {
-                // The downloaded zip at TempLangPackPath is removed on every outcome. Only the
-                // extracted copy under staging is kept.
+                // The downloaded zip at TempLangPackPath is removed on every outcome. The
+                // extracted copy under staging is kept only when the pack passed.
                 LanguageUpdateUtil.RemoveFile(TempLangPackPath);
+                if (resultType != ReturnType.INFO_DOWNLOAD_AVAILABLE)
+                {
+                    LanguageUpdateUtil.RemoveDirectory(CurrentLanguageStagingPath);
+                }
             }
 
             return resultType;
