@@ -323,6 +323,7 @@ namespace com.evritra.writeanywhere.view
                 if (e.X >= m_CropStartPoint.X)
                 {
                     m_CropRectangle.Width = (e.X - m_CropStartPoint.X);
+                    Canvas.SetLeft(m_CropRectangle, m_CropStartPoint.X);
                 }
                 else
                 {
@@ -332,6 +333,7 @@ namespace com.evritra.writeanywhere.view
                 if (e.Y >= m_CropStartPoint.Y)
                 {
                     m_CropRectangle.Height = (e.Y - m_CropStartPoint.Y);
+                    Canvas.SetTop(m_CropRectangle, m_CropStartPoint.Y);
                 }
                 else
                 {
@@ -514,8 +516,8 @@ namespace com.evritra.writeanywhere.view
         #region singleton
 
         /// <summary>
-        /// Empty or missing colour strings fall back to White for the background and Green for the
-        /// border. Any exception while reading thickness or opacity falls back to 1 and 0.2. The
+        /// Empty, missing or invalid colour strings fall back to White for the background and Green
+        /// for the border. Any exception while reading thickness or opacity falls back to 1 and 0.2. The
         /// thickness is applied equally to all four sides.
         /// </summary>
         private static void ReadSettings()
@@ -524,7 +526,14 @@ namespace com.evritra.writeanywhere.view
             String backgroundColor = com.evritra.writeanywhere.Settings.SettingsManager.Instance.Get<string>(com.evritra.writeanywhere.Settings.Enumerations.SettingsKey.SettingsCanvasBackgroundColorString);
             if (!string.IsNullOrEmpty(backgroundColor))
             {
-                canvasBackgroundColor = (Color)ColorConverter.ConvertFromString(backgroundColor);
+                try
+                {
+                    canvasBackgroundColor = (Color)ColorConverter.ConvertFromString(backgroundColor);
+                }
+                catch (Exception)
+                {
+                    canvasBackgroundColor = Colors.White;
+                }
             }
             else//set to typical white
             {
@@ -536,7 +545,14 @@ namespace com.evritra.writeanywhere.view
             String border_color = com.evritra.writeanywhere.Settings.SettingsManager.Instance.Get<string>(com.evritra.writeanywhere.Settings.Enumerations.SettingsKey.SettingsCanvasBorderColorString);
             if (!string.IsNullOrEmpty(border_color))
             {
-                canvas_border_color = (Color)ColorConverter.ConvertFromString(border_color);
+                try
+                {
+                    canvas_border_color = (Color)ColorConverter.ConvertFromString(border_color);
+                }
+                catch (Exception)
+                {
+                    canvas_border_color = Colors.Green;
+                }
             }
             else//set to Green
             {
