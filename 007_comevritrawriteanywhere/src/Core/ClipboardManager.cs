@@ -85,16 +85,16 @@ namespace com.evritra.writeanywhere.Core {
             {
                 // Needs GetClipboardData to have filled _formats and _clipboardDictionary first;
                 // otherwise the outer catch logs the failure and nothing is restored.
+                System.Windows.DataObject restoredData = new System.Windows.DataObject();
                 foreach (var format in _formats)
                 {
                     // A per-format try lets one rejected format be logged and skipped while the
                     // remaining formats are still restored.
                     try
                     {
-                        // Each SetData call may replace what the previous call put on the
-                        // clipboard, so with several formats the last one set decides the final
-                        // contents.
-                        System.Windows.Clipboard.SetData(format, _clipboardDictionary[format]);
+                        // All formats are collected in one data object, which is placed on the
+                        // clipboard once after the loop.
+                        restoredData.SetData(format, _clipboardDictionary[format]);
                     }
                     catch (Exception e)
                     {
@@ -102,6 +102,7 @@ namespace com.evritra.writeanywhere.Core {
                         /*Bad Format*/
                     }
                 }
+                System.Windows.Clipboard.SetDataObject(restoredData, true);
             }
             catch(Exception e)
             {
