@@ -121,6 +121,7 @@ namespace com.evritra.writeanywhere.Core
             // so it works as an 800 ms guard against repeated calls.
             if (null != DisableOSKTimer && !DisableOSKTimer.IsEnabled)
             {
+                TimerManager.StopTimer(EnableOSKTimer);
                 DisableOSKNowIfRunning();   // invoke directly 
                 TimerManager.StartTimerIfNotEnabled(DisableOSKTimer);
             }
