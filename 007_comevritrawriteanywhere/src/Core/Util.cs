@@ -35,8 +35,8 @@ namespace com.evritra.writeanywhere.Core
             {
                 myProcess.EnableRaisingEvents = true;
                 myProcess.StartInfo = new ProcessStartInfo();
-                // Redirecting output needs UseShellExecute false; nothing here reads the streams,
-                // so a program that writes a lot may block while waiting.
+                // Redirecting output needs UseShellExecute false; when waiting, the streams are
+                // drained and discarded so a program that writes a lot does not block.
                 myProcess.StartInfo.RedirectStandardOutput = true;
                 myProcess.StartInfo.RedirectStandardError = true;
                 myProcess.StartInfo.UseShellExecute = false;
@@ -51,6 +51,8 @@ namespace com.evritra.writeanywhere.Core
                 {
                     if (Wait)
                     {
+                        myProcess.BeginOutputReadLine();
+                        myProcess.BeginErrorReadLine();
                         // Waits at most 10 seconds; a program still running after that is left
                         // running and the result stays -1.
                         if (myProcess.WaitForExit(10000))
