@@ -125,8 +125,8 @@ namespace com.evritra.writeanywhere.app
             controlLabel.VerticalAlignment = VerticalAlignment.Center;
             controlLabel.VerticalContentAlignment = VerticalAlignment.Center;
             // Centres the 30-high label vertically in the bubble's own height and indents it 20,
-            // offset by the bubble's current margin.
-            controlLabel.Margin = new Thickness(Margin.Left + 20, Margin.Top + Height / 2 - controlLabel.Height / 2, 0, 0);
+            // relative to the bubble itself.
+            controlLabel.Margin = new Thickness(20, Height / 2 - controlLabel.Height / 2, 0, 0);
             Panel.SetZIndex(controlLabel, 1);
             controlLabel.Content = message;
             return controlLabel;
