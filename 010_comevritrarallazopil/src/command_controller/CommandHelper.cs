@@ -95,10 +95,10 @@ namespace com.evritra.rallazo.pil.command_controller
                 double x3 = tempPoint[i].X;
                 double y3 = tempPoint[i].Y;
 
-                // At i == 0 there is no previous point, so the pen width is used for both
-                // coordinates of the other end.
-                double x4 = (i == 0) ? stroke.pen.LineWidth : tempPoint[i - 1].X;
-                double y4 = (i == 0) ? stroke.pen.LineWidth : tempPoint[i - 1].Y;
+                // At i == 0 there is no previous point, so the first point itself is used as the
+                // other end.
+                double x4 = (i == 0) ? x3 : tempPoint[i - 1].X;
+                double y4 = (i == 0) ? y3 : tempPoint[i - 1].Y;
 
                 double tempMinx = (x3 > x4) ? x4 : x3;
                 double tempMiny = (y3 > y4) ? y4 : y3;
