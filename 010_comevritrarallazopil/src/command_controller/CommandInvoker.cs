@@ -154,7 +154,7 @@ namespace com.evritra.rallazo.pil.command_controller
         /// <summary>
         /// Every factory of every command mapped to this gesture builds and runs its own handler.
         /// </summary>
-        public void OnInkGestureDetected(GesturePacket p)
+        public async void OnInkGestureDetected(GesturePacket p)
         {
             List<Command> clist;
             m_commandMap.TryGetValue(p.m_type, out clist);
@@ -167,7 +167,7 @@ namespace com.evritra.rallazo.pil.command_controller
                     if (flist != null)
                     {
                         foreach (InkCommandFactory f in flist)
-                            executeOperation(f.GetHandler(p));
+                            await this.Invoke(f.GetHandler(p));
                     }
                 }
             }
