@@ -312,6 +312,10 @@ namespace com.evritra.rallazo.pil.command_controller
                                         // the final word order.
                                         lineab.AddChild(word, -1);
                                         updateNodes.Add(word);
+                                        if (!lpara.Contains(lineBID))
+                                        {
+                                            lpara.Add(lineBID);
+                                        }
                                     }
                                     else
                                     {
