@@ -160,7 +160,7 @@ namespace com.evritra.rallazo.pil.gesture
            double lenSq = (px * px + py * py) - projlenSq;
            // Rounding error can leave a tiny negative value. Clamping it to zero keeps the square
            // root in ptSegDist from returning NaN.
-           if (Math.Abs(lenSq) <= 1e-15)
+           if (lenSq <= 1e-15)
            {
                lenSq = 0;
            }
