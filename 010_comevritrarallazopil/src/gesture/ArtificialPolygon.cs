@@ -14,11 +14,9 @@ namespace com.evritra.rallazo.pil.gesture
         private PolyBoundingBox m_boundingBOx;
         private List<ArtificialLine> m_sides;
         /// <summary>
-        /// This field is static, so every polygon shares it and each build call overwrites it.
-        /// distanceToPoint therefore measures to the vertices of the most recently built polygon,
-        /// not necessarily this one.
+        /// The vertices of this polygon, set by build; distanceToPoint measures to them.
         /// </summary>
-        private static List<Point> m_points = new List<Point>();
+        private List<Point> m_points = new List<Point>();
         private double m_overlapWeight;
 
         #endregion Fields 
@@ -55,7 +53,7 @@ namespace com.evritra.rallazo.pil.gesture
                 var dis = pointToPointDistance(p, l);
                 distance.Add(dis);
             }
-            // With no polygon built yet the list is empty, and Min throws.
+            // A polygon not made by build has no vertices, and Min throws.
             minDis = distance.Min();
             return minDis;
         }
@@ -314,9 +312,10 @@ namespace com.evritra.rallazo.pil.gesture
                 //if polygon has been closed, reinitialize this builder            
                 if (mm_isClosed)
                 {
-                    // mm_sides is not reset here, so the closing side and the earlier sides stay
-                    // in the list for the next polygon.
+                    // The sides and the bounding box start afresh for the next polygon.
                     mm_vertexes = new List<Point>();
+                    mm_sides = new List<ArtificialLine>();
+                    mm_firstPoint = true;
                     mm_isClosed = false;
                 }
 
@@ -355,7 +354,7 @@ namespace com.evritra.rallazo.pil.gesture
                     mm_sides.Add(new ArtificialLine(mm_vertexes[mm_vertexes.Count - 1], mm_vertexes[0]));
 
                 ArtificialPolygon polygon = new ArtificialPolygon(mm_sides, mm_boundingBOx);
-                ArtificialPolygon.m_points = new List<Point>(mm_vertexes);
+                polygon.m_points = new List<Point>(mm_vertexes);
                 return polygon;
             }
 
