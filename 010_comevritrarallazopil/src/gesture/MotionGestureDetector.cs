@@ -202,6 +202,7 @@ namespace com.evritra.rallazo.pil.gesture
         public void ProcessDown(MotionEvent e)
         {
             m_downMotionEvent[e.PointerID] = new Timestamped<MotionEvent>(e.Clone());
+            m_upMotionEvent.Remove(e.PointerID);
             m_previousMotionEvent[e.PointerID] = new Timestamped<MotionEvent>(e.Clone());
             m_cumulativeMovement[e.PointerID] = 0.0;
             mHoldState[e.PointerID] = HoldState.Initial;
