@@ -34,9 +34,8 @@ namespace com.evritra.rallazo.pil.inkml
          */
         internal void Annotate(string key, string value)
         {
-            // Dictionary.Add throws on a repeated key, so two annotations of the same type on one
-            // element fail to load.
-            m_annotation.Add(key, value);
+            // A repeated key replaces the value stored earlier for that key.
+            m_annotation[key] = value;
         }
 
         /**
