@@ -119,9 +119,9 @@ namespace com.evritra.rallazo.pil.inkml
 
         internal static InkCanvas GetDefaultCanvas(InkInk ink)
         {
-            // The default canvas is cached in a static field, so it is shared across all inks once
-            // created.
-            if (m_defaultCanvas == null)
+            // The default canvas is cached in a static field and recreated when requested for a
+            // different ink.
+            if (m_defaultCanvas == null || m_defaultCanvas.GetInk() != ink)
             {
                 // An already defined default canvas is returned without caching it.
                 if(ink.GetDefinitions().ContainsKey(ID_DEFAULT_CANVAS))
