@@ -133,6 +133,7 @@ namespace com.evritra.rallazo.pil.inkml
         internal override void BuildFromXMLNode(XElement node) {
             base.BuildFromXMLNode(node);
             m_canvasRef = LoadAttribute(node, INKML_ATTR_CANVASREF, null);
+            m_contextRef = LoadAttribute(node, INKML_ATTR_CONTEXTREF, null);
 
             XNode child = node.FirstNode;
 
@@ -184,15 +185,15 @@ namespace com.evritra.rallazo.pil.inkml
 
             // A context held in the definitions is written as a contextRef unless it is exported
             // inside the definitions element.
-            if (!IsReferenceOnly() && GetInk().GetDefinitions().ContainsElement(GetId()) && !parent.Name.ToString().Equals(InkDefinitions.GetInkmlName()))
+            if (!IsReferenceOnly() && GetInk().GetDefinitions().ContainsElement(GetId()) && !parent.Name.LocalName.Equals(InkDefinitions.GetInkmlName()))
             {
                 WriteAttribute(node, INKML_ATTR_CONTEXTREF, GetId(), "");
             } else {
                 WriteAttribute(node, INKML_ATTR_CANVASREF, m_canvasRef, "");
             }
 
-            // Throws when no trace format was set, since GetInkTraceFormat returns null.
-            GetInkTraceFormat().ExportToInkML(node);
+            // Writes the source format, which also covers a format kept only as a reference.
+            GetSourceFormat().ExportToInkML(node);
 
             parent.Add(node);
         }
