@@ -87,6 +87,10 @@ namespace com.evritra.rallazo.pil.inkml
 
         internal List<InkTracePoint> GetPoints()
         {
+            if (m_inkTracePoint == null)
+            {
+                m_inkTracePoint = new InkTracePoint(m_points);
+            }
             return m_inkTracePoint.GetPoints();
         }
 
