@@ -48,8 +48,11 @@ namespace com.evritra.rallazo.pil.inkml
             {
                 try
                 {
-                    Stream stream = await file.OpenStreamForWriteAsync();
-                    m_xmlDocument.Save(stream);
+                    using (Stream stream = await file.OpenStreamForWriteAsync())
+                    {
+                        stream.SetLength(0);
+                        m_xmlDocument.Save(stream);
+                    }
                 }
                 catch (Exception)
                 {
