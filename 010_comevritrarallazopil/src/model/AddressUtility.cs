@@ -215,8 +215,7 @@ namespace com.evritra.rallazo.pil.model
 
         /// <summary>
         /// Returns decimalDigit as a binary string zero-padded to maxLength. Example: 5 with length
-        /// 4 gives "0101". The binary digits are reparsed as a decimal Int32, so inputs above 1023
-        /// overflow.
+        /// 4 gives "0101". The binary digits are padded on the left with zeros.
         /// </summary>
         private static string GetFormattedBinary(int maxLength, int decimalDigit)
         {
@@ -225,8 +224,7 @@ namespace com.evritra.rallazo.pil.model
             // Overwrites the format string built above, so that string is never used.
             Local_FormattedDownBinaryNumber = Convert.ToString(decimalDigit, 2);
 
-            decimalDigit = Convert.ToInt32(Local_FormattedDownBinaryNumber);
-            Local_FormattedDownBinaryNumber = decimalDigit.ToString(placeholderString);
+            Local_FormattedDownBinaryNumber = Local_FormattedDownBinaryNumber.PadLeft(maxLength, '0');
 
             return Local_FormattedDownBinaryNumber;
 
@@ -284,8 +282,10 @@ namespace com.evritra.rallazo.pil.model
                 if (isAnAddress)
                 {
                     // A single word has no gaps to try, so winningPermutationAsString stays empty
-                    // and the words are returned unchanged.
-                    if (listCount > 0)
+                    // and the words are returned unchanged. Every merge pattern of the gaps is
+                    // tried (2 to the power listCount), so a list of more than 12 words is also
+                    // returned unchanged.
+                    if (listCount > 0 && listCount <= 11)
                     {
 
                         // The number of permutations is equal to 2 raised to the power of the size of 
@@ -440,7 +440,7 @@ namespace com.evritra.rallazo.pil.model
                             }
                             // Once the emails are gathered as much as possible, we find out which is the greatest
                             // number of addresses gathered
-                            if ((formattedAddress != null) && (permutationCounter > 0))
+                            if (permutationCounter > 0)
                             {
                                 if ((permutationCounter >= bestMaxAddresses))
                                 {
@@ -449,7 +449,7 @@ namespace com.evritra.rallazo.pil.model
                                     // replaces the earlier one.
                                     if (permutationCounter > bestMaxAddresses ||
                                         charactersAsAddress < bestPermutationValue ||
-                                        AddressUtility.IsAWellFormedWebAddress(formattedAddress))
+                                        (formattedAddress != null && AddressUtility.IsAWellFormedWebAddress(formattedAddress)))
                                     {
                                         bestMaxAddresses = permutationCounter;
                                         bestPermutationValue = charactersAsAddress;
