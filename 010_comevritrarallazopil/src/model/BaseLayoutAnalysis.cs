@@ -340,6 +340,8 @@ namespace com.evritra.rallazo.pil.model
                             {
                                 lines[i - 1].AddChild(child);
                             }
+                            lines[i - 1].updateGeometry();
+                            lines[i - 1].Sort();
                             if (addedNodes.Contains(lines[i])) { addedNodes.Remove(lines[i]); }
                             else { removedNodes.Add(lines[i]); }
                             // After RemoveAt(i), lines[i - 1] is still the merged line, and the
