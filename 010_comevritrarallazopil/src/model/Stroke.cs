@@ -450,6 +450,10 @@ namespace com.evritra.rallazo.pil.model
                 // Stamped before the null check, so a null first point still sets the creation
                 // time even though nothing is added.
                 m_timeStamp = decimal.ToInt64(decimal.Divide(DateTime.Now.Ticks - new DateTime(1970, 1, 1, 8, 0, 0).Ticks, 10000));
+                if (draw_time == 0)
+                {
+                    draw_time = m_timeStamp;
+                }
             }
 
             if (sp == null)
