@@ -176,11 +176,11 @@ namespace com.evritra.rallazo.pil.model
         {
             {
                 // The end point goes through AddStrokePoint, so it is ignored if no stroke is
-                // being built. m_stroke stays set from the previous stroke, so its end events can
-                // fire again.
+                // being built. m_stroke stays set from the previous stroke, so the end events
+                // also wait for m_isBuilding.
                 AddStrokePoint(sp);
 
-                if (m_stroke != null)
+                if (m_isBuilding && m_stroke != null)
                 {
                     // apply gausian filter after the stroke complete if needed
                     if (Settings.GetInstance().StrokeApplyFilterFlag == true)
