@@ -89,12 +89,14 @@ namespace com.evritra.rallazo.pil.nodes
         {
             // Existing wrap rectangles and children are discarded first. Each added item runs
             // addChild, so the constants are recomputed once per item and end up based on the full
-            // list. The items are taken from bl2 as they are, not copied.
+            // list. Each item of bl2 is rebuilt as a new item with its bullet and level; the lines
+            // themselves are shared, not copied.
             m_wrapRects.Clear();
             m_children.Clear();
             foreach (Node n in bl2.GetChildren())
             {
-                addChild((BulletItem)n);
+                BulletItem item = (BulletItem)n;
+                addChild(new BulletItem(item.GetLines(), item.getLevel()));
             }
         }
 
