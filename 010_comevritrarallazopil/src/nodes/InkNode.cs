@@ -167,7 +167,7 @@ namespace com.evritra.rallazo.pil.nodes
             bool ret = false;
             for (int i = this.m_children.Count - 1; i >= 0; i--)
             {
-                if(((StrokeNode) this.m_children[i]).GetStroke().Equals(s))
+                if(((StrokeNode) this.m_children[i]).Equals(s))
                 {
                     ret = true;
                     this.m_children.RemoveAt(i);
