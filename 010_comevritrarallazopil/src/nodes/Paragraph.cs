@@ -121,9 +121,8 @@ namespace com.evritra.rallazo.pil.nodes
         {
 
             double spacing = 0.0;
-            // Divisor counts words minus 2 per line plus 1; e.g. 3 lines with 10 words gives 10 -
-            // 6 + 1 = 5.
-            int numWords = GetWords().Count - (2 * m_children.Count) + 1;
+            // Divisor is the total word count, so the per-line weights sum to one.
+            int numWords = GetWords().Count;
 
             if(numWords == 0)
             {
@@ -582,9 +581,8 @@ namespace com.evritra.rallazo.pil.nodes
                     }
 
                     // A word that does not fit starts a new line; it stays first in the list and
-                    // is retried there. A word wider than the limits makes an empty line each pass
-                    // and never leaves the list.
-                    if (r.getRight() > m_rightLim)
+                    // is retried there. A word that fits on no line is placed alone on its own line.
+                    if (r.getRight() > m_rightLim && currentWords.Count != 0)
                     {
                         currentLine += 1;
                         endOfLine = true;
