@@ -99,10 +99,9 @@ namespace com.evritra.rallazo.pil.nodes
         {
             if (r != null)
             {
-                // Only the other rect's top-left corner is tested, so a rect that starts inside
-                // but reaches outside still counts as contained.
+                // Both the top-left and bottom-right corners of the other rect must lie inside.
                 Point p = new Point(r.getX(), r.getY());
-                return rect.Contains(p);
+                return rect.Contains(p) && rect.Contains(new Point(r.getRight(), r.getBottom()));
             }
             return false;
         }
