@@ -24,7 +24,7 @@ namespace com.evritra.writeanywhere.app
 
         private bool isStretchingForink = true;
         /// <summary>
-        /// Starts at 100 and only ever grows, when ink lands far beyond the right edge.
+        /// Returns to 100 on every check and grows when ink lands far beyond the right edge.
         /// </summary>
         private double _stretchIncrementForInk = StretchIncrementForInk;
         private FrameworkElement _activeElement;
@@ -141,6 +141,7 @@ namespace com.evritra.writeanywhere.app
             stretchTop = false;
             stretchRight = false;
             stretchBottom = false;
+            ActualStretchIncrementForInk = StretchIncrementForInk;
 
             double activeElementMarginBottomRightXAxis = ActiveElement.Margin.Left + ActiveElement.Width;
             double activeElementMarginBottomRightYAxis = ActiveElement.Margin.Top + ActiveElement.Height;
@@ -257,9 +258,9 @@ namespace com.evritra.writeanywhere.app
                 }
                 if (returnValue) //if any stretching was done
                 {
-                    // ActualWidth and ActualHeight may still hold the pre-stretch size until the
-                    // next layout pass.
-                    Rect ElementRectangle = new Rect(_activeElement.Margin.Left, _activeElement.Margin.Top, _activeElement.ActualWidth, _activeElement.ActualHeight);
+                    // Width and Height are used, since ActualWidth and ActualHeight may still hold
+                    // the pre-stretch size until the next layout pass.
+                    Rect ElementRectangle = new Rect(_activeElement.Margin.Left, _activeElement.Margin.Top, _activeElement.Width, _activeElement.Height);
                     WriteableIndicator.AdjustWriteableIndicator(ElementRectangle, _currentWriteableIndicator);
                 }
             }
