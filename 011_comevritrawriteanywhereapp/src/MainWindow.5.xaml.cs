@@ -489,6 +489,7 @@ namespace com.evritra.writeanywhere.app
                     case 1026: // pen out of range
                         {
                             DesktopLogger.WriteLine("Use PenEventsLib - Pen out of range");
+                            peneventlib_hover_inrange = false;
                             // Going out of range starts the indicator hide timer only when finger
                             // inking is not off or auto conversion is on. Auto conversion also
                             // starts the final conversion timer, unless the settings menu is
