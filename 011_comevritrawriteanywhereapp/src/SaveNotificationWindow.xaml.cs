@@ -151,6 +151,7 @@ namespace com.evritra.writeanywhere.app
         {
             // Resets opacity, since a previous fade-out left it at 0.
             this.Opacity = 1;
+            if (animationClock != null) animationClock.Controller.Stop();
             FixPosition();
             if (startingClock != null) startingClock.Controller.Begin();
         }
