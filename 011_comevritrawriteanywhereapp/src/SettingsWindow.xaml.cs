@@ -589,9 +589,13 @@ namespace com.evritra.writeanywhere.app
                     // exists, finger input otherwise.
                     TouchMode mode = hasPointer ? TouchMode.PenOnly : TouchMode.Finger_Enabled;
                     WASettings.getInstance().TouchMode = mode;
-                    // This window's style and delay slider are not refreshed here. They are set
-                    // again on the next Loaded event.
+                    // This window's controls, style and delay slider are reloaded here, with the
+                    // change handlers held off while loading.
                     MainWindow.ChangeStyleForInputMode(mode);
+                    if (mLaunchTapSettingsButton != null)
+                        MainPanel.Children.Remove(mLaunchTapSettingsButton);
+                    bLoading = true;
+                    Window_Loaded(this, null);
 
                 }                
             }
@@ -867,12 +871,12 @@ namespace com.evritra.writeanywhere.app
 
             if (mode == TouchMode.PenOnly)
             {
-                if (!SettingsManager.Instance.TryGet<int>(SettingsKey.AUTO_CONVERT_TIMEDELAY, out value, SettingsLocation.DEFAULT))
+                if (!SettingsManager.Instance.TryGet<int>(SettingsKey.AUTO_CONVERT_TIMEDELAY, out value, SettingsLocation.Any))
                     value = 1400;
             }
             else
             {
-                if (!SettingsManager.Instance.TryGet<int>(SettingsKey.AUTO_CONVERT_TIMEDELAY_FINGER, out value, SettingsLocation.DEFAULT))
+                if (!SettingsManager.Instance.TryGet<int>(SettingsKey.AUTO_CONVERT_TIMEDELAY_FINGER, out value, SettingsLocation.Any))
                     value = 3000;
             }
 
