@@ -1098,10 +1098,18 @@ namespace com.evritra.writeanywhere.app
 			string colorAsString = SettingsManager.Instance.Get<string>(SettingsKey._WriteReady_IndicatorInskecapeColor_String, SettingsLocation.Anywhere);
 
 			Color color;
-			// A color string that cannot be parsed is not caught here. Inside the static
-			// constructor the exception makes the type unusable for the rest of the process.
+			// A color string that cannot be parsed falls back to green.
 			if (!string.IsNullOrEmpty(colorAsString))
-				color = (Color)(ColorConverter.ConvertFromString(colorAsString));
+			{
+				try
+				{
+					color = (Color)(ColorConverter.ConvertFromString(colorAsString));
+				}
+				catch (Exception)
+				{
+					color = Colors.Green;
+				}
+			}
 			else
 				color = Colors.Green;
 			
