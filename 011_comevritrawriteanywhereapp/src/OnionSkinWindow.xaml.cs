@@ -543,7 +543,10 @@ namespace com.evritra.writeanywhere.app
                     {
                         ClipboardFormatter.CopyBitmapSourceToClipboard(source);
                     }
-                    SaveBitmapSource(screenfilename, source);
+                    if (!SaveBitmapSource(screenfilename, source))
+                    {
+                        return null;
+                    }
                 }
 
                 return screenfilename;
@@ -587,7 +590,7 @@ namespace com.evritra.writeanywhere.app
         ///</summary>
         ///<param name="screenfilename">File location where the image needs to be saved</param>
         ///<param name="bs">BitmapSource of the image that needs to be saved</param>
-        private void SaveBitmapSource(string screenfilename, BitmapSource bs)
+        private bool SaveBitmapSource(string screenfilename, BitmapSource bs)
         {
             try
             {
@@ -605,7 +608,9 @@ namespace com.evritra.writeanywhere.app
             catch (Exception ex)
             {
                 DesktopLogger.WriteLine("SaveBitmapSource Exception", ex);
+                return false;
             }
+            return true;
         }
 
         /// <summary>

@@ -401,7 +401,10 @@ namespace com.evritra.writeanywhere.app
                         // Save-As (to desktop) or Save to file location
                         HidePenMenuWindow(false);
                         // String.Empty is passed for clipboard saves and null for file saves.
-                        mOnionSkinWindow.SaveScreen(saveToClipboard ? String.Empty : null, saveToClipboard, saveInBackground);
+                        if (null == mOnionSkinWindow.SaveScreen(saveToClipboard ? String.Empty : null, saveToClipboard, saveInBackground))
+                        {
+                            throw new IOException(Resource.SaveYourWork_UnsavedMessage);
+                        }
 
                         string fileLocation = OnionSkinWindow.GetSaveLocationFromSettings();
                         // The save notification appears only for file saves that have a configured
@@ -438,9 +441,10 @@ namespace com.evritra.writeanywhere.app
                     }
                 }
             }
-            catch
+            catch (Exception ex)
             {
-                // Ignore exceptions
+                DesktopLogger.WriteLine("Save_OnionSkin Exception ", ex);
+                MessageBox.Show(this, ex.Message, com.evritra.writeanywhere.Constants.Application.Name, MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
         /// <summary>
