@@ -28,6 +28,7 @@ namespace com.evritra.writeanywhere.tutorial
                 // actionDone is static on TutorialCongrats, so every window constructed adds
                 // another handler to it.
                 TutorialCongrats.actionDone += CloseTutorialEvent;
+                Closed += (s, args) => TutorialCongrats.actionDone -= CloseTutorialEvent;
             }
         }
 
