@@ -118,7 +118,7 @@ namespace com.evritra.writeanywhere.tutorial
             // the text fits. With an insertion of 3 characters at offset 10 that is still too
             // wide, index 12 goes first, then 11, then 10. When addSize reaches 0 and the text is
             // still too wide, the character before the offset is removed.
-            for (; addSize >= 0; addSize--)
+            for (; addSize >= 0 && textChange.Offset + addSize > 0; addSize--)
             {
                 fText = new FormattedText(tbText, System.Threading.Thread.CurrentThread.CurrentUICulture, FlowDirection.LeftToRight, fTypeFace, tutorialWriteArea.FontSize, Brushes.Black);
 
@@ -136,6 +136,8 @@ namespace com.evritra.writeanywhere.tutorial
             // box has reached its width.
             if (addSize < textChange.AddedLength)
             {
+                tutorialWriteArea.Text = tbText;
+                tutorialWriteArea.Select(textChange.Offset + addSize, 0);
                 // Capping MaxLength at the fitted length stops further typing from growing the
                 // text past the visible width.
                 tutorialWriteArea.MaxLength = tbText.Length;
