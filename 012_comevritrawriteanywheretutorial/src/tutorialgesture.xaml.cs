@@ -20,13 +20,12 @@ namespace com.evritra.writeanywhere.tutorial
 
         private void TutorialGestureClick(object sender, RoutedEventArgs e)
         {
-            // The executable's folder is taken from the command line with quotes removed; if no
-            // backslash is present, LastIndexOf returns -1 and Substring throws.
-            string imagePath = Environment.CommandLine;
+            // The gesture sheet lies in Resources/Files under the program's folder.
+            string imagePath = AppDomain.CurrentDomain.BaseDirectory;
             imagePath = imagePath.Replace("\"", "");
             if (!string.IsNullOrEmpty(imagePath))
             {
-                imagePath = imagePath.Substring(0,  imagePath.LastIndexOf( "\\")) + "/Resources/Files/" + Resource.GestureSheetFileName;
+                imagePath = Path.Combine(imagePath, "Resources/Files/" + Resource.GestureSheetFileName);
                 // A missing gesture sheet is silently ignored.
                 if (File.Exists(imagePath))
                 {
