@@ -40,13 +40,12 @@ namespace com.evritra.writeanywhere.tutorial
 
         private void TutorialGestureClick(object sender, RoutedEventArgs e)
         {
-            // Same lookup as on the practice page: the executable's folder plus Resources/Files; a
-            // command line without a backslash makes Substring throw.
-            string imagePath = Environment.CommandLine;
+            // Same lookup as on the practice page: the executable's folder plus Resources/Files.
+            string imagePath = AppDomain.CurrentDomain.BaseDirectory;
             imagePath = imagePath.Replace("\"", "");
             if (!string.IsNullOrEmpty(imagePath))
             {
-                imagePath = imagePath.Substring(0, imagePath.LastIndexOf("\\")) + "/Resources/Files/" + Resource.GestureSheetFileName;
+                imagePath = Path.Combine(imagePath, "Resources/Files/" + Resource.GestureSheetFileName);
                 if (File.Exists(imagePath))
                 {
                     Process.Start(new ProcessStartInfo(imagePath) { UseShellExecute = true });
