@@ -750,15 +750,13 @@ namespace com.evritra.writeanywhere.app
 
         private void ViewHelpResourceClick(object sender, RoutedEventArgs e)
         {
-            // for some reason Assembly.GetExecutingAssembly().Location; wasn't returnign the right path, so using an alternate way to get the path to settings window executable
-            String sPath = System.Environment.CommandLine;
-            // The command line may quote the executable path. Stripping the quotes leaves the
-            // folder as everything before the last backslash.
+            // The program's folder.
+            String sPath = AppDomain.CurrentDomain.BaseDirectory;
             sPath = sPath.Replace("\"", "");
 
             if (!String.IsNullOrEmpty(sPath))
             {
-                String exeDir = sPath.Substring(0, sPath.LastIndexOf(@"\"));
+                String exeDir = System.IO.Path.GetDirectoryName(sPath);
 
 
                 String gestureSheetFileName = Resource.GestureSheetFileName;

@@ -946,19 +946,17 @@ namespace com.evritra.writeanywhere.app
         }
 
         /// <summary>
-        /// Builds the help path from the process command line: quotes are stripped and everything
-        /// after the last backslash is dropped. "C:\Tools\app.exe" gives
-        /// "C:\Tools/Resources/Files/" plus the sheet name, and nothing opens when that file is
-        /// missing.
+        /// Builds the help path from the program's folder: Resources/Files plus the sheet name under
+        /// it, and nothing opens when that file is missing.
         /// </summary>
         private void ViewHelpResourceClick(object sender, RoutedEventArgs e)
         {
             string strPathFile = "";
-            string path = System.Environment.CommandLine;
+            string path = AppDomain.CurrentDomain.BaseDirectory;
             path = path.Replace("\"", "");
             if (!string.IsNullOrEmpty(path))
             {
-                strPathFile = path.Substring(0, path.LastIndexOf("\\")) + "/Resources/Files/" + utility.Resources.Strings.Resource.GestureSheetFileName;
+                strPathFile = System.IO.Path.Combine(path, "Resources/Files/" + utility.Resources.Strings.Resource.GestureSheetFileName);
                 if (System.IO.File.Exists(strPathFile))
                 {
                     if (WRITEitMetricsManager.Instance.IsEnabled)
