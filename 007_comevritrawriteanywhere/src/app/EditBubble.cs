@@ -208,9 +208,15 @@ namespace com.evritra.writeanywhere.app
 
             if (!String.IsNullOrEmpty(color))
             {
-                // A value that is not a valid colour string makes the converter throw; only null
-                // or empty falls back to green.
-                settingsColor = (System.Windows.Media.Color)System.Windows.Media.ColorConverter.ConvertFromString(color);
+                // A value that is not a valid colour string falls back to green, as null or empty does.
+                try
+                {
+                    settingsColor = (System.Windows.Media.Color)System.Windows.Media.ColorConverter.ConvertFromString(color);
+                }
+                catch (Exception)
+                {
+                    settingsColor = System.Windows.Media.Colors.Green;
+                }
 
             }
             else
