@@ -91,6 +91,27 @@ namespace WRITEit.Tests
         }
 
         [Fact]
+        public void WordsTheUserAddedStayKnownAfterTheLanguageIsSetAgain()
+        {
+            MakeDictionary("en_US");
+            string word = "zq" + new string(Guid.NewGuid().ToString("N").Select(c => (char)('a' + c % 26)).ToArray());
+            new SpellCheck("en_US").AddWordToDictionary(word);
+
+            SpellCheckManager manager = SpellCheckManager.Instance("en_US");
+            manager.SetLanguage("en_US");
+            manager.SetLanguage("en_US");
+
+            Assert.True(manager.IsAWord(word));
+        }
+
+        [Fact]
+        public void FlushBeforeInitializeReturns()
+        {
+            DesktopLogger.WriteLine("queued before any Initialize", new InvalidOperationException("queued"));
+            Assert.True(System.Threading.Tasks.Task.Run(DesktopLogger.Flush).Wait(TimeSpan.FromSeconds(10)));
+        }
+
+        [Fact]
         public void MetricsAreRecordedOnlyWhileTheUserHasOptedIn()
         {
             WRITEitMetricsManager metrics = WRITEitMetricsManager.Instance;

@@ -217,5 +217,49 @@ namespace WRITEit.Tests
             Assert.Equal(10, stroke.getX(1));
             Assert.Equal(2, stroke.getPointEventTime(1));
         }
+
+        [Fact]
+        public void Stroke_AgeCountsFromItsFirstPoint()
+        {
+            Assert.InRange(StrokeOf(0, 0, 1, 1, 10, 0, 1, 2).getAge(), 0, 60000);
+        }
+
+        [Fact]
+        public void InkmlLoad_RepeatedAnnotationTypeKeepsTheLastValue()
+        {
+            var ink = InkInk.LoadFromXMLDocument(XDocument.Parse(
+                "<ink xmlns='http://www.w3.org/2003/InkML'><traceGroup>" +
+                "<annotation type='recognized'>a</annotation><annotation type='recognized'>b</annotation>" +
+                "</traceGroup></ink>"));
+            Assert.Equal("b", ink.GetTraces()[0].GetAnnotation("recognized"));
+        }
+
+        [Fact]
+        public void InkmlLoad_LoadedFileExportsAgain()
+        {
+            var ink = SaveAndLoad(StrokeOf(10, 20, 0.5, 100, 12, 23, 0.75, 116));
+            var document = new XDocument();
+            ink.ExportToInkML(document);
+            Assert.Contains("traceFormat", document.ToString());
+        }
+
+        [Fact]
+        public void GetText_AddressBeforeAFinalDottedWordIsStillGrouped()
+        {
+            Assert.Contains("bob@example.com", PILUtil.GetText(Words("see", "www.example.com", "and", "bob@", "example.com", "now."), false, null));
+        }
+
+        [Fact]
+        public void Paragraph_RewrapPastAnObstacleEnds()
+        {
+            var paragraph = new Paragraph();
+            // Same baselines, so the line spacing is 0 and every retried line meets the obstacle.
+            paragraph.AddChild(new TextLine(new List<InkWord> { Word("hello") }));
+            paragraph.AddChild(new TextLine(new List<InkWord> { Word("world") }));
+            paragraph.addWrapRect(new RectF(-1000, -1000, 1000, 1000));
+            var wrap = System.Threading.Tasks.Task.Run(() => paragraph.updateWrap());
+            Assert.True(wrap.Wait(10000), "updateWrap did not return");
+            Assert.Equal(2, paragraph.GetWords().Count);
+        }
     }
 }
