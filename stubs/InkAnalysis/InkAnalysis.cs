@@ -1,6 +1,6 @@
 // Stand-in for the Windows Ink Analysis library (IAWinFX: InkAnalyzer, ContextNode, InkWordNode,
 // AnalysisAlternate, InkRecognizer, ...), which is not served and not part of .NET's WPF. Only
-// the members 010's Vista and per-word recognition controllers call. It is a plain stand-in: it
+// the members com.evritra.rallazo.pil's Vista and per-word recognition controllers call. It is a plain stand-in: it
 // holds the strokes it is given, but no handwriting recognizer is installed here, so
 // GetInkRecognizersByPriority lists none and Analyze finds no InkWord nodes; the controllers
 // then report every stroke as unrecognised.

@@ -5,11 +5,11 @@ using Xunit;
 
 namespace WRITEit.Tests
 {
-    /// <summary>CreateEventSource (006) under Mono, with the event log kept in a temporary folder.</summary>
+    /// <summary>CreateEventSource under Mono, with the event log kept in a temporary folder.</summary>
     public class CreateEventSourceTests
     {
         static string Exe => Path.GetFullPath(Path.Combine(AppContext.BaseDirectory,
-            "../../../../../006_CreateEventSource/bin", BuildConfiguration, "net48/CreateEventSource.exe"));
+            "../../../../../CreateEventSource/bin", BuildConfiguration, "net48/CreateEventSource.exe"));
 
 #if DEBUG
         const string BuildConfiguration = "Debug";

@@ -172,7 +172,7 @@ namespace WRITEit.Tests
             // Here the service calls throw; the program's catch ends it with exit code 0.
             Assert.ThrowsAny<Exception>(() => OnScreenKeyboardManagement.EnableOSK());
 
-            string program = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../../008_EnableOSKCommand/bin",
+            string program = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../../EnableOSKCommand/bin",
                 Path.GetFileName(Path.GetDirectoryName(AppContext.BaseDirectory.TrimEnd('/', '\\'))),
                 Path.GetFileName(AppContext.BaseDirectory.TrimEnd('/', '\\')), "EnableOSKCommand.dll"));
             var psi = new System.Diagnostics.ProcessStartInfo("dotnet") { RedirectStandardOutput = true, UseShellExecute = false };

@@ -15,7 +15,7 @@ using Xunit;
 namespace WRITEit.Tests
 {
     /// <summary>
-    /// The page controller side of 010: undo/redo, the eraser, strike-through, lasso and rectangle
+    /// The page controller side of com.evritra.rallazo.pil: undo/redo, the eraser, strike-through, lasso and rectangle
     /// hit tests, the gesture rules of the detector and the recognizers' language queries. The
     /// page controller itself, the commands that change the page, the recognition controllers'
     /// instances and the ink-analysis controller use Settings or WPF ink and cannot run here.

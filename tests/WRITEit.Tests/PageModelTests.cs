@@ -11,7 +11,7 @@ using Xunit;
 namespace WRITEit.Tests
 {
     /// <summary>
-    /// The ink page model (010): InkML save/load, the text typed from words, drawing detection,
+    /// The ink page model (com.evritra.rallazo.pil): InkML save/load, the text typed from words, drawing detection,
     /// geometry and node editing. SavePageToFile and LoadPageFromFile cannot run here: both reach
     /// Settings (its initializer reads WPF's SystemParameters) and the page holds a UWP XAML bitmap.
     /// So the InkML save goes through StorageInkMLWrapper's own context and trace builders.

@@ -10,7 +10,7 @@ using Xunit;
 namespace WRITEit.Tests
 {
     /// <summary>
-    /// The settings chain (004) as SettingsManager builds it, less the policy level, which needs
+    /// The settings chain (com.evritra) as SettingsManager builds it, less the policy level, which needs
     /// the Windows registry: web subscription → user XML → local XML → built-in defaults. The
     /// user's settings folder is moved to a temporary folder.
     /// </summary>
@@ -70,7 +70,7 @@ namespace WRITEit.Tests
             Assert.True(chain.SetSettings(SettingsKey.DefaultSaveLocation.GetDescription(), @"C:\a&b <notes>", SettingsLocation.User));
             Assert.Equal(@"C:\a&b <notes>", Get<string>(Chain(), SettingsKey.Default_Live_Ink_Share_Path));
 
-            // The window configuration is read as markup and parsed by its reader (007).
+            // The window configuration is read as markup and parsed by its reader (com.evritra.writeanywhere).
             string conditions = Get<string>(chain, SettingsKey.WINDOW_CONDITIONS, SettingsLocation.DEFAULT);
             Assert.Contains("<WindowCondition Name=\"ForChrome\"", conditions);
         }

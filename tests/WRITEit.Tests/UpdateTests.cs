@@ -136,7 +136,7 @@ namespace WRITEit.Tests
     }
 
     /// <summary>
-    /// Application updates and language packs (004 Update): the check, the download's checks, the
+    /// Application updates and language packs (com.evritra's Update): the check, the download's checks, the
     /// language list, the signature checks and the results as the program's windows read them.
     /// </summary>
     public class UpdateTests : IClassFixture<UpdateServer>

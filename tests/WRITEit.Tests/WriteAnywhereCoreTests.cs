@@ -11,7 +11,7 @@ using Xunit;
 namespace WRITEit.Tests
 {
     /// <summary>
-    /// 007's rules that load without WPF: the live settings (WASettings) over the settings chain
+    /// com.evritra.writeanywhere's rules that load without WPF: the live settings (WASettings) over the settings chain
     /// as SettingsManager builds it and their change events.
     /// (WindowClassMgr, TargetWindow, TextFormatter.Format and EditBubble need UI Automation or
     /// WPF at run time.) The user's settings folder is moved to a temporary folder. The policy

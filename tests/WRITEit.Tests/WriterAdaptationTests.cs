@@ -4,7 +4,7 @@ using Xunit;
 
 namespace WRITEit.Tests
 {
-    /// <summary>Writer adaptation (009). The engine's licence check stays in force, so the tests stay before it.</summary>
+    /// <summary>Writer adaptation. The engine's licence check stays in force, so the tests stay before it.</summary>
     public class WriterAdaptationTests
     {
         [Fact]

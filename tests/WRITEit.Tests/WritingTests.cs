@@ -6,7 +6,7 @@ using Xunit;
 namespace WRITEit.Tests
 {
     /// <summary>
-    /// Writing and conversion (011 MainWindow): the rules it reads from the library parts.
+    /// Writing and conversion (WRITEit's MainWindow): the rules it reads from the library parts.
     /// </summary>
     public class WritingTests
     {

@@ -53,7 +53,7 @@ namespace com.evritra.rallazo.pil.gesture
             Hold        = 1 << 1,
             StrokeHold  = 1 << 2,
             All         = Tap | Hold | StrokeHold,
-            // Names 011 uses: a single or double tap is one onTap with its TapCount.
+            // Names WRITEit uses: a single or double tap is one onTap with its TapCount.
             SingleTap   = Tap,
             DoubleTap   = Tap,
             TAP_GESTURE = Tap

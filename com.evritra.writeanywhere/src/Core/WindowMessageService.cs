@@ -44,7 +44,7 @@ namespace com.evritra.writeanywhere.Core {
         WindowsBezier,
 
         // Names callers use. Standard is the method the live ink is drawn with (pressure), so a
-        // finished stroke drawn with it needs no second rendering (005 InkRenderer).
+        // finished stroke drawn with it needs no second rendering (the view's InkRenderer).
         EVRITRA_PRESSURE = EvritraPressure,
         EVRITRA_SPEED = EvritraSpeed,
         EVRITRA_BEZIER = WindowsBezier,

@@ -35,7 +35,7 @@ namespace com.evritra.rallazo.pil.gesture
         /** Go Back, Uses symbol at the bottom left corner of rect*/
         Backspace,
 
-        // The names 002, 007 and 011 use, each the gesture the detector reports for it.
+        // The names the preview bubble, com.evritra.writeanywhere and WRITEit use, each the gesture the detector reports for it.
         None = Unknown,
         SELECTOR = Unknown,
         Circle = Lasso,

@@ -6,7 +6,7 @@ namespace com.evritra.utilities.Utility
 {
     /// <summary>
     /// Rules on WPF rectangles shared by the target window and the writeable indicators; each is
-    /// the rule 007 already has under the same name (AutomationWrapper, EditBubble).
+    /// the rule this library already has under the same name (AutomationWrapper, EditBubble).
     /// </summary>
     public static class RectangleUtility
     {
