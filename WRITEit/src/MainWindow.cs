@@ -617,7 +617,7 @@ namespace com.evritra.writeanywhere.app
                 mPenMenuWindow.Owner = Window.GetWindow(this);
                 
                 mPenMenuWindow.DisableEraser(PenMenu.CLEAR_ACTION.CLEAR_PAGE);
-                mPenMenuWindow.Trash_OnPenu_Clicked += TrashOnPenMenu_Clicked;
+                mPenMenuWindow.Trash_OnPenMenu_Clicked += TrashOnPenMenu_Clicked;
                 mPenMenuWindow.PenMenuNonFlyoutClick += CloseFlyoutsOnNonFlyoutClick;
                 mPenMenuWindow.PenMenuClosing += PenMenuClosing;
                 mPenMenuWindow.PenMenuHideOnClosedClick += PenMenuHideOnCloseClick;

@@ -26,7 +26,7 @@ namespace com.evritra.writeanywhere.app
         public event PenMenu.ClickEvent Paste;
         public event PenMenu.ClickEvent Cut;
         public event PenMenu.ClickEvent Copy;
-        public event PenMenu.ClickEvent Trash_OnPenu_Clicked;
+        public event PenMenu.ClickEvent Trash_OnPenMenu_Clicked;
         public event PenMenu.ClickEvent PenMenuNonFlyoutClick;
         public event PenMenu.ClickEvent PenMenuHideOnClosedClick;
         public event Action<object, double> OpacityChanged;
@@ -54,7 +54,7 @@ namespace com.evritra.writeanywhere.app
             _penMenu.DelegatePaste = (s, e) => Raise(Paste, s, e);
             _penMenu.DelegateCut = (s, e) => Raise(Cut, s, e);
             _penMenu.DelegateCopy = (s, e) => Raise(Copy, s, e);
-            _penMenu.DelegateTrashClicked = (s, e) => Raise(Trash_OnPenu_Clicked, s, e);
+            _penMenu.DelegateTrashClicked = (s, e) => Raise(Trash_OnPenMenu_Clicked, s, e);
             _penMenu.DelegateActivateNonFlyoutClick = (s, e) => Raise(PenMenuNonFlyoutClick, s, e);
             _penMenu.DelegateHideOnCloseClick = (s, e) => Raise(PenMenuHideOnClosedClick, s, e);
             _penMenu.DelegateSliderChanged = (s, e) =>

@@ -659,8 +659,8 @@ namespace com.evritra.writeanywhere.app
 				}
 				#endregion
 
-				double uofieldMaxY = xMinActual + extentHeight;
-				double uofieldMaxX = yMinActual + extentWidth;
+				double fieldMaxY = xMinActual + extentHeight;
+				double fieldMaxX = yMinActual + extentWidth;
 
 				#region Determine the intersect
 				// The obstruction test runs only when both extents are positive, so a field
@@ -703,15 +703,15 @@ namespace com.evritra.writeanywhere.app
 					{
 						p5 = true;
 					}
-					if (RectangleUtility.IsPointInRectangle(yMinActual + 1, uofieldMaxY - 1, oskRect))
+					if (RectangleUtility.IsPointInRectangle(yMinActual + 1, fieldMaxY - 1, oskRect))
 					{
 						p6 = true;
 					}
-					if (RectangleUtility.IsPointInRectangle(uofieldMaxX - 1, xMinActual + 1, oskRect))
+					if (RectangleUtility.IsPointInRectangle(fieldMaxX - 1, xMinActual + 1, oskRect))
 					{
 						p7 = true;
 					}
-					if (RectangleUtility.IsPointInRectangle(uofieldMaxX - 1, uofieldMaxY - 1, oskRect))
+					if (RectangleUtility.IsPointInRectangle(fieldMaxX - 1, fieldMaxY - 1, oskRect))
 					{
 						p8 = true;
 					}
@@ -732,28 +732,28 @@ namespace com.evritra.writeanywhere.app
 						// No obstruction corner lies inside the field here, so only a band
 						// crossing a whole side is handled. Each offset is the length of field
 						// left on the uncovered side.
-						if (obstructLeft >= yMinActual && obstructLeft <= uofieldMaxX &&
-							obstructTop <= xMinActual && obstructBottom >= uofieldMaxY)
+						if (obstructLeft >= yMinActual && obstructLeft <= fieldMaxX &&
+							obstructTop <= xMinActual && obstructBottom >= fieldMaxY)
 						{//element is cut off at the right side
 							listOfOffsetTypes[0] = obstructLeft - yMinActual;
 							isXYOffsetCalculated = true;
 						}
-						if (obstructTop >= xMinActual && obstructTop <= uofieldMaxY &&
-							obstructLeft <= yMinActual && obstructRight >= uofieldMaxX)
+						if (obstructTop >= xMinActual && obstructTop <= fieldMaxY &&
+							obstructLeft <= yMinActual && obstructRight >= fieldMaxX)
 						{//element is cut off at the bottom side
 							listOfOffsetTypes[1] = obstructTop - xMinActual;
 							isXYOffsetCalculated = true;
 						}
-						if (obstructRight <= uofieldMaxX && obstructRight >= yMinActual &&
-							obstructTop <= xMinActual && obstructBottom >= uofieldMaxY)
+						if (obstructRight <= fieldMaxX && obstructRight >= yMinActual &&
+							obstructTop <= xMinActual && obstructBottom >= fieldMaxY)
 						{//element is cut off at the left side
-							listOfOffsetTypes[2] = uofieldMaxX - obstructRight;
+							listOfOffsetTypes[2] = fieldMaxX - obstructRight;
 							isXYOffsetCalculated = true;
 						}
-						if (obstructBottom <= uofieldMaxY && obstructBottom >= xMinActual &&
-							obstructLeft <= yMinActual && obstructRight >= uofieldMaxX)
+						if (obstructBottom <= fieldMaxY && obstructBottom >= xMinActual &&
+							obstructLeft <= yMinActual && obstructRight >= fieldMaxX)
 						{//element is cut off at the top side
-							listOfOffsetTypes[3] = uofieldMaxY - obstructBottom;
+							listOfOffsetTypes[3] = fieldMaxY - obstructBottom;
 							isXYOffsetCalculated = true;
 						}
 					}
@@ -771,16 +771,16 @@ namespace com.evritra.writeanywhere.app
 						if (p2)
 						{
 							listOfOffsetTypes[0] = obstructLeft - yMinActual;
-							listOfOffsetTypes[3] = uofieldMaxY - obstructBottom;
+							listOfOffsetTypes[3] = fieldMaxY - obstructBottom;
 						}
 						if (p3){
 							listOfOffsetTypes[1] = obstructTop - xMinActual;
-							listOfOffsetTypes[2] = uofieldMaxX - obstructRight;
+							listOfOffsetTypes[2] = fieldMaxX - obstructRight;
 						}
 						if (p4)
 						{
-							listOfOffsetTypes[3] = uofieldMaxY - obstructBottom;
-							listOfOffsetTypes[2] = uofieldMaxX - obstructRight;
+							listOfOffsetTypes[3] = fieldMaxY - obstructBottom;
+							listOfOffsetTypes[2] = fieldMaxX - obstructRight;
 						}
 					}
 					#endregion
@@ -809,20 +809,20 @@ namespace com.evritra.writeanywhere.app
 							// field. For a field from 0 to 500 and a keyboard starting at 300, the
 							// width becomes 300.
 							case 0:
-								uofieldMaxX = oskRect.Left;
-								extentWidth = uofieldMaxX - yMinActual;
+								fieldMaxX = oskRect.Left;
+								extentWidth = fieldMaxX - yMinActual;
 								break;
 							case 1:
-								uofieldMaxY = oskRect.Top;
-								extentHeight = uofieldMaxY - xMinActual;
+								fieldMaxY = oskRect.Top;
+								extentHeight = fieldMaxY - xMinActual;
 								break;
 							case 2:
 								yMinActual = oskRect.Right;
-								extentWidth = uofieldMaxX - yMinActual;
+								extentWidth = fieldMaxX - yMinActual;
 								break;
 							case 3:
 								xMinActual = oskRect.Bottom;
-								extentHeight = uofieldMaxY - xMinActual;
+								extentHeight = fieldMaxY - xMinActual;
 								break;
 						}
 					}
@@ -850,11 +850,11 @@ namespace com.evritra.writeanywhere.app
 					{
 						// On Windows 8 Metro, a field ending within 20 units of the root's right
 						// or bottom edge loses 20 units on that side.
-						if (Math.Abs(yMaxBacking - uofieldMaxX) <= 20)
+						if (Math.Abs(yMaxBacking - fieldMaxX) <= 20)
 						{
 							extentWidth -= 20;
 						}
-						if (Math.Abs(xMaxBacking - uofieldMaxY) <= 20)
+						if (Math.Abs(xMaxBacking - fieldMaxY) <= 20)
 						{
 							extentHeight -= 20;
 						}

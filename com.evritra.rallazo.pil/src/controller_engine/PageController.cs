@@ -2070,7 +2070,7 @@ namespace com.evritra.rallazo.pil.controller_engine
             return null;
         }
 
-        private bool GetScopeNodeForVerticalLine2(Node para, RectF recoStrokeNodeBound, ref Node insectLine)
+        private bool GetScopeNodeForVerticalLine2(Node para, RectF recoStrokeNodeBound, ref Node intersectLine)
         {
                 BoundingRegion bound = para.GetBoundingRegion();
 
@@ -2097,11 +2097,11 @@ namespace com.evritra.rallazo.pil.controller_engine
                                 if (selectNodeBounds.intersect(recoStrokeNodeBound))
                                 {
                                     // The first crossed row ends the search with true, but
-                                    // insectLine is set only when that row starts right of the
+                                    // intersectLine is set only when that row starts right of the
                                     // stroke, so callers can get true with a null node.
                                     if (nodecontent.getLeft() > x2)
                                     {
-                                        insectLine = child;
+                                        intersectLine = child;
                                     }
                                     return true;
                                 }

@@ -91,23 +91,23 @@ namespace com.evritra.rallazo.pil.inkml
 	     * throws Exception if Id is taken from another element or no inkInk is given
 	     */
         private void SetId(string id) {
-		    InkInk ropeInk = GetInk();
-		    if (ropeInk == null) {
+		    InkInk ink = GetInk();
+		    if (ink == null) {
                 throw new Exception("GetInk() is null, The id " + id + " cannot be set.");
             }
             // Without definitions the id is silently left unchanged.
-            if (ropeInk.GetDefinitions() != null) {
+            if (ink.GetDefinitions() != null) {
                 // Renaming to the id already held is allowed; only an id owned by another
                 // definition is rejected.
-                if (!id.Equals(m_id) && ropeInk.GetDefinitions().ContainsKey(id)) {
+                if (!id.Equals(m_id) && ink.GetDefinitions().ContainsKey(id)) {
                     throw new Exception("setId() error, The id " + id + " is already in use, you can not use it.");
                 } else if (m_id == null) {
                     m_id = id;
-                    ropeInk.GetDefinitions().add(this);
+                    ink.GetDefinitions().add(this);
                 } else if (!m_id.Equals(id)) {
-                    ropeInk.GetDefinitions().remove(m_id);
+                    ink.GetDefinitions().remove(m_id);
                     m_id = id;
-                    ropeInk.GetDefinitions().add(this);
+                    ink.GetDefinitions().add(this);
                 }
             }
         }

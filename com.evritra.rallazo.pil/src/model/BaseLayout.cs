@@ -1708,15 +1708,15 @@ namespace com.evritra.rallazo.pil.model
                         if (updateNodeLists.Count > 0)
                         {
                             Node nextNode = updateNodeLists[0];
-                            RectF nextNodeBear = new RectF((RectF)nextNode.GetBoundingRegion());
-                            RectF currentParaBear = new RectF((RectF)para.GetBoundingRegion());
+                            RectF nextNodeRect = new RectF((RectF)nextNode.GetBoundingRegion());
+                            RectF currentParaRect = new RectF((RectF)para.GetBoundingRegion());
                             // Moves them only if the first lower item now overlaps. With a gap of
                             // 10 before (top 310, old bottom 300) and a new bottom of 340, the
                             // items move by 30 + 10 = 40.
-                            if (nextNodeBear.getTop() <= currentParaBear.getBottom())
+                            if (nextNodeRect.getTop() <= currentParaRect.getBottom())
                             {
-                                double beforevlaue = nextNodeBear.getTop() - paraBoundOrg.getBottom();
-                                double currentvalue = currentParaBear.getBottom() - nextNodeBear.getTop();
+                                double beforevlaue = nextNodeRect.getTop() - paraBoundOrg.getBottom();
+                                double currentvalue = currentParaRect.getBottom() - nextNodeRect.getTop();
                                 double movementvalue = currentvalue + beforevlaue;
                                 foreach (Node updatenode in updateNodeLists)
                                 {
@@ -2845,24 +2845,24 @@ namespace com.evritra.rallazo.pil.model
                                     {
                                         paragraphlist.Remove(parent2);
                                     }
-                                    List<Node> upMoveParappulty = new List<Node>();
-                                    List<Node> downMoveParappulty = new List<Node>();
+                                    List<Node> upMoveParaList = new List<Node>();
+                                    List<Node> downMoveParaList = new List<Node>();
                                     foreach (Node layout in paragraphlist)
                                     {
                                         RectF layoutrectF = new RectF((RectF)layout.GetBoundingRegion());
                                         if (layoutrectF.getTop() > beforeDeletePara.getTop() && layoutrectF.getBottom() > beforeDeletePara.getBottom())
                                         {
-                                            downMoveParappulty.Add(layout);
+                                            downMoveParaList.Add(layout);
                                         }
                                         else if (layoutrectF.getTop() < beforeDeletePara.getTop() && layoutrectF.getBottom() < beforeDeletePara.getBottom())
                                         {
-                                            upMoveParappulty.Add(layout);
+                                            upMoveParaList.Add(layout);
                                         }
                                     }
 
-                                    if (upMoveParappulty.Count > 0)
+                                    if (upMoveParaList.Count > 0)
                                     {
-                                        Node lay = upMoveParappulty[upMoveParappulty.Count - 1];
+                                        Node lay = upMoveParaList[upMoveParaList.Count - 1];
                                         RectF layoutrectf = new RectF((RectF)lay.GetBoundingRegion());
                                         // Only when the item now overlaps the sibling above. The
                                         // amount is the overlap plus the original gap, so the gap
@@ -2877,9 +2877,9 @@ namespace com.evritra.rallazo.pil.model
                                         }
                                     }
 
-                                    if (downMoveParappulty.Count > 0)
+                                    if (downMoveParaList.Count > 0)
                                     {
-                                        Node lay = downMoveParappulty[0];
+                                        Node lay = downMoveParaList[0];
                                         RectF layoutrectf = new RectF((RectF)lay.GetBoundingRegion());
                                         // Moves later siblings so the gap below is kept, whether
                                         // the paragraph grew or shrank.
@@ -2888,7 +2888,7 @@ namespace com.evritra.rallazo.pil.model
                                             double beforevlaue = layoutrectf.getTop() - beforeDeletePara.getBottom();
                                             double currentvalue = afterDeletePara.getBottom() - layoutrectf.getTop();
                                             double movementvalue = currentvalue + beforevlaue;
-                                            foreach (Node test in downMoveParappulty)
+                                            foreach (Node test in downMoveParaList)
                                             {
                                                 List<Node> deleteNodes = ParagraphVerticalReflow(movementvalue, test);
                                                 updateNodeList.AddRange(deleteNodes);
@@ -2969,24 +2969,24 @@ namespace com.evritra.rallazo.pil.model
                                     // reflow node behind para
                                     if (paragraphlist.Count > 0)
                                     {
-                                        List<Node> downMoveParappulty = new List<Node>();
+                                        List<Node> downMoveParaList = new List<Node>();
                                         foreach (Node layout in paragraphlist)
                                         {
                                             RectF layoutrectF = new RectF((RectF)layout.GetBoundingRegion());
                                             if (layoutrectF.getTop() > beforeDeletePara.getTop() && layoutrectF.getBottom() > beforeDeletePara.getBottom())
                                             {
-                                                downMoveParappulty.Add(layout);
+                                                downMoveParaList.Add(layout);
                                             }
                                         }
                                         //direct choose the first one to move
-                                        if (downMoveParappulty.Count > 0)
+                                        if (downMoveParaList.Count > 0)
                                         {
-                                            Node lay = downMoveParappulty[0];
+                                            Node lay = downMoveParaList[0];
                                             RectF layoutrectf = new RectF((RectF)lay.GetBoundingRegion());
                                             // Lower siblings move up to where the deleted item
                                             // started, which closes the gap it leaves.
                                             double movementvalue = beforeDeletePara.getTop() - layoutrectf.getTop();
-                                            foreach (Node layout in downMoveParappulty)
+                                            foreach (Node layout in downMoveParaList)
                                             {
                                                 List<Node> deleteNodes = ParagraphVerticalReflow(movementvalue, layout);
                                                 updateNodeList.AddRange(deleteNodes);
@@ -3613,16 +3613,16 @@ namespace com.evritra.rallazo.pil.model
 
                     foreach (Node childTemp in findChild)
                     {
-                        RectF rinkRect = new RectF((RectF)childTemp.GetBoundingRegion());
+                        RectF childRect = new RectF((RectF)childTemp.GetBoundingRegion());
 
-                        if (rinkRect.intersect(boundOfnewNode))
+                        if (childRect.intersect(boundOfnewNode))
                         {
                             currentNode = childTemp;
                             break;
                         }
                         BoundingRegion bulletBound = firstFoundNode.GetBoundingRegion();
-                        RectF lilfe = new RectF(bulletBound.getLeft(), rinkRect.getTop(), rinkRect.getRight(), rinkRect.getBottom());
-                        if (lilfe.intersect(boundOfnewNode))
+                        RectF childRectFromBullet = new RectF(bulletBound.getLeft(), childRect.getTop(), childRect.getRight(), childRect.getBottom());
+                        if (childRectFromBullet.intersect(boundOfnewNode))
                         {
                             currentNode = childTemp;
                             break;
@@ -3630,7 +3630,7 @@ namespace com.evritra.rallazo.pil.model
                         else
                         {
 
-                            if (rinkRect.getTop() > boundOfnewNode.getTop() && rinkRect.getBottom() > boundOfnewNode.getBottom())
+                            if (childRect.getTop() > boundOfnewNode.getTop() && childRect.getBottom() > boundOfnewNode.getBottom())
                             {
                                 int index = findChild.IndexOf(childTemp);
                                 List<Node> delnodeList = findChild.GetRange(index, findChild.Count - index);
@@ -3857,10 +3857,10 @@ namespace com.evritra.rallazo.pil.model
 
         /// <summary>
         /// For a probe outside the paragraph horizontally and within 80 of its side. Returns true
-        /// when the probe touches the paragraph's widened band. insectLine is set to the touched
+        /// when the probe touches the paragraph's widened band. intersectLine is set to the touched
         /// line if that line starts after the probe, or ends before it and is not the last line.
         /// </summary>
-        private bool FindInsertLineInParagraph2(Node para, RectF recoInsertBound, ref Node insectLine)
+        private bool FindInsertLineInParagraph2(Node para, RectF recoInsertBound, ref Node intersectLine)
         {
             BoundingRegion paraBound = para.GetBoundingRegion();
             double insertLineLeft = recoInsertBound.getLeft();//for insert point getparent
@@ -3889,14 +3889,14 @@ namespace com.evritra.rallazo.pil.model
                             {
                                 if (lineBound.getLeft() > recoInsertBound.getRight())
                                 {
-                                    insectLine = childTemp;
+                                    intersectLine = childTemp;
                                 }
                                 else if (lineBound.getRight() < recoInsertBound.getLeft())
                                 {
                                     int index = childlist.IndexOf(childTemp);
                                     if (index + 1 != childlist.Count)
                                     {
-                                        insectLine = childTemp;
+                                        intersectLine = childTemp;
                                     }
                                 }
                                 break;
@@ -3924,8 +3924,8 @@ namespace com.evritra.rallazo.pil.model
                 {
                     if ((node is NodeLayout))
                     {
-                        RectF newAfterFRgere = new RectF((RectF)node.GetBoundingRegion());
-                        if (newAfterFRgere.getTop() > recoCurrentParaBound.getTop() && newAfterFRgere.getBottom() > recoCurrentParaBound.getBottom())
+                        RectF nodeRect = new RectF((RectF)node.GetBoundingRegion());
+                        if (nodeRect.getTop() > recoCurrentParaBound.getTop() && nodeRect.getBottom() > recoCurrentParaBound.getBottom())
                         {
                             sumLineHeight += ((NodeLayout)node).GetAverageLineHeight();
                             count++;
@@ -3939,8 +3939,8 @@ namespace com.evritra.rallazo.pil.model
                 afterChildren.Remove(currentPara);
                 foreach (Node node in afterChildren)
                 {
-                    RectF newAfterFRgere = new RectF((RectF)node.GetBoundingRegion());
-                    if (newAfterFRgere.getTop() > recoCurrentParaBound.getTop() && newAfterFRgere.getBottom() > recoCurrentParaBound.getBottom())
+                    RectF nodeRect = new RectF((RectF)node.GetBoundingRegion());
+                    if (nodeRect.getTop() > recoCurrentParaBound.getTop() && nodeRect.getBottom() > recoCurrentParaBound.getBottom())
                     {
                         sumLineHeight += ((NodeLayout)node).GetAverageLineHeight();
                         count++;
@@ -3973,8 +3973,8 @@ namespace com.evritra.rallazo.pil.model
                 {
                     if ((node is NodeLayout))
                     {
-                        RectF newAfterFRgere = new RectF((RectF)node.GetBoundingRegion());
-                        if (newAfterFRgere.getTop() > recoCurrentParaBound.getTop() && newAfterFRgere.getBottom() > recoCurrentParaBound.getBottom())
+                        RectF nodeRect = new RectF((RectF)node.GetBoundingRegion());
+                        if (nodeRect.getTop() > recoCurrentParaBound.getTop() && nodeRect.getBottom() > recoCurrentParaBound.getBottom())
                         {
                             sumLineHeight += ((NodeLayout)node).GetAverageLetterWidth();
                             count++;
@@ -3988,8 +3988,8 @@ namespace com.evritra.rallazo.pil.model
                 afterChildren.Remove(currentPara);
                 foreach (Node node in afterChildren)
                 {
-                    RectF newAfterFRgere = new RectF((RectF)node.GetBoundingRegion());
-                    if (newAfterFRgere.getTop() > recoCurrentParaBound.getTop() && newAfterFRgere.getBottom() > recoCurrentParaBound.getBottom())
+                    RectF nodeRect = new RectF((RectF)node.GetBoundingRegion());
+                    if (nodeRect.getTop() > recoCurrentParaBound.getTop() && nodeRect.getBottom() > recoCurrentParaBound.getBottom())
                     {
                         sumLineHeight += ((NodeLayout)node).GetAverageLetterWidth();
                         count++;

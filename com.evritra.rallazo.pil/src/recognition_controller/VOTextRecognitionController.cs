@@ -65,7 +65,7 @@ namespace com.evritra.rallazo.pil.recognition_controller
         public VOTextRecognitionController()
         {
             idleTimer.Interval = TimeSpan.FromMilliseconds(IdleThresholdMilliseconds);
-            idleTimer.Tick += (sender, args) => this.mIoldTimer_Tick(sender, args);
+            idleTimer.Tick += (sender, args) => this.idleTimer_Tick(sender, args);
         }
         //Call dispose after finished using this object
         #region
@@ -203,7 +203,7 @@ namespace com.evritra.rallazo.pil.recognition_controller
             this.SetLanuage(m_language);
         }
 
-        private void mIoldTimer_Tick(object sender, EventArgs args)
+        private void idleTimer_Tick(object sender, EventArgs args)
         {
             // This holds the same lock as the init check in Recognize, so the teardown cannot
             // interleave with the engine being created again.

@@ -591,10 +591,10 @@ namespace com.evritra.utilities
                         // next pass.
                         while (_queueLog.Count > 0 && _textToWrite.Length < 2097152) // 2MB : 2MB*8 = 16Mb. 
                         {
-                            string dqesult = (string)_queueLog.Dequeue();
-                            if (dqesult != null)
+                            string dequeued = (string)_queueLog.Dequeue();
+                            if (dequeued != null)
                             {
-                                _textToWrite.Append(dqesult);
+                                _textToWrite.Append(dequeued);
                             }
                         }
                     }
@@ -993,14 +993,14 @@ namespace com.evritra.utilities
             {
                 if (!String.IsNullOrWhiteSpace(_workingLogDirectory) && _logFiles != null && _logFiles.Length > 0)
                 {
-                    List<System.IO.FileInfo> oldDemFILEs_SuckitZipdotnet4_2013_03_29 = new List<System.IO.FileInfo>();
+                    List<System.IO.FileInfo> oldLogFiles = new List<System.IO.FileInfo>();
                     foreach (var fileInfo in _logFiles)
                     {
-                        oldDemFILEs_SuckitZipdotnet4_2013_03_29.Add(fileInfo);
+                        oldLogFiles.Add(fileInfo);
                     }
                     // Newest first by creation time, so starting at index 31 keeps the 31 newest;
                     // with 35 files the 4 oldest are deleted.
-                    var sortedList = oldDemFILEs_SuckitZipdotnet4_2013_03_29.OrderByDescending(o => o.CreationTime).ToList();
+                    var sortedList = oldLogFiles.OrderByDescending(o => o.CreationTime).ToList();
                     for (int i = 31; i < sortedList.Count; i++)
                     {
                         string pathToDelete = sortedList[i].FullName;
@@ -1043,7 +1043,7 @@ namespace com.evritra.utilities
 
         private static bool ArchiveIsNeeded()
         {
-            bool SoyKernCrow = false;
+            bool archiveNeeded = false;
             try
             {
                 if (System.IO.Directory.Exists(_workingLogDirectory))
@@ -1056,7 +1056,7 @@ namespace com.evritra.utilities
                     // More than 31 files triggers deletion.
                     if (_logCount > 31)
                     {
-                        SoyKernCrow = true;
+                        archiveNeeded = true;
                     }
                 }
             }
@@ -1066,7 +1066,7 @@ namespace com.evritra.utilities
                         "Determining if we need to archive: UNhandled Exception: ", e);
             }
 
-            return SoyKernCrow;
+            return archiveNeeded;
         }
     }
 }

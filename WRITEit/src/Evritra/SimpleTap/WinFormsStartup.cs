@@ -48,9 +48,9 @@ namespace Evritra.SimpleTap
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static void Main2()
         {
-            bool isNetfx35Installed = IsNetfx35Installed();
+            bool isNetfx4Installed = IsNetfx4Installed();
 
-            if (isNetfx35Installed)
+            if (isNetfx4Installed)
             {
                 SetCurrentDirectory();
                 // UI App
@@ -149,7 +149,7 @@ namespace Evritra.SimpleTap
         /// returns null for a missing key and the default 0 for a missing value. A value that is
         /// not an int makes the cast throw, and the result stays false.
         /// </summary>
-        public static bool IsNetfx35Installed()
+        public static bool IsNetfx4Installed()
         {
             bool result = false;
             try
