@@ -526,30 +526,28 @@ namespace com.evritra.writeanywhere.app
 					rootElementDiffFrObAndBk2 = Math.Abs(rootElementRect.Top);
 				}
 
-				// Despite the y/x prefixes, the y values hold horizontal edges and the x values
-				// hold vertical edges.
-				double yMinBacking = rootElementRect.Left + rootElementDiffFrObAndBk;
+				double xMinBacking = rootElementRect.Left + rootElementDiffFrObAndBk;
 
-				double xMinBacking = rootElementRect.Top + rootElementDiffFrObAndBk2;
+				double yMinBacking = rootElementRect.Top + rootElementDiffFrObAndBk2;
 
 				double widthBacking = rootElementRect.Width;
 				double heightBacking = rootElementRect.Height;
 				
 				// For example, a root with left -8, width 1936 and no browser gives a min of 0 and
 				// a max of 1936 + 0 - 8 = 1928.
-				double yMaxBacking = widthBacking + yMinBacking - rootElementDiffFrObAndBk - uiOffsetRight;
-				double xMaxBacking = heightBacking + xMinBacking - rootElementDiffFrObAndBk2 - uiOffsetTop;
+				double xMaxBacking = widthBacking + xMinBacking - rootElementDiffFrObAndBk - uiOffsetRight;
+				double yMaxBacking = heightBacking + yMinBacking - rootElementDiffFrObAndBk2 - uiOffsetTop;
 
 
 				double widthActual = elementRect.Width;
 				double heightActual = elementRect.Height;
 
-				double yMinActual = elementRect.Left + elementLeftEdgeDiffFrObAndBk;
-				double xMinActual = elementRect.Top + elementTopEdgeDiffFrObAndBk;
+				double xMinActual = elementRect.Left + elementLeftEdgeDiffFrObAndBk;
+				double yMinActual = elementRect.Top + elementTopEdgeDiffFrObAndBk;
 
-				double yMaxActual = widthActual + yMinActual - elementLeftEdgeDiffFrObAndBk;
+				double xMaxActual = widthActual + xMinActual - elementLeftEdgeDiffFrObAndBk;
 
-				double xMaxActual = heightActual + xMinActual - elementTopEdgeDiffFrObAndBk;
+				double yMaxActual = heightActual + yMinActual - elementTopEdgeDiffFrObAndBk;
 
 				#endregion
 
@@ -613,13 +611,13 @@ namespace com.evritra.writeanywhere.app
 				{
 					extentWidth = -1;
 					extentHeight = -1;
-					if (yMinActual >= 0 && yMaxActual >= 0)
-					{
-						extentWidth = yMaxActual - yMinActual - metroSearchOffsetRight;
-					}
 					if (xMinActual >= 0 && xMaxActual >= 0)
 					{
-						extentHeight = xMaxActual - xMinActual;
+						extentWidth = xMaxActual - xMinActual - metroSearchOffsetRight;
+					}
+					if (yMinActual >= 0 && yMaxActual >= 0)
+					{
+						extentHeight = yMaxActual - yMinActual;
 					}
 				}
 				else
@@ -630,18 +628,18 @@ namespace com.evritra.writeanywhere.app
 					extentHeight = -1;
 					// Each edge is clamped into the root window. For a field spanning 50 to 400 in
 					// a root spanning 100 to 900, the field becomes 100 to 400.
-					yMinActual = yMinActual >= yMaxBacking ? -1 : (yMinActual > yMinBacking ? yMinActual : yMinBacking);
 					xMinActual = xMinActual >= xMaxBacking ? -1 : (xMinActual > xMinBacking ? xMinActual : xMinBacking);
-					yMaxActual = yMaxActual <= yMinBacking ? -1 : (yMaxActual < yMaxBacking ? yMaxActual : yMaxBacking);
-					if (yMinActual >= 0 && yMaxActual >= 0)
-					{
-						extentWidth = yMaxActual - yMinActual - metroSearchOffsetRight;
-					}
-
+					yMinActual = yMinActual >= yMaxBacking ? -1 : (yMinActual > yMinBacking ? yMinActual : yMinBacking);
 					xMaxActual = xMaxActual <= xMinBacking ? -1 : (xMaxActual < xMaxBacking ? xMaxActual : xMaxBacking);
 					if (xMinActual >= 0 && xMaxActual >= 0)
 					{
-						extentHeight = xMaxActual - xMinActual;
+						extentWidth = xMaxActual - xMinActual - metroSearchOffsetRight;
+					}
+
+					yMaxActual = yMaxActual <= yMinBacking ? -1 : (yMaxActual < yMaxBacking ? yMaxActual : yMaxBacking);
+					if (yMinActual >= 0 && yMaxActual >= 0)
+					{
+						extentHeight = yMaxActual - yMinActual;
 					}
 
 					// When a sibling edit is given, its unconverted height replaces the clipped
@@ -652,22 +650,22 @@ namespace com.evritra.writeanywhere.app
 					}
 
 					//scale actual rect coords and dims back to when we sent them in.
-					yMinActual = ScalingHelper.getInstance().DPIValueConvert(yMinActual);
 					xMinActual = ScalingHelper.getInstance().DPIValueConvert(xMinActual);
+					yMinActual = ScalingHelper.getInstance().DPIValueConvert(yMinActual);
 					extentWidth = ScalingHelper.getInstance().DPIValueConvert(extentWidth);
 					extentHeight = ScalingHelper.getInstance().DPIValueConvert(extentHeight);
 				}
 				#endregion
 
-				double fieldMaxY = xMinActual + extentHeight;
-				double fieldMaxX = yMinActual + extentWidth;
+				double fieldMaxY = yMinActual + extentHeight;
+				double fieldMaxX = xMinActual + extentWidth;
 
 				#region Determine the intersect
 				// The obstruction test runs only when both extents are positive, so a field
 				// already clipped away is never reshaped.
 				if (isAdditionalObstructProperlyFormed && extentWidth > 0 && extentHeight > 0)
 				{
-					System.Windows.Rect currentFieldRect = new System.Windows.Rect(yMinActual, xMinActual, extentWidth, extentHeight);
+					System.Windows.Rect currentFieldRect = new System.Windows.Rect(xMinActual, yMinActual, extentWidth, extentHeight);
 
 					bool p1 = false;//topLeft of the obstructing window inside the field
 					bool p2 = false;//bottomLeft of the obstructing window inside the field
@@ -699,15 +697,15 @@ namespace com.evritra.writeanywhere.app
 					{
 						p4 = true;
 					}
-					if (RectangleUtility.IsPointInRectangle(yMinActual + 1, xMinActual + 1, oskRect))
+					if (RectangleUtility.IsPointInRectangle(xMinActual + 1, yMinActual + 1, oskRect))
 					{
 						p5 = true;
 					}
-					if (RectangleUtility.IsPointInRectangle(yMinActual + 1, fieldMaxY - 1, oskRect))
+					if (RectangleUtility.IsPointInRectangle(xMinActual + 1, fieldMaxY - 1, oskRect))
 					{
 						p6 = true;
 					}
-					if (RectangleUtility.IsPointInRectangle(fieldMaxX - 1, xMinActual + 1, oskRect))
+					if (RectangleUtility.IsPointInRectangle(fieldMaxX - 1, yMinActual + 1, oskRect))
 					{
 						p7 = true;
 					}
@@ -732,26 +730,26 @@ namespace com.evritra.writeanywhere.app
 						// No obstruction corner lies inside the field here, so only a band
 						// crossing a whole side is handled. Each offset is the length of field
 						// left on the uncovered side.
-						if (obstructLeft >= yMinActual && obstructLeft <= fieldMaxX &&
-							obstructTop <= xMinActual && obstructBottom >= fieldMaxY)
+						if (obstructLeft >= xMinActual && obstructLeft <= fieldMaxX &&
+							obstructTop <= yMinActual && obstructBottom >= fieldMaxY)
 						{//element is cut off at the right side
-							listOfOffsetTypes[0] = obstructLeft - yMinActual;
+							listOfOffsetTypes[0] = obstructLeft - xMinActual;
 							isXYOffsetCalculated = true;
 						}
-						if (obstructTop >= xMinActual && obstructTop <= fieldMaxY &&
-							obstructLeft <= yMinActual && obstructRight >= fieldMaxX)
+						if (obstructTop >= yMinActual && obstructTop <= fieldMaxY &&
+							obstructLeft <= xMinActual && obstructRight >= fieldMaxX)
 						{//element is cut off at the bottom side
-							listOfOffsetTypes[1] = obstructTop - xMinActual;
+							listOfOffsetTypes[1] = obstructTop - yMinActual;
 							isXYOffsetCalculated = true;
 						}
-						if (obstructRight <= fieldMaxX && obstructRight >= yMinActual &&
-							obstructTop <= xMinActual && obstructBottom >= fieldMaxY)
+						if (obstructRight <= fieldMaxX && obstructRight >= xMinActual &&
+							obstructTop <= yMinActual && obstructBottom >= fieldMaxY)
 						{//element is cut off at the left side
 							listOfOffsetTypes[2] = fieldMaxX - obstructRight;
 							isXYOffsetCalculated = true;
 						}
-						if (obstructBottom <= fieldMaxY && obstructBottom >= xMinActual &&
-							obstructLeft <= yMinActual && obstructRight >= fieldMaxX)
+						if (obstructBottom <= fieldMaxY && obstructBottom >= yMinActual &&
+							obstructLeft <= xMinActual && obstructRight >= fieldMaxX)
 						{//element is cut off at the top side
 							listOfOffsetTypes[3] = fieldMaxY - obstructBottom;
 							isXYOffsetCalculated = true;
@@ -764,17 +762,17 @@ namespace com.evritra.writeanywhere.app
 						// slot.
 						if (p1)
 						{
-							listOfOffsetTypes[0] = obstructLeft - yMinActual;
-							listOfOffsetTypes[1] = obstructTop - xMinActual;
+							listOfOffsetTypes[0] = obstructLeft - xMinActual;
+							listOfOffsetTypes[1] = obstructTop - yMinActual;
 
 						}
 						if (p2)
 						{
-							listOfOffsetTypes[0] = obstructLeft - yMinActual;
+							listOfOffsetTypes[0] = obstructLeft - xMinActual;
 							listOfOffsetTypes[3] = fieldMaxY - obstructBottom;
 						}
 						if (p3){
-							listOfOffsetTypes[1] = obstructTop - xMinActual;
+							listOfOffsetTypes[1] = obstructTop - yMinActual;
 							listOfOffsetTypes[2] = fieldMaxX - obstructRight;
 						}
 						if (p4)
@@ -810,19 +808,19 @@ namespace com.evritra.writeanywhere.app
 							// width becomes 300.
 							case 0:
 								fieldMaxX = oskRect.Left;
-								extentWidth = fieldMaxX - yMinActual;
+								extentWidth = fieldMaxX - xMinActual;
 								break;
 							case 1:
 								fieldMaxY = oskRect.Top;
-								extentHeight = fieldMaxY - xMinActual;
+								extentHeight = fieldMaxY - yMinActual;
 								break;
 							case 2:
-								yMinActual = oskRect.Right;
-								extentWidth = fieldMaxX - yMinActual;
+								xMinActual = oskRect.Right;
+								extentWidth = fieldMaxX - xMinActual;
 								break;
 							case 3:
-								xMinActual = oskRect.Bottom;
-								extentHeight = fieldMaxY - xMinActual;
+								yMinActual = oskRect.Bottom;
+								extentHeight = fieldMaxY - yMinActual;
 								break;
 						}
 					}
@@ -832,14 +830,14 @@ namespace com.evritra.writeanywhere.app
 
 				#region Re-adjusting
 				// The backing edges are converted only here, for the Windows 8 edge check below.
-				yMaxBacking = ScalingHelper.getInstance().DPIValueConvert(yMaxBacking);
 				xMaxBacking = ScalingHelper.getInstance().DPIValueConvert(xMaxBacking);
+				yMaxBacking = ScalingHelper.getInstance().DPIValueConvert(yMaxBacking);
 				#endregion
 
 				#region Build the resulting rect
 				// Any negative origin or non-positive extent gives an empty rectangle, never a
 				// partial one.
-				if (yMinActual < 0 || xMinActual < 0 || extentHeight <= 0 || extentWidth <= 0)
+				if (xMinActual < 0 || yMinActual < 0 || extentHeight <= 0 || extentWidth <= 0)
 				{
 					ret = new System.Windows.Rect(0, 0, 0, 0);
 				}
@@ -850,16 +848,16 @@ namespace com.evritra.writeanywhere.app
 					{
 						// On Windows 8 Metro, a field ending within 20 units of the root's right
 						// or bottom edge loses 20 units on that side.
-						if (Math.Abs(yMaxBacking - fieldMaxX) <= 20)
+						if (Math.Abs(xMaxBacking - fieldMaxX) <= 20)
 						{
 							extentWidth -= 20;
 						}
-						if (Math.Abs(xMaxBacking - fieldMaxY) <= 20)
+						if (Math.Abs(yMaxBacking - fieldMaxY) <= 20)
 						{
 							extentHeight -= 20;
 						}
 					}
-					ret = new System.Windows.Rect(yMinActual, xMinActual, extentWidth, extentHeight);
+					ret = new System.Windows.Rect(xMinActual, yMinActual, extentWidth, extentHeight);
 				}
 				#endregion
 			}
