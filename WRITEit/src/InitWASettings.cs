@@ -273,7 +273,7 @@ namespace com.evritra.writeanywhere.app
 
             bool containsPen = SystemContainsPointer(true);
 
-            // Py#52091 and Py#52094 add an automatic retry 250ms later to detect PEN before disabling writing
+            // An automatic retry 250ms later detects PEN before disabling writing
             if ((RetryIfFail && !containsPen))
             {
                 DesktopLogger.WriteLine("No pen detected - RETRY");
@@ -285,7 +285,7 @@ namespace com.evritra.writeanywhere.app
             {
                 bool containsTouch = SystemContainsPointer(false);
 
-                // Py#52091 and Py#52094 add an automatic retry 250ms later to detect PEN and TOUCH before disabling writing
+                // An automatic retry 250ms later detects PEN and TOUCH before disabling writing
                 if ((RetryIfFail && !containsTouch))
                 {
                     DesktopLogger.WriteLine("No pen or touch detected - RETRY");
@@ -497,7 +497,7 @@ namespace com.evritra.writeanywhere.app
             // passed in.
             if (si != null && !si.IsEvritraSystem())
             {
-                //#51473 SI not supported on Non LE systems
+                // SI not supported on Non LE systems
                 ShowStartupErrorMessageBox(String.Format(Resource.NotEvritraSystem, Environment.NewLine), Resource.NotEvritraSystem_Header, owner);
                 return false;
             }

@@ -173,7 +173,7 @@ namespace com.evritra.writeanywhere.app
                 if (mPenMenuWindow != null)
                 {
                     SavePenMenuLocation();
-                    mPenMenuWindow._penMenu.CloseAllFlyouts(); // WARB-18
+                    mPenMenuWindow._penMenu.CloseAllFlyouts();
                 }
             }
         }
@@ -219,7 +219,7 @@ namespace com.evritra.writeanywhere.app
         /// </summary>
         private void ShowPenMenuOnShowOnionSkin(object sender, EventArgs e)
         {
-            // WARB-650: [HW:Saturn] PenMenu/PC shows on the right on the notes mode.
+            // [HW:Saturn] PenMenu/PC shows on the right on the notes mode.
             // Top and Left properties shouldn't be used to determine the placement of the window because we
             //   could be in landscape or portrait mode.  Settings are already configured
             if (mPenMenuWindow != null && mOnionSkinWindow != null && WindowState.Minimized != mOnionSkinWindow.WindowState)

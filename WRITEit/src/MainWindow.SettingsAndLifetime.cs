@@ -359,7 +359,7 @@ namespace com.evritra.writeanywhere.app
                     SendKeyInput.KeyPress(key_to_insert);
                 }
                 else
-                {//#337459   Keyboard mis-input charactor
+                {// Keyboard mis-input charactor
                     SendKeyInput.KeyPress(key_to_insert, false);
                 }
             }

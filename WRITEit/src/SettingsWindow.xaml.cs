@@ -638,8 +638,8 @@ namespace com.evritra.writeanywhere.app
 
         protected override void OnRenderSizeChanged(SizeChangedInfo info)
         {
-            // WIN-187: Give precedence to the bottom right corner rather than the top left corner.
-            // WIN-199: To fix WIN-187, enable the concept that the settingWindow is docket to the main window's edge 
+            // Give precedence to the bottom right corner rather than the top left corner.
+            // For that, enable the concept that the settingWindow is docket to the main window's edge 
             // Tolerance set to 1 pixel.
             if (Math.Abs(this.Top + info.PreviousSize.Height - SystemParameters.WorkArea.Bottom) < 1.0)
             {

@@ -295,7 +295,7 @@ namespace com.evritra.rallazo.pil.model
             {
                 this.m_Page = p;
 
-                // Issue #28382 - Delete Paragraph and Undo introduces incorrect ink
+                // The observer is told the page was cleared, so a paragraph delete and undo leave no stale ink.
                 if (this.m_PageUpdateObserver != null)
                 {
                     this.m_PageUpdateObserver.PageCleared();
