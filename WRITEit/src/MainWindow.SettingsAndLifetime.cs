@@ -257,7 +257,7 @@ namespace com.evritra.writeanywhere.app
             try
             {
                 // Any failure reading the debug setting leaves global hover off.
-                globalHover = (bool)SettingsManager.Instance.Get<bool>(SettingsKey.Debug_GlobalHover);
+                globalHover = SettingsManager.Instance.Get<bool>(SettingsKey.Debug_GlobalHover);
             }
             catch { }
             if (globalHover)

@@ -124,7 +124,6 @@ namespace com.evritra.writeanywhere.app
                 // Stays 0 when there is no overlay window, so the canvas background below then
                 // becomes fully transparent.
                 double InkOpacity = 0;
-                double sr = 0;
                 if (mOnionSkinWindow != null)
                 {
                     InkOpacity = SettingsManager.Instance.Get<double>(SettingsKey.InkOpacity, SettingsLocation.Global);
@@ -141,9 +140,8 @@ namespace com.evritra.writeanywhere.app
                     // The value is read back from the window rather than reusing the stored one,
                     // so the canvas background below matches what the window actually holds.
                     InkOpacity = mOnionSkinWindow.InkCanvasOpacity;
-                    sr = InkOpacity;
                     if(m_inkCanvas!=null&&m_inkCanvas.Background!=null)
-                        mOnionSkinWindow.InkCanvasOpacity = sr;
+                        mOnionSkinWindow.InkCanvasOpacity = InkOpacity;
                     if (ocrBubble != null)
                         mOnionSkinWindow.OCRPreviewEnabled = ocrBubble.IsOCRPreviewEnabled;
                     // Opacity and OCR preview are reapplied on every call, but a window already
@@ -188,7 +186,7 @@ namespace com.evritra.writeanywhere.app
                 if (m_inkCanvas != null)
                 {
                     if (m_inkCanvas.Background != null)
-                        m_inkCanvas.Background.Opacity = sr;
+                        m_inkCanvas.Background.Opacity = InkOpacity;
                     if (m_inkCanvas.Visibility != System.Windows.Visibility.Visible)
                     {
                         m_inkCanvas.Visibility = System.Windows.Visibility.Visible;

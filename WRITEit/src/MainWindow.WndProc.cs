@@ -520,8 +520,8 @@ namespace com.evritra.writeanywhere.app
                                     // wParam packs X in the high word and Y in the low word, each
                                     // scaled 0..32767 across the window. For example, a high word
                                     // of 16383 on a 1000-wide window gives X of about 500.
-                                    double wp = (this.Width * (((IntPtr)wParam).ToInt32() >> 16)) / 32767.0;
-                                    double lp = (this.Height * (((IntPtr)wParam).ToInt32() & 0xffff)) / 32767.0;
+                                    double wp = (this.Width * (wParam.ToInt32() >> 16)) / 32767.0;
+                                    double lp = (this.Height * (wParam.ToInt32() & 0xffff)) / 32767.0;
                                     DesktopLogger.WriteLine("Use PenEventsLib - Pen barrel button press - Show penmenu at " + wp + "," + lp);
                                     penmenuTimer.Tag = new Windows.Foundation.Point(wp, lp);
                                 }
@@ -555,8 +555,8 @@ namespace com.evritra.writeanywhere.app
                         {
                             // Same 0..32767 encoding as the barrel press, but using base size.
                             // lParam carries the touch id. Pressure is fixed at 1.
-                            double wp = (base.Width * (((IntPtr)wParam).ToInt32() >> 16)) / 32767.0;
-                            double lp = (base.Height * (((IntPtr)wParam).ToInt32() & 0xffff)) / 32767.0;
+                            double wp = (base.Width * (wParam.ToInt32() >> 16)) / 32767.0;
+                            double lp = (base.Height * (wParam.ToInt32() & 0xffff)) / 32767.0;
                             int touchId = lParam.ToInt32();
                             DesktopLogger.WriteLine("PENEVENTLIB: #region WM_ touch down msg received: #region WM_ ID =" + touchId + ", X = " + wp + ", Y = " + lp);
                             try
@@ -574,8 +574,8 @@ namespace com.evritra.writeanywhere.app
                         break;
                     case 1032: // touch up
                         {
-                            double wp = (base.Width * (((IntPtr)wParam).ToInt32() >> 16)) / 32767.0;
-                            double lp = (base.Height * (((IntPtr)wParam).ToInt32() & 0xffff)) / 32767.0;
+                            double wp = (base.Width * (wParam.ToInt32() >> 16)) / 32767.0;
+                            double lp = (base.Height * (wParam.ToInt32() & 0xffff)) / 32767.0;
                             int touchId = lParam.ToInt32();
                             DesktopLogger.WriteLine("PENEVENTLIB: #region WM_ touch up msg received: #region WM_ ID =" + touchId + ", X = " + wp + ", Y = " + lp);
                             try

@@ -89,7 +89,7 @@ namespace com.evritra.writeanywhere.app
             catch (Exception ex)
             {
                 DesktopLogger.WriteLine("CreateStroke Exception - RESTART WRITEit NOW", ex);
-                wpfStylusRestartTimer.Tag = 253;
+                wpfStylusRestartTimer.Tag = App.EXITCODE_RESTART;
                 Close();
             }
         }

@@ -153,7 +153,7 @@ namespace com.evritra.utilities
             _debugLevel = DEBUG_LEVEL.EXCEPTIONS;
             _applicationName = "Unknown Application";
 
-            _maxLogFileLineLength = (int)MaxLogFileLineLength;
+            _maxLogFileLineLength = MaxLogFileLineLength;
 
             _confgurationSettingsErrorMessage = "";
             
