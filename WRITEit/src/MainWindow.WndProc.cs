@@ -496,8 +496,6 @@ namespace com.evritra.writeanywhere.app
                             // freezing indicators.
                             if (m_touchMode != TouchMode.FINGER_OFF || enableStrokeAutoConversion)
                             {
-                                peneventlib_hover_inrange = false;
-
                                 TimerManager.RefreshTimer(mIndicatorHideTimer);
                                 if (enableStrokeAutoConversion && !_freezeIndicatorOnSettingsMenu)
                                     TimerManager.RefreshTimer(finalTextConvertTimer);

@@ -212,8 +212,8 @@ namespace com.evritra.writeanywhere.app
                     }
 
                     // The gesture preview is shown only while the page holds no text ink, a bubble
-                    // exists and the eraser is off. It is also held back while a stroke is held or
-                    // the onion skin is on.
+                    // exists and the eraser is off. It shows while the stroke is still held (the
+                    // hold sends the gesture), and never while the onion skin is on.
                     if (m_pageController.IsPageEmpty() && ocrBubble != null && !m_inkCanvas.EraserMode)
                     {
                         string displayName = GetDisplayNameForGestureType(gesturePacket.GestureType);
