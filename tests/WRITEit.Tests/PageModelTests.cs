@@ -163,6 +163,9 @@ namespace WRITEit.Tests
             Assert.False(PILUtil.IsDrawing(new List<TextLine> { new TextLine(new List<InkWord> { Word("hello") }) }));
             var scribbles = new List<InkWord> { Word("xq", 0, 0.2, 0.1), Word("zk", 60, 0.2, 0.1) };
             Assert.True(PILUtil.IsDrawing(new List<TextLine> { new TextLine(new List<InkWord> { Word("hello") }), new TextLine(scribbles) }));
+            // More than three words is writing, as for a node list.
+            var longScribble = new List<InkWord> { Word("xq", 0, 0.2, 0.1), Word("zk", 60, 0.2, 0.1), Word("qj", 120, 0.2, 0.1), Word("vx", 180, 0.2, 0.1) };
+            Assert.False(PILUtil.IsDrawing(new List<TextLine> { new TextLine(longScribble) }));
         }
 
         [Fact]
@@ -216,6 +219,28 @@ namespace WRITEit.Tests
             stroke.applyFilter(Filter.GAUSSIAN_5);
             Assert.Equal(10, stroke.getX(1));
             Assert.Equal(2, stroke.getPointEventTime(1));
+        }
+
+        [Fact]
+        public void CopiedWordsAndParagraphsHaveTheirOwnStrokes()
+        {
+            var layout = new BaseLayout();
+            var word = Word("hello");
+            var paragraph = new Paragraph();
+            paragraph.AddChild(new TextLine(new List<InkWord> { Word("world", 100) }));
+            layout.CopyNode(word);
+            layout.CopyNode(paragraph);
+            foreach (Node copy in layout.GetCopiedNodes()) copy.Offset(500, 500);
+            Assert.Equal(0, word.GetStrokes()[0].getX(0));
+            Assert.Equal(100, paragraph.GetWords()[0].GetStrokes()[0].getX(0));
+        }
+
+        [Fact]
+        public void StrokeBuilder_ModeSetBeforeTheFirstStroke()
+        {
+            var builder = new StrokeBuilder();
+            builder.InputMode = InputMode.Command;
+            Assert.Equal(InputMode.Command, builder.InputMode);
         }
 
         [Fact]

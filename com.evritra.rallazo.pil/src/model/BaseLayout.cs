@@ -383,9 +383,9 @@ namespace com.evritra.rallazo.pil.model
 
                 foreach (Stroke stk in ((InkWord)n).GetStrokes())
                 {
-                    // The boolean argument to StrokeNode is the same one used by every copy path
-                    // in this method.
-                    strokeNodeList.Add(new StrokeNode(stk, true));
+                    // Each Stroke is copied, as in the StrokeNode branch below, so moving the
+                    // pasted word does not move the original.
+                    strokeNodeList.Add(new StrokeNode(new Stroke(stk), true));
                 }
                 m_copiedNodeList.Add(new InkWord((InkWord)n, strokeNodeList));
             }
@@ -408,9 +408,8 @@ namespace com.evritra.rallazo.pil.model
                         List<StrokeNode> tempStrokeList = new List<StrokeNode>();
                         foreach (Stroke stk in word.GetStrokes())
                         {
-                            // Here the StrokeNode wraps the original Stroke object without copying
-                            // it first, unlike the StrokeNode branch above.
-                            tempStrokeList.Add(new StrokeNode(stk, true));
+                            // The Stroke is copied, as in the branches above.
+                            tempStrokeList.Add(new StrokeNode(new Stroke(stk), true));
                         }
                         tempInkWords.Add(new InkWord(word, tempStrokeList));
                     }
@@ -3270,12 +3269,13 @@ namespace com.evritra.rallazo.pil.model
                         }
                     }
                     //remove the strokeNode from its parent if it has parent
-                    if (parenTempOfstrokenode != null && !updateInkNodeList.Contains<Node>(parenTempOfstrokenode))
+                    if (parenTempOfstrokenode != null)
                     {
                         if (parenTempOfstrokenode is InkNode)
                         {
                             parenTempOfstrokenode.RemoveChild(delNode);
-                            updateInkNodeList.Add((InkNode)parenTempOfstrokenode);
+                            if (!updateInkNodeList.Contains<Node>(parenTempOfstrokenode))
+                                updateInkNodeList.Add((InkNode)parenTempOfstrokenode);
                         }
 
                     }

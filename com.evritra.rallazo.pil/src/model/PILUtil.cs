@@ -304,11 +304,14 @@ namespace com.evritra.rallazo.pil.model
                     }
                 }
 
-                // Counts every word gathered so far, not only this line's words.
+                // Counts every word gathered so far, not only this line's words. As in the node
+                // overload, more than three words is writing, and no rule is tried.
                 double wordCount = definitiveWordList.Count;
                 if (wordCount > 3.0)
                 {
                     result = false;
+                    bList.Add(result);
+                    continue;
                 }
 
                 DesktopLogger.WriteLine("Within PIL.IsDrawing.  StrokeCount: " + strokeCount.ToString());

@@ -288,9 +288,9 @@ namespace com.evritra.rallazo.pil.model
             set
             {
                 m_inputMode = value;
-                // Passes the mode to the current stroke, and throws NullReferenceException if no
-                // stroke has been started.
-                m_stroke.InputMode = m_inputMode;
+                // Passes the mode to the current stroke, if one has been started.
+                if (m_stroke != null)
+                    m_stroke.InputMode = m_inputMode;
             }
         }
 
@@ -308,8 +308,9 @@ namespace com.evritra.rallazo.pil.model
             set
             {
                 m_customizedProperty = value;
-                // Requires a started stroke, as with InputMode.
-                m_stroke.CustomizedProperty = m_customizedProperty;
+                // Passed to the current stroke, if one has been started, as with InputMode.
+                if (m_stroke != null)
+                    m_stroke.CustomizedProperty = m_customizedProperty;
             }
         }
     }
