@@ -340,7 +340,10 @@ namespace com.evritra.writeanywhere.app
                 // The file is refreshed before and after the save so that Exists and Length
                 // describe the file as written.
                 autosave_filename.Refresh();
-                storeink.SavePageToFile(autosave_filename, m_pageController.GetCurrentPage(), Guid.NewGuid());
+                if (!storeink.SavePageToFile(autosave_filename, m_pageController.GetCurrentPage(), Guid.NewGuid()))
+                {
+                    MessageBox.Show(this, Resource.SaveYourWork_UnsavedMessage, com.evritra.writeanywhere.Constants.Application.Name, MessageBoxButton.OK, MessageBoxImage.Error);
+                }
                 autosave_filename.Refresh();
 
             }

@@ -1,6 +1,7 @@
 using System;
 using System.Xml.Linq;
 using System.IO;
+using System.Threading.Tasks;
 using Windows.Storage;
 
 namespace com.evritra.rallazo.pil.inkml
@@ -40,10 +41,10 @@ namespace com.evritra.rallazo.pil.inkml
 			}
 		}
 
-		internal async void SaveToFile(StorageFile file)
+		internal async Task SaveToFile(StorageFile file)
         {
-            // A null file does nothing. Errors while opening or saving are caught here and not
-            // passed on.
+            // A null file does nothing. Errors while opening or saving reach the caller through
+            // the returned task.
             if (file != null)
             {
                 try
@@ -56,6 +57,7 @@ namespace com.evritra.rallazo.pil.inkml
                 }
                 catch (Exception)
                 {
+                    throw;
                 }
             }
         }

@@ -32,11 +32,10 @@ namespace com.evritra.rallazo.pil.model
         }
 
         /// <summary>
-        /// Builds the whole InkML tree in memory, then writes it to the file. Because the method is
-        /// async void, callers cannot await it or see its errors. Failures in export or in saving
-        /// are caught here and never reported.
+        /// Builds the whole InkML tree in memory, then writes it to the file. Returns false when
+        /// the export or the write fails; a failed export leaves the existing file as it was.
         /// </summary>
-        public async void SavePageToFile(System.IO.FileInfo file, Page page, Guid documentID)
+        public bool SavePageToFile(System.IO.FileInfo file, Page page, Guid documentID)
         {
             InkInk ink = new InkInk();
             ink.SetDocumentId("" + documentID);
@@ -127,7 +126,7 @@ namespace com.evritra.rallazo.pil.model
                 }
                 catch (Exception e)
                 {
-
+                    return false;
                 }
 
                 try
@@ -136,8 +135,10 @@ namespace com.evritra.rallazo.pil.model
                 }
                 catch (Exception e)
                 {
+                    return false;
                 }
             }
+            return true;
         }
 
         public async Task<Page> LoadPageFromFile(System.IO.FileInfo file, BaseLayout layout=null)
@@ -710,9 +711,9 @@ namespace com.evritra.rallazo.pil.model
                     // Replace changes every ".inkml" in the path, not just the extension. For
                     // example, "p.inkml" becomes "p.jpg".
                     string newImagePath = inkPath.Replace(".inkml", ".jpg");
-                    // GetFileFromPathAsync only finds a file that already exists, so this throws
-                    // if the JPEG is not there yet.
-                    StorageFile storageFile = await StorageFile.GetFileFromPathAsync(newImagePath);
+                    // The JPEG is created beside the ink file, or replaced if it is already there.
+                    StorageFolder imageFolder = await StorageFolder.GetFolderFromPathAsync(Path.GetDirectoryName(newImagePath));
+                    StorageFile storageFile = await imageFolder.CreateFileAsync(Path.GetFileName(newImagePath), CreationCollisionOption.ReplaceExisting);
                     IRandomAccessStream stream = await storageFile.OpenAsync(FileAccessMode.ReadWrite);
                     BitmapEncoder encoder = await BitmapEncoder.CreateAsync(BitmapEncoder.JpegEncoderId, stream);
 
@@ -740,11 +741,12 @@ namespace com.evritra.rallazo.pil.model
                     try
                     {
                         StorageFile currentFile = await StorageFile.GetFileFromPathAsync(currentPath);
-                        StorageFile newImageFile = await StorageFile.GetFileFromPathAsync(toNewPath);
+                        StorageFolder newImageFolder = await StorageFolder.GetFolderFromPathAsync(Path.GetDirectoryName(toNewPath));
+                        StorageFile newImageFile = await newImageFolder.CreateFileAsync(Path.GetFileName(toNewPath), CreationCollisionOption.OpenIfExists);
 
                         try
                         {
-                            // The target is deleted first because the rename to the same name
+                            // The target is deleted first because the move to the same name
                             // would otherwise collide.
                             await newImageFile.DeleteAsync();
                         }
@@ -756,9 +758,8 @@ namespace com.evritra.rallazo.pil.model
                         {
                             string inkName = newImageFile.Name;
 
-                            // RenameAsync takes only a file name, so the file stays in its current
-                            // folder.
-                            await currentFile.RenameAsync(inkName);
+                            // The file moves into the ink file's folder under the target's name.
+                            await currentFile.MoveAsync(newImageFolder, inkName);
                             page.SetBackgroundFilePath(newImageFile.Path, false);
 
                             nameMap.Add(currentPath, toNewPath);
@@ -769,9 +770,10 @@ namespace com.evritra.rallazo.pil.model
                     }
                     catch (Exception e)
                     {
-                        // nameMap only holds an entry after a successful rename, so this lookup
-                        // throws if the failure happened earlier.
-                        page.SetBackgroundFilePath(nameMap[currentPath], false);
+                        // nameMap only holds an entry after a successful move; otherwise the
+                        // current path is kept.
+                        if (nameMap.ContainsKey(currentPath))
+                            page.SetBackgroundFilePath(nameMap[currentPath], false);
                     }
                 }
             }
