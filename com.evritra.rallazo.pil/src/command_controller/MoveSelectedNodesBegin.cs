@@ -42,8 +42,10 @@ namespace com.evritra.rallazo.pil.command_controller
             }
             else
             {
-                // With nothing selected, isMoving is turned off.
+                // With nothing selected, isMoving is turned off, and the previous drag's list is
+                // cleared so that the drag steps, which set isMoving again, move nothing.
                 layout.isMoving = false;
+                layout.movedNodeList.Clear();
             }
         }
     }

@@ -1459,7 +1459,8 @@ namespace com.evritra.rallazo.pil.controller_engine
             List<Node> scopeNodes = GetScopeNodesFromPolygon(s);
             if (scopeNodes.Count > 0)
             {
-                this.Invoke(new SelectStrokesCommand(scopeNodes));
+                // The selection runs here, on the consumer, so NodeSelected sees it.
+                new SelectStrokesCommand(scopeNodes).Execute(this.m_pageAccess);
                 // The event field is read twice without a local copy, so a concurrent remove
                 // between the check and the call can leave it null.
                 if (this._onNodeSelectedEvent != null)
@@ -1490,7 +1491,8 @@ namespace com.evritra.rallazo.pil.controller_engine
             if (snodes.Count > 0)
             {
                 SelectStrokesCommand cmd = new SelectStrokesCommand(snodes);
-                this.Invoke(cmd);
+                // The selection runs here, on the consumer, so NodeSelected sees it.
+                cmd.Execute(this.m_pageAccess);
                 if (this._onNodeSelectedEvent != null)
                 {
                     this._onNodeSelectedEvent();
