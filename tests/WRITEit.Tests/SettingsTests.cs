@@ -56,6 +56,8 @@ namespace WRITEit.Tests
             SettingsLocation found = SettingsLocation.Any;
             Assert.Equal(9.5, chain.GetSettings<double>(SettingsKey.STROKE_WIDTH.GetDescription(), ref found));
             Assert.Equal(SettingsLocation.User, found);
+            // A cleared (null) value is refused and leaves the stored one.
+            Assert.False(chain.SetSettings(SettingsKey.STROKE_WIDTH.GetDescription(), (double?)null, SettingsLocation.User));
 
             chain.Dispose();
             SettingsBase reloaded = Chain();

@@ -139,7 +139,8 @@ namespace com.evritra.writeanywhere.Settings
             var result = false;
 
             XElement element = _xmldocument.XPathSelectElement(key);
-            if (element != null)
+            // A null value leaves an existing element as it is and, as below, gives false.
+            if (element != null && value != null)
             {
                 try
                 {
