@@ -749,9 +749,9 @@ namespace com.evritra.writeanywhere.Core
                 {
                     var val = _excludedWindowCache.Where(w => classname == w);
                     bool isFoundForClassName = false;
-                    // The class alone excludes a window only when exactly one entry equals it;
-                    // otherwise the "class~name" key is tried.
-                    if (val != null && val.Count() == 1)
+                    // The class alone excludes a window when an entry equals it (a repeated
+                    // entry too); otherwise the "class~name" key is tried.
+                    if (val != null && val.Count() >= 1)
                     {
                         isFoundForClassName = true;
                     }
