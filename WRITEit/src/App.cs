@@ -609,6 +609,10 @@ namespace com.evritra.writeanywhere.app {
                         && (checkResult.AutoUpdateResult != com.evritra.utilities.ReturnType.ERRORNOTUPDATED))) {
                 isAutomaticUpdate = true;
             }
+            if (((checkResult.LanguageUpdateResult != com.evritra.utilities.ReturnType.UNKNOWN) 
+                        && (checkResult.LanguageUpdateResult != com.evritra.utilities.ReturnType.ERRORNOTUPDATED))) {
+                isLanguageUpdate = true;
+            }
             if ((isAutomaticUpdate && (isLanguageUpdate != false))) {
                 controlType = ControlType.Both;
                 upgradeAvailable = true;

@@ -82,7 +82,7 @@ namespace com.evritra.writeanywhere.app
 
             button.Content = new System.Windows.Controls.Image()
             {
-                Source = new BitmapImage(new Uri(@"/WriteAnywhere;component/Resources/PencilAngled_32xSM.png", UriKind.RelativeOrAbsolute))
+                Source = new BitmapImage(new Uri(@"/WRITEit;component/Resources/PencilAngled_32xSM.png", UriKind.RelativeOrAbsolute))
             };
             RootGrid.Children.Add(button);
         }
@@ -119,7 +119,7 @@ namespace com.evritra.writeanywhere.app
                     {
                         Icon = new System.Windows.Controls.Image()
                         {
-                            Source = new BitmapImage(new Uri(@"/WriteAnywhere;component/Resources/Copy_6524.png", UriKind.RelativeOrAbsolute))
+                            Source = new BitmapImage(new Uri(@"/WRITEit;component/Resources/Copy_6524.png", UriKind.RelativeOrAbsolute))
                         },
                         Header="Copy",
                         ToolTip = "Copy",
@@ -131,7 +131,7 @@ namespace com.evritra.writeanywhere.app
                         ToolTip = "Cut",
                         Icon = new System.Windows.Controls.Image()
                         {
-                            Source = new BitmapImage(new Uri(@"/WriteAnywhere;component/Resources/Cut_6523.png", UriKind.RelativeOrAbsolute))
+                            Source = new BitmapImage(new Uri(@"/WRITEit;component/Resources/Cut_6523.png", UriKind.RelativeOrAbsolute))
                         },
                         ClickAction = MenuItemClickAction.DontHide
                     },
@@ -141,7 +141,7 @@ namespace com.evritra.writeanywhere.app
                         ToolTip = "Paste",
                         Icon = new System.Windows.Controls.Image()
                         {
-                            Source = new BitmapImage(new Uri(@"/WriteAnywhere;component/Resources/Paste_6520.png", UriKind.RelativeOrAbsolute))
+                            Source = new BitmapImage(new Uri(@"/WRITEit;component/Resources/Paste_6520.png", UriKind.RelativeOrAbsolute))
                         }
                     },
 
@@ -149,7 +149,7 @@ namespace com.evritra.writeanywhere.app
                     {
                         Icon = new System.Windows.Controls.Image()
                         {
-                            Source = new BitmapImage(new Uri(@"/WriteAnywhere;component/Resources/Symbols_Stop_32xLG.png", UriKind.RelativeOrAbsolute))
+                            Source = new BitmapImage(new Uri(@"/WRITEit;component/Resources/Symbols_Stop_32xLG.png", UriKind.RelativeOrAbsolute))
                         },
                         Header="Mode",
                         ToolTip = "Mode",
@@ -179,7 +179,7 @@ namespace com.evritra.writeanywhere.app
                     {
                         Icon = new System.Windows.Controls.Image()
                         {
-                            Source = new BitmapImage(new Uri(@"/WriteAnywhere;component/Resources/setup-v_32x.png", UriKind.RelativeOrAbsolute))
+                            Source = new BitmapImage(new Uri(@"/WRITEit;component/Resources/setup_v_32x.png", UriKind.RelativeOrAbsolute))
                         },
                         Header="On/Off",
                         ToolTip = "Switch",
@@ -204,7 +204,7 @@ namespace com.evritra.writeanywhere.app
                     {
                         Icon = new System.Windows.Controls.Image()
                         {
-                            Source = new BitmapImage(new Uri(@"/WriteAnywhere;component/Resources/globe_32xMD.png", UriKind.RelativeOrAbsolute))
+                            Source = new BitmapImage(new Uri(@"/WRITEit;component/Resources/globe_32xMD.png", UriKind.RelativeOrAbsolute))
                         },
                         Header="Language",
                         ToolTip = "Language",
@@ -237,7 +237,7 @@ namespace com.evritra.writeanywhere.app
                         ToolTip = "Exit",
                         Icon = new System.Windows.Controls.Image()
                         {
-                            Source = new BitmapImage(new Uri(@"/WriteAnywhere;component/Resources/Quit_32xMD.png", UriKind.RelativeOrAbsolute))
+                            Source = new BitmapImage(new Uri(@"/WRITEit;component/Resources/Quit_32xMD.png", UriKind.RelativeOrAbsolute))
                         }
                     }
                 }

@@ -354,7 +354,8 @@ namespace com.evritra.writeanywhere.app
                 SettingsManager.Instance.Reload();
                 this.isDirty = false;
             }
-            e.Cancel = false;
+            // The close is cancelled so that ShowSettings can show the same window again.
+            e.Cancel = true;
             this.Visibility = System.Windows.Visibility.Hidden;
         }
 
