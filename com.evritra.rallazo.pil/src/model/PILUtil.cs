@@ -304,8 +304,9 @@ namespace com.evritra.rallazo.pil.model
                     }
                 }
 
-                // Counts every word gathered so far, not only this line's words. As in the node
-                // overload, more than three words is writing, and no rule is tried.
+                // Counts every word gathered so far, not only this line's words. Past three
+                // words this line's verdict is writing and no rule is tried, as the node overload
+                // does for more than three words; earlier lines keep their own verdicts.
                 double wordCount = definitiveWordList.Count;
                 if (wordCount > 3.0)
                 {
