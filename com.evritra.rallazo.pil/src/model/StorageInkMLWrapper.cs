@@ -154,11 +154,11 @@ namespace com.evritra.rallazo.pil.model
 
 
             {
-                System.Xml.Linq.XDocument xdoc = System.Xml.Linq.XDocument.Load(file.FullName);
                 XmlHandler handler = new XmlHandler();
 
                 try
                 {
+                    System.Xml.Linq.XDocument xdoc = System.Xml.Linq.XDocument.Load(file.FullName);
                     handler.LoadFromFile(xdoc);
                 }
                 catch (Exception e)
